@@ -1,0 +1,161 @@
+using EvreLor.utils;
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace EvreLor.UserWindow
+{
+    /// <summary>
+    /// Interaction logic for HardWareUpgrateWin.xaml
+    /// </summary>
+    public partial class HardWareUpgrateWin : Window
+    {
+        public HardWareUpgrateWin()
+        {
+            InitializeComponent();
+          
+        }
+
+        private void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ComboBox cb = sender as ComboBox;
+            // The shown item text is the key into HardWareUpdate.Devices, and the value mapped to
+            // it is displayed as the path.
+            this.DevicePath.Text = (string)HardWareUpdate.Devices[cb.SelectedItem.ToString()];
+
+        }
+
+        private void Upgrate_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        private void Help_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+
+            // Polls for devices every 3 s. The list is filled only while it is empty, so the
+            // upgrade below is launched once per filled list.
+            Thread get_DFU = new Thread(delegate ()
+            {
+                while (true)
+                {
+                    string[] new_DFU = HardWareUpdate.EnumDevice();
+                    foreach (var device in new_DFU)
+                    {
+                        Debug.WriteLine("count:"+ new_DFU.Length.ToString() + "device:"+device);
+                    }
+                    //如果检测到了USB设备即设备链式表中有了新的设备
+                    if (new_DFU.Length != 0 && this.DeviceList.Items.Count == 0)
+                    {
+
+                        // WPF controls belong to the UI thread, so the list is filled through its
+                        // Dispatcher.
+                        this.DeviceList.Dispatcher.BeginInvoke(new Action(
+                            () =>
+                            {
+                                this.DeviceList.Items.Clear();
+                                // Enumerates again on the UI thread instead of reusing new_DFU.
+                                foreach (var device in HardWareUpdate.EnumDevice())
+                                {
+                                    this.DeviceList.Items.Add(device);
+                                }
+                                // Expects Devices to hold a "DFU" entry. The same path is used for
+                                // GetTarget and then for LaunchUpgrate, in that order.
+                                this.DevicePath.Text = (string)HardWareUpdate.Devices["DFU"];
+                                HardWareUpdate.GetTarget((string)HardWareUpdate.Devices["DFU"]);
+                                HardWareUpdate.LaunchUpgrate(@"D:\ec621_T.dfu", (string)HardWareUpdate.Devices["DFU"], false);
+                            }
+                            ));
+                    }
+                    Thread.Sleep(3000);
+                }
+            });
+            get_DFU.Start();
+
+            // Polls the running operation every 500 ms. It acts only while OperationCode is
+            // positive.
+            Thread take_DFU = new Thread(delegate ()
+            {
+                while (true)
+                {
+                    // A fresh context is allocated on each pass and filled by GetOperationStatus.
+                    HardWareUpdate.DFUThreadContext DFUThreadContext = (HardWareUpdate.DFUThreadContext)HardWareUpdate.Alloc(typeof(HardWareUpdate.DFUThreadContext));
+                    if (HardWareUpdate.OperationCode > 0)
+                    {
+                        uint ret = HardWareUpdate.STDFUPRT_GetOperationStatus(HardWareUpdate.OperationCode, ref DFUThreadContext);
+                        
+                        Debug.WriteLine(DFUThreadContext.ErrorCode);
+                        // Only a context whose ErrorCode equals 0x12340000 is handled further. Any
+                        // other value is only logged.
+                        if (DFUThreadContext.ErrorCode == 0x12340000)
+                        { // Handle Various Results
+                            // Every branch logs the percentage.
+                            switch ((DFUAPI.STATUS)DFUThreadContext.Operation)
+                            {
+                                case (DFUAPI.STATUS)DFUAPI.STATUS.OPERATION_LOAD_FILE:
+                                    Debug.WriteLine(DFUThreadContext.Percent);
+                                    break;
+                                case (DFUAPI.STATUS)DFUAPI.STATUS.OPERATION_LOAD_DEVICE:
+                                    Debug.WriteLine(DFUThreadContext.Percent);
+                                    break;
+                                case (DFUAPI.STATUS)DFUAPI.STATUS.OPERATION_UPLOAD:
+                                    Debug.WriteLine(DFUThreadContext.Percent);
+                                    break;
+                                case (DFUAPI.STATUS)DFUAPI.STATUS.OPERATION_DOWNLOAD:
+                                    Debug.WriteLine(DFUThreadContext.Percent);
+                                    break;
+                                default:
+                                    Debug.WriteLine(DFUThreadContext.Percent);
+                                    break;
+                            }
+
+                            // At 100 % a finished load-device step is stopped and its image
+                            // destroyed. A download is then relaunched with the buffered image,
+                            // which updates OperationCode. Any other finished operation only has
+                            // its image destroyed.
+                            if (DFUThreadContext.Percent == 100)
+                            {
+                                if ((DFUAPI.STATUS)DFUThreadContext.Operation == DFUAPI.STATUS.OPERATION_LOAD_DEVICE)
+                                {
+                                    HardWareUpdate.STDFUPRT_StopOperation(HardWareUpdate.OperationCode, ref DFUThreadContext);
+                                    HardWareUpdate.STDFUFILES_DestroyImage(ref DFUThreadContext.hImage);
+                                    // Operation and hImage must be set before the launch call,
+                                    // which takes the context by reference.
+                                    DFUThreadContext.Operation = (int)DFUAPI.STATUS.OPERATION_DOWNLOAD;
+                                    DFUThreadContext.hImage = HardWareUpdate.m_BufferedImage;
+                                    // launch upload operation 
+                                    ret = HardWareUpdate.STDFUPRT_LaunchOperation(ref DFUThreadContext, ref HardWareUpdate.OperationCode);
+                                }
+                                else
+                                {
+                                    if ((DFUAPI.STATUS)DFUThreadContext.Operation == DFUAPI.STATUS.OPERATION_DOWNLOAD) {
+                                        Debug.WriteLine("update success");
+                                    }
+                                    
+                                    HardWareUpdate.STDFUFILES_DestroyImage(ref DFUThreadContext.hImage);
+                                }
+                            }
+
+                        }
+                    }
+                    Thread.Sleep(500);
+                }
+            });
+            take_DFU.Start();
+
+
+        }
+    }
+}
