@@ -1,12 +1,8 @@
-using BarcodeLib;
 using NPOI.HSSF.UserModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using EvreLor.databases.dao;
 using EvreLor.entity;
-using EvreLor.Helper;
 using EvreLor.IUserControl;
-using EvreLor.PathWindow;
 using QRCoder;
 using System;
 using System.Collections.Generic;
@@ -22,7 +18,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 
-using BarcodeWinFormCtl = BarcodeLib.Barcode;
 
 namespace EvreLor
 {

@@ -2,8 +2,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using EvreLor.entity;
 using EvreLor.IUserControl;
-using EvreLor.tool;
-using EvreLor.util;
 using QRCoder;
 using System;
 using System.Data;

@@ -1,4 +1,3 @@
-using ADUSkin.Controls.Control;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;

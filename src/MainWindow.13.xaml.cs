@@ -1,4 +1,3 @@
-using AduSkin.Window;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -12,14 +11,11 @@ using System.Drawing.Imaging;
 using QRCoder;
 using System.Windows.Threading;
 using EvreLor.entity;
-using EvreLor.Util;
 using EvreLor.UserWindow;
 using EvreLor.IUserControl;
 using System.Threading;
-using EvreLor.DB;
 using Microsoft.Win32;
 using System.Printing;
-using EvreLor.RFID;
 
 namespace EvreLor {
     /// <summary>

@@ -11,11 +11,8 @@ using QRCoder;
 using EvreLor.IUserControl;
 using EvreLor.utils;
 using System.Windows.Media.Imaging;
-using AduSkin.Window;
 using System.Diagnostics;
-using AduSkin.Controls.Metro;
 using Microsoft.Win32;
-using AduSkin.Controls.Enum;
 
 namespace EvreLor
 {

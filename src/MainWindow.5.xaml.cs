@@ -1,7 +1,5 @@
 using EvreLor.entity;
 using EvreLor.utils;
-using EvreLor.utils.PDF417;
-using EvreLor.utils.StaticConfig;
 using QRCoder;
 using System;
 using System.Collections.Generic;
@@ -24,90 +22,6 @@ namespace EvreLor
     public partial class MainWindow : Window
     {
 
-        #region 画笔
-        private MouseIcon current_cursor;
-        private Cursor[] cursors;
-        #endregion
-
-        #region 模板画线
-        /// <summary>
-        /// 存放选中的组件
-        /// </summary>
-        private HashSet<UIElement> chosedElments;
-
-        /// <summary>
-        /// 模型的存储，1个模型对应一个Dash
-        /// 画布上的一个dash就是一个图形
-        /// index 要画的图形的hashcode 
-        /// T   Dash
-        /// </summary>
-        private Dictionary<int, UserControl> dashRectangles;
-       
-        /// <summary>
-        /// 现在能使用的最大的Index,由1开始
-        /// </summary>
-        private int nowZindex = 0;
-        #endregion
-
-        #region 工具栏
-
-        public string[] dpuSS;
-        #endregion
-
-        #region 数据源
-        /// <summary>
-        /// 当前的数据库表
-        /// </summary>
-        public DataTable dpucurrentDT;
-        /// <summary>
-        /// 打开的数据库表
-        /// </summary>
-        public List<DataTable> dpuDTS;
-        /// <summary>
-        /// 当前的数据库字段
-        /// </summary>
-        public List<string> dupCurrentCL;
-        /// <summary>
-        /// 数据映射关系（合并冲刷）
-        /// </summary>
-        public List<object> dpums1;
-        /// <summary>
-        /// 数据映射关系（复制）
-        /// </summary>
-        public List<object> dpums2;
-        /// <summary>
-        /// 映射关系复选框状态
-        /// </summary>
-        public bool? dpuIsChecked;
-        /// <summary>
-        /// 打开映射关系文件路径
-        /// </summary>
-        public string dpuCurrentFilePath;
-        /// <summary>
-        /// 当前字段在字段中的索引
-        /// </summary>
-        public int dpuSelectIndex;        
-        #endregion
-
-        #region 记录数
-        /// <summary>
-        /// 数据库记录索引
-        /// </summary>
-        public int dataIndex;
-        /// <summary>
-        /// 序列号记录总数
-        /// </summary>
-        public int listMin;
-        #endregion
-
-        #region RFID
-        public RFIDProperty rfidProperty;
-        #endregion
-
-        #region 伸缩参数
-        public static double zoom_scale;
-        public static double lengthScale;
-        #endregion
 
         #region 事件
         /// <summary>

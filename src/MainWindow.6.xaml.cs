@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using EvreLor.Drawing;
 using EvreLor.entity;
 using EvreLor.IUserControl;
 using System;

@@ -1,6 +1,5 @@
 using EvreLor.entity;
 using EvreLor.IUserControl;
-using EvreLor.Utils;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

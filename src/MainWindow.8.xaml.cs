@@ -14,28 +14,18 @@ using System.Windows.Shapes;
 using System.Xml;
 using System.Printing;
 using System.Drawing.Printing;
-using EvreLor.Tool;
 using EvreLor.IUserControl;
-using RawPrint;
-using EvreLor.Control;
-using EvreLor.Entity;
-using EvreLor.CODE.LifeStyle.Dal;
-using EvreLor.CODE.Configuration;
-using EvreLor.CODE.Model;
 using System.Configuration;
 using System.Windows.Threading;
 using System.Net.Sockets;
-using EvreLor.ZqClass;
 using System.Net.NetworkInformation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EvreLor.UserWindow;
 using EvreLor.entity;
-using EvreLor.Vm;
 using System.Windows.Controls.Primitives;
 using ProgressBar = System.Windows.Controls.ProgressBar;
 using Microsoft.Win32;
-using EvreLor.Check;
 
 namespace EvreLor
 {
@@ -525,12 +515,11 @@ namespace EvreLor
                         {
                             rectangle.StrokeDashArray = new DoubleCollection() { 5, 2, 1, 2 };
                         }
-                        // When the fill flag is set, the brush colour is read from nested child 1,
-                        // the same child already parsed as the outline height. That child must
-                        // hold a string the ColorConverter accepts; otherwise this throws.
+                        // When the fill flag is set, the brush colour is read from the item's
+                        // child 1, the Fill that the save writes.
                         if (bool.Parse(props2[7].InnerText))
                         {
-                            rectangle.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(props2[1].InnerText));
+                            rectangle.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(rootItemProperties[1].InnerText));
                         }
                         dash.Visibility = Visibility.Hidden;
                         main_canvas.Children.Add(dash);

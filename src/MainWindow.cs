@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Line = System.Windows.Shapes.Line;
-using EvreLor.Control;
 using EvreLor.IUserControl;
 
 namespace EvreLor

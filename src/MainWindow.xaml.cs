@@ -1,9 +1,6 @@
-using AduSkin.Windows;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using EvreLor.IUserControl;
-using EvreLor.js;
-using EvreLor.printer;
 using EvreLor.UserWindow;
 using EvreLor.utils;
 using QRCoder;
@@ -51,21 +48,23 @@ namespace EvreLor
         private MemoryStream ms;
         #region 鼠标指针方式,设置
         enum MouseIcon{//更改全局鼠标图标
-            Arrow,
-            UpdateSize,
-            Font,
-            QRcode,
-            Codebar,
-            Image,
-            Vline,
-            Hline,
-            Slash,
-            Blackslash,
-            VRline,
-            XRline,
-            yXjuxing,
-            yuaningyuan,
-            yiconflie
+            Default_Mouse,
+            Size_All,
+            Font_Mouse,
+            QR_Code,
+            Codabar,
+            Picture,
+            line_oblique,
+            line_straight,
+            Size_NESW,
+            Size_NS,
+            Size_NWSE,
+            Size_WE,
+            Rectangle,
+            Eclipse,
+            Excel,
+            LineLeft_Size_All,
+            LineRight_Size_All
         }
         private MouseIcon current_cursor;   //记录当前鼠标图标
         private Cursor[] cursors;           //引入全局鼠标图标列表用于存储
@@ -76,12 +75,6 @@ namespace EvreLor
         private Point canvasLeftClickPoint = new Point();
         [DllImport("User32", EntryPoint = "SetCursorPos")] //设置鼠标相对于屏幕的坐标，非常好使 
         extern public static void SetCursorPos(int x, int y);
-        //mouse wheel scale
-        public static double zoom_scale = 1;//初始缩放比例为1
-        /// <summary>
-        /// Each zoom step multiplies or divides by 1/0.75 ≈ 1.333 relative to the current scale.
-        /// </summary>
-        public static double lengthScale = 0.75;//1/lengthScale==单次缩放相对于初始缩放的倍率
         private double ntb_width = 60;
         private double ntb_height = 16;
         private Dictionary<int, entity.RotateCondition> rotateConditions = new Dictionary<int, entity.RotateCondition>();
@@ -194,11 +187,11 @@ namespace EvreLor
             }
             TextSize = 12;
             font_blank.SelectionChanged += font_blank_SelectionChanged;
-            // The array size must match the number of MouseIcon values (15), because entries are
+            // The array size must match the number of MouseIcon values (17), because entries are
             // indexed by the enum.
-            cursors = new Cursor[15];
-            cursors[(int)MouseIcon.Arrow] = Cursors.Arrow;
-            cursors[(int)MouseIcon.UpdateSize] = Cursors.SizeAll;
+            cursors = new Cursor[17];
+            cursors[(int)MouseIcon.Default_Mouse] = Cursors.Arrow;
+            cursors[(int)MouseIcon.Size_All] = Cursors.SizeAll;
             string localPath = AppDomain.CurrentDomain.BaseDirectory;
             // IndexOf finds the first "bin" anywhere in the path, including one inside a folder
             // name that comes before the real output folder, so DefaultPath can end up at the
@@ -211,19 +204,21 @@ namespace EvreLor
             // returns -1 and Substring throws, so the constructor reports the error and the window
             // is left only partly set up. The FileStreams are never closed, so the cursor files
             // stay open while the process runs.
-            cursors[(int)MouseIcon.Font] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/font_mouse.png", FileMode.Open)));
-            cursors[(int)MouseIcon.QRcode] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/QR_Code_cursor.png", FileMode.Open)));
-            cursors[(int)MouseIcon.Codebar] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/Codabar_cursor.png", FileMode.Open)));
-            cursors[(int)MouseIcon.Image] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/Picture_Cursor.png", FileMode.Open)));
-            cursors[(int)MouseIcon.Vline] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/OL_Cursor.png", FileMode.Open)));
-            cursors[(int)MouseIcon.Hline] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/SL_Cursor.png", FileMode.Open)));            
-            cursors[(int)MouseIcon.Slash] = Cursors.SizeNESW;
-            cursors[(int)MouseIcon.Blackslash] = Cursors.SizeNS;
-            cursors[(int)MouseIcon.VRline] = Cursors.SizeNWSE;
-            cursors[(int)MouseIcon.XRline] = Cursors.SizeWE;
-            cursors[(int)MouseIcon.yXjuxing] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/rectangle_cursor.png", FileMode.Open)));
-            cursors[(int)MouseIcon.yuaningyuan] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/halfellipse_cursor.png", FileMode.Open)));
-            cursors[(int)MouseIcon.yiconflie] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/excel_cursor.png", FileMode.Open)));
+            cursors[(int)MouseIcon.Font_Mouse] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/font_mouse.png", FileMode.Open)));
+            cursors[(int)MouseIcon.QR_Code] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/QR_Code_cursor.png", FileMode.Open)));
+            cursors[(int)MouseIcon.Codabar] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/Codabar_cursor.png", FileMode.Open)));
+            cursors[(int)MouseIcon.Picture] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/Picture_Cursor.png", FileMode.Open)));
+            cursors[(int)MouseIcon.line_oblique] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/OL_Cursor.png", FileMode.Open)));
+            cursors[(int)MouseIcon.line_straight] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/SL_Cursor.png", FileMode.Open)));            
+            cursors[(int)MouseIcon.Size_NESW] = Cursors.SizeNESW;
+            cursors[(int)MouseIcon.Size_NS] = Cursors.SizeNS;
+            cursors[(int)MouseIcon.Size_NWSE] = Cursors.SizeNWSE;
+            cursors[(int)MouseIcon.Size_WE] = Cursors.SizeWE;
+            cursors[(int)MouseIcon.Rectangle] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/rectangle_cursor.png", FileMode.Open)));
+            cursors[(int)MouseIcon.Eclipse] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/halfellipse_cursor.png", FileMode.Open)));
+            cursors[(int)MouseIcon.Excel] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/excel_cursor.png", FileMode.Open)));
+            cursors[(int)MouseIcon.LineLeft_Size_All] = Cursors.SizeAll;
+            cursors[(int)MouseIcon.LineRight_Size_All] = Cursors.SizeAll;
             choseRec = new Rectangle();
             choseRec.Stroke = Brushes.Gray;
             choseRec.StrokeThickness = 2;
@@ -525,7 +520,7 @@ namespace EvreLor
                                 {
                                     for (int i = 0; i < differenceAngle / -90; i++)
                                     {
-                                        ElementLeftRotate(element);
+                                        Element_LeftRotate(element);
                                     }
                                 }
                             }

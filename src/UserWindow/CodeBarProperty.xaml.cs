@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Windows.Input;
-using AduSkin.Controls.Metro;
 using EvreLor.IUserControl;
 using EvreLor.entity;
 
