@@ -208,9 +208,9 @@ namespace EvreLor
                                 if (MessageBox.Show("保存成功！", "提示", MessageBoxButton.OK) == MessageBoxResult.OK)
                                 {
                                     // The menu header holds the full path, so it serves both as
-                                    // the current file path and as the file to open.
-                                    fileNowPath = (string)item.Header;
+                                    // the file to open and, once opened, the current file path.
                                     ShowOpenFile((string)item.Header);
+                                    fileNowPath = (string)item.Header;
                                 }
                             }
                         }
@@ -218,14 +218,14 @@ namespace EvreLor
                 }
                 else
                 {
-                    fileNowPath = (string)item.Header;
                     ShowOpenFile((string)item.Header);
+                    fileNowPath = (string)item.Header;
                 }
             }
             else
             {
-                fileNowPath = (string)item.Header;
                 ShowOpenFile((string)item.Header);
+                fileNowPath = (string)item.Header;
             }
         }
 

@@ -54,8 +54,8 @@ namespace EvreLor
             QR_Code,
             Codabar,
             Picture,
-            line_oblique,
             line_straight,
+            line_oblique,
             Size_NESW,
             Size_NS,
             Size_NWSE,
@@ -208,8 +208,8 @@ namespace EvreLor
             cursors[(int)MouseIcon.QR_Code] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/QR_Code_cursor.png", FileMode.Open)));
             cursors[(int)MouseIcon.Codabar] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/Codabar_cursor.png", FileMode.Open)));
             cursors[(int)MouseIcon.Picture] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/Picture_Cursor.png", FileMode.Open)));
-            cursors[(int)MouseIcon.line_oblique] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/OL_Cursor.png", FileMode.Open)));
-            cursors[(int)MouseIcon.line_straight] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/SL_Cursor.png", FileMode.Open)));            
+            cursors[(int)MouseIcon.line_straight] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/OL_Cursor.png", FileMode.Open)));
+            cursors[(int)MouseIcon.line_oblique] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/SL_Cursor.png", FileMode.Open)));            
             cursors[(int)MouseIcon.Size_NESW] = Cursors.SizeNESW;
             cursors[(int)MouseIcon.Size_NS] = Cursors.SizeNS;
             cursors[(int)MouseIcon.Size_NWSE] = Cursors.SizeNWSE;
@@ -344,8 +344,8 @@ namespace EvreLor
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // Tick spacing grows with the zoom. At zoom_scale 1 and lengthScale 0.75 it is 1 /
-            // 0.75 * 1 / 2 ≈ 0.667.
+            // Tick spacing grows with the zoom. At zoom_scale 2 and lengthScale 0.125 it is 1 /
+            // 0.125 * 2 / 2 = 8, one tick a millimetre.
             double td = 1 / lengthScale * zoom_scale / 2;
             XTickBar xtb = new XTickBar();
             xtb.TickFrequency = td;

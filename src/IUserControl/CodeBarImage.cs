@@ -16,7 +16,7 @@ namespace EvreLor.IUserControl
         /// <summary>0 固定内容, 1 数据列, 2 序列号</summary>
         public int dataType;
         public List<string> columnBind = new List<string>();
-        public AdvancedProperty advancedProperty;
+        public AdvancedProperty advancedProperty = new AdvancedProperty();
         /// <summary>码制，见 BarcodeSymbology</summary>
         public int codeSystem;
         /// <summary>条码下方显示文字</summary>

@@ -17,7 +17,7 @@ namespace EvreLor.IUserControl
         /// <summary>0 固定内容, 1 数据列, 2 序列号</summary>
         public int dataType;
         public List<string> columnBind = new List<string>();
-        public AdvancedProperty advancedProperty;
+        public AdvancedProperty advancedProperty = new AdvancedProperty();
         public bool isLock;
         public bool isPrint = true;
         public bool isTransparency = true;
