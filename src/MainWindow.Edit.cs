@@ -18,6 +18,7 @@ using Line = System.Windows.Shapes.Line;
 using PixelFormat = System.Drawing.Imaging.PixelFormat;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
+using Size = System.Windows.Size;
 
 namespace EvreLor
 {
@@ -85,7 +86,7 @@ namespace EvreLor
                         label.ReSetProperty();
                         label.Cursor = cursors[0];
                         label.ContextMenu = null;
-                        PlaceElement(label, new DashRectangle(), p, true);
+                        PlaceElement(label, new DashRectangle(), p, new Size(label.Width, label.Height));
                     }
                     break;
                 case MouseIcon.QR_Code:
@@ -93,7 +94,7 @@ namespace EvreLor
                     {
                         QRCodeImage qr = new QRCodeImage { inText = "123456", Width = 80, Height = 80 };
                         qr.CreateQRcode();
-                        PlaceElement(qr, new DashRectangle(1), p, true);
+                        PlaceElement(qr, new DashRectangle(1), p, new Size(qr.Width, qr.Height));
                     }
                     break;
                 case MouseIcon.Codabar:
@@ -101,7 +102,7 @@ namespace EvreLor
                     {
                         CodeBarImage code = new CodeBarImage { inText = "123456", Width = 240, Height = 80 };
                         code.CreateCodeBar();
-                        PlaceElement(code, new DashRectangle(), p, true);
+                        PlaceElement(code, new DashRectangle(), p, new Size(code.Width, code.Height));
                     }
                     break;
                 case MouseIcon.Picture:
@@ -116,7 +117,7 @@ namespace EvreLor
                     {
                         Line line = new Line { Stroke = System.Windows.Media.Brushes.Black, StrokeThickness = 2 };
                         DashLine dashLine = new DashLine { type = current_cursor == MouseIcon.line_straight ? 1 : 0 };
-                        PlaceElement(line, dashLine, p, false);
+                        PlaceElement(line, dashLine, p, null);
                     }
                     break;
                 case MouseIcon.Rectangle:
@@ -125,7 +126,7 @@ namespace EvreLor
                     {
                         Rectangle rect = new Rectangle { Stroke = System.Windows.Media.Brushes.Black, StrokeThickness = 2, Width = 1, Height = 1 };
                         DashRectangle frame = new DashRectangle { Width = 1, Height = 1, isEllipse = current_cursor == MouseIcon.Eclipse };
-                        PlaceElement(rect, frame, p, true);
+                        PlaceElement(rect, frame, p, new Size(1, 1));
                     }
                     break;
                 case MouseIcon.Excel:
@@ -184,9 +185,9 @@ namespace EvreLor
         }
 
         /// <summary>
-        /// 把新元素和它的选择框放到 p，登记并作为唯一选中的元素
+        /// 把新元素和它的选择框放到 p，登记并作为唯一选中的元素；size 不为 null 时元素有以它的中心旋转、缩放的变换
         /// </summary>
-        private void PlaceElement(FrameworkElement element, UserControl frame, Point p, bool transformed)
+        private void PlaceElement(FrameworkElement element, UserControl frame, Point p, Size? size)
         {
             ClearSelection();
             if (!double.IsNaN(element.Width))
@@ -194,11 +195,11 @@ namespace EvreLor
                 frame.Width = element.Width;
                 frame.Height = element.Height;
             }
-            if (transformed)
+            if (size != null)
             {
                 TransformGroup group = new TransformGroup();
-                group.Children.Add(new RotateTransform(0, element.Width / 2, element.Height / 2));
-                group.Children.Add(new ScaleTransform(1, 1, element.Width / 2, element.Height / 2));
+                group.Children.Add(new RotateTransform(0, size.Value.Width / 2, size.Value.Height / 2));
+                group.Children.Add(new ScaleTransform(1, 1, size.Value.Width / 2, size.Value.Height / 2));
                 element.RenderTransform = group;
             }
             ((dynamic)frame).changeBorder(zoom_scale);
@@ -240,7 +241,7 @@ namespace EvreLor
                 InputImage image = new InputImage { Source = bitmap, Stretch = Stretch.Fill, sourcePath = dialog.FileName };
                 image.Width = 160;
                 image.Height = 160 * bitmap.PixelHeight / Math.Max(bitmap.PixelWidth, 1);
-                PlaceElement(image, new DashRectangle(), p, true);
+                PlaceElement(image, new DashRectangle(), p, new Size(image.Width, image.Height));
             }
         }
 
@@ -256,7 +257,7 @@ namespace EvreLor
                 grid.rowHeights.Add(new IDataGrid.RowProperty { index = i, value = grid.rowHeight });
             }
             grid.ItemsSource = new List<object>();
-            PlaceElement(grid, new ExcelRectangle(), p, true);
+            PlaceElement(grid, new ExcelRectangle(), p, new Size(grid.colWidth * grid.cols, grid.rowHeight * grid.rows));
             initDataGrid(grid);
         }
 

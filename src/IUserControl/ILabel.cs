@@ -70,6 +70,10 @@ namespace EvreLor.IUserControl
             tb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
             Width = tb.DesiredSize.Width;
             Height = tb.DesiredSize.Height;
+            // 显示时文字随标签的字体变化（拖动改变大小时改变 FontSize）
+            tb.ClearValue(TextBlock.FontFamilyProperty);
+            tb.ClearValue(TextBlock.FontSizeProperty);
+            tb.ClearValue(TextBlock.FontWeightProperty);
             ctbp.textShowSize = new Size(Width, Height);
         }
     }

@@ -59,6 +59,7 @@ namespace EvreLor.UserWindow
                 rows.DataTableToDataGrid(currentDT);
                 ms1 = rows.ms1;
                 ms2 = rows.ms2;
+                rows.Close();
             }
         }
 

@@ -3,6 +3,7 @@ using EvreLor.IUserControl;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -41,7 +42,7 @@ namespace EvreLor.UserWindow
             Data.currentDT = currentDT;
             Data.Load(p.dataType, p.inText, p.columnBind, advancedProperty);
             // 与主窗口的字体列表相同
-            TextFont.ItemsSource = ((MainWindow)Owner).font_blank.Items;
+            TextFont.ItemsSource = ((MainWindow)Owner).font_blank.Items.Cast<object>().ToList();
             TextFont.SelectedItem = p.fontFamily ?? itb.FontFamily.Source;
             TextSize.Text = itb.FontSize.ToString();
             LineWidth.Text = (p.lineWidth * MainWindow.lengthScale).ToString();
