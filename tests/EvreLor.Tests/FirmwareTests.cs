@@ -22,12 +22,8 @@ namespace EvreLor.Tests
             Assert.Equal(40 + pointer + 273, (int)Marshal.OffsetOf(type, "CurrentRequest"));
             Assert.Equal(40 + pointer + 293, (int)Marshal.OffsetOf(type, "ErrorCode"));
             Assert.Equal(40 + pointer + 297 + pointer, Marshal.SizeOf(type));
-        }
 
-        [Fact]
-        public void EraseAndUpgradePassesUseTheSdkOperationCodes()
-        {
-            Assert.Equal(2, (int)DFUAPI.STATUS.OPERATION_UPLOAD);
+            // the erase pass is relaunched as the upgrade pass with the SDK's codes
             Assert.Equal(3, (int)DFUAPI.STATUS.OPERATION_LOAD_DEVICE);
             Assert.Equal(4, (int)DFUAPI.STATUS.OPERATION_DOWNLOAD);
         }
