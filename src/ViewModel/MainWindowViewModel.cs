@@ -1,19 +1,17 @@
-using System.Collections.Generic;
 using System.Windows;
 
 namespace EvreLor.ViewModel
 {
     /// <summary>
-    /// 升级窗口的视图模型：记录由它管理的窗口，窗口关闭时移除
+    /// 升级窗口的视图模型：记录它所服务的窗口
     /// </summary>
     public class MainWindowViewModel
     {
-        private readonly List<Window> windows = new List<Window>();
+        public Window window;
 
         public void RegisterWindow(Window window)
         {
-            windows.Add(window);
-            window.Closed += (sender, e) => windows.Remove(window);
+            this.window = window;
         }
     }
 }
