@@ -317,7 +317,7 @@ namespace EvreLor
                     dashRectangles.TryGetValue(element.GetHashCode(), out dashRectangle);
 
                     element.SetValue(Canvas.LeftProperty, (double)element.GetValue(Canvas.LeftProperty) - 1);
-                    dashRectangle.SetValue(Canvas.LeftProperty, (double)element.GetValue(Canvas.LeftProperty) - 1);
+                    dashRectangle.SetValue(Canvas.LeftProperty, (double)dashRectangle.GetValue(Canvas.LeftProperty) - 1);
 
                 }
             }
@@ -329,7 +329,7 @@ namespace EvreLor
                   dashRectangles.TryGetValue(element.GetHashCode(), out dashRectangle);
 
                     element.SetValue(Canvas.LeftProperty, (double)element.GetValue(Canvas.LeftProperty) + 1);
-                    dashRectangle.SetValue(Canvas.LeftProperty, (double)element.GetValue(Canvas.LeftProperty) + 1);
+                    dashRectangle.SetValue(Canvas.LeftProperty, (double)dashRectangle.GetValue(Canvas.LeftProperty) + 1);
 
                 }
             }
@@ -341,7 +341,7 @@ namespace EvreLor
                     dashRectangles.TryGetValue(element.GetHashCode(), out dashRectangle);
 
                     element.SetValue(Canvas.TopProperty, (double)element.GetValue(Canvas.TopProperty) - 1);
-                    dashRectangle.SetValue(Canvas.TopProperty, (double)element.GetValue(Canvas.TopProperty) - 1);
+                    dashRectangle.SetValue(Canvas.TopProperty, (double)dashRectangle.GetValue(Canvas.TopProperty) - 1);
 
                 }
             }
@@ -353,7 +353,7 @@ namespace EvreLor
                     dashRectangles.TryGetValue(element.GetHashCode(), out dashRectangle);
 
                     element.SetValue(Canvas.TopProperty, (double)element.GetValue(Canvas.TopProperty) + 1);
-                    dashRectangle.SetValue(Canvas.TopProperty, (double)element.GetValue(Canvas.TopProperty) + 1);
+                    dashRectangle.SetValue(Canvas.TopProperty, (double)dashRectangle.GetValue(Canvas.TopProperty) + 1);
                 }
             }
             // The key is left unhandled so it keeps routing to other handlers.

@@ -331,6 +331,10 @@ namespace EvreLor
                 // The new element is registered under its own hash code, so later rotate, hit-test
                 // and delete calls find its frame.
                 dashRectangles.Add(t.GetHashCode(), line);
+                if (t is IDataGrid grid)
+                {
+                    initDataGrid(grid);
+                }
             }
 
         }

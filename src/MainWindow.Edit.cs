@@ -262,17 +262,23 @@ namespace EvreLor
         }
 
         /// <summary>
-        /// 鼠标下最上层的已放置元素（选择框不参与命中）
+        /// 鼠标下的元素，与右键相同的规则：选择框包含该点的元素、鼠标所在的线，层次最高的优先
         /// </summary>
         private UIElement ElementAt(Point p)
         {
-            DependencyObject hit = VisualTreeHelper.HitTest(main_canvas, p)?.VisualHit;
-            while (hit != null && VisualTreeHelper.GetParent(hit) != main_canvas)
+            UIElement found = null;
+            foreach (UIElement item in main_canvas.Children)
             {
-                hit = VisualTreeHelper.GetParent(hit);
+                dashRectangles.TryGetValue(item.GetHashCode(), out UserControl frame);
+                bool hit = frame is DashRectangle
+                    ? p.X > Canvas.GetLeft(frame) && p.X < Canvas.GetLeft(frame) + frame.Width && p.Y > Canvas.GetTop(frame) && p.Y < Canvas.GetTop(frame) + frame.Height
+                    : frame is DashLine && item.IsMouseOver;
+                if (hit && (found == null || Panel.GetZIndex(item) > Panel.GetZIndex(found)))
+                {
+                    found = item;
+                }
             }
-            UIElement element = hit as UIElement;
-            return element != null && createdElments.Contains(element) ? element : null;
+            return found;
         }
 
         private Rect BoundsOf(UIElement element)
@@ -349,12 +355,8 @@ namespace EvreLor
             {
                 RotateTransform rotate = (RotateTransform)group.Children[0];
                 ScaleTransform scale = (ScaleTransform)group.Children[1];
-                double oldCentreX = rotate.CenterX, oldCentreY = rotate.CenterY;
                 rotate.CenterX = scale.CenterX = label.Width / 2;
                 rotate.CenterY = scale.CenterY = label.Height / 2;
-                // 中心移动后文字保持原来的中心位置
-                Canvas.SetLeft(label, Canvas.GetLeft(label) + oldCentreX - label.Width / 2);
-                Canvas.SetTop(label, Canvas.GetTop(label) + oldCentreY - label.Height / 2);
                 scaleX = scale.ScaleX;
                 scaleY = scale.ScaleY;
                 angle = rotate.Angle;

@@ -22,7 +22,8 @@ namespace EvreLor.utils
             copy.Width = from.Width;
             copy.Height = from.Height;
             copy.Cursor = from.Cursor;
-            copy.Visibility = from.Visibility;
+            // 选择框与未选中的元素的一样，开始时隐藏
+            copy.Visibility = from is UserControl ? Visibility.Hidden : from.Visibility;
             Canvas.SetLeft(copy, Canvas.GetLeft(from));
             Canvas.SetTop(copy, Canvas.GetTop(from));
             Panel.SetZIndex(copy, Panel.GetZIndex(from));
@@ -68,12 +69,12 @@ namespace EvreLor.utils
                     return new Line
                     {
                         X1 = line.X1, Y1 = line.Y1, X2 = line.X2, Y2 = line.Y2, Stroke = line.Stroke,
-                        StrokeThickness = line.StrokeThickness, StrokeDashArray = line.StrokeDashArray.Clone()
+                        StrokeThickness = line.StrokeThickness, StrokeDashArray = line.StrokeDashArray?.Clone()
                     };
                 case Rectangle rect:
                     return new Rectangle
                     {
-                        Stroke = rect.Stroke, StrokeThickness = rect.StrokeThickness, StrokeDashArray = rect.StrokeDashArray.Clone(),
+                        Stroke = rect.Stroke, StrokeThickness = rect.StrokeThickness, StrokeDashArray = rect.StrokeDashArray?.Clone(),
                         Fill = rect.Fill, RadiusX = rect.RadiusX, RadiusY = rect.RadiusY
                     };
                 case IDataGrid grid:
