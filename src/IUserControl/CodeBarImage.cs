@@ -16,7 +16,8 @@ namespace EvreLor.IUserControl
         /// <summary>0 固定内容, 1 数据列, 2 序列号</summary>
         public int dataType;
         public List<string> columnBind = new List<string>();
-        public AdvancedProperty advancedProperty = new AdvancedProperty();
+        /// <summary>序列号设置，在属性窗口的高级选项中设置之前为 null（只在 dataType 2 时读取）</summary>
+        public AdvancedProperty advancedProperty;
         /// <summary>码制，见 BarcodeSymbology</summary>
         public int codeSystem;
         /// <summary>条码下方显示文字</summary>

@@ -33,20 +33,14 @@ namespace EvreLor.UserWindow
 
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
-            if (!long.TryParse(ValueStart.Text, out long start) || !long.TryParse(StepSize.Text, out long step)
-                || !int.TryParse(RecordeNumber.Text, out int number))
-            {
-                MessageBox.Show("请输入整数！");
-                return;
-            }
             IAP = new AdvancedProperty
             {
                 prefix = Prefix.Text,
-                valueStart = start,
-                stepSize = step,
+                valueStart = long.Parse(ValueStart.Text),
+                stepSize = long.Parse(StepSize.Text),
                 scaleType = ScaleType.SelectedIndex,
                 increaseModel = IncreaseModel.SelectedIndex,
-                recordeNumber = number
+                recordeNumber = int.Parse(RecordeNumber.Text)
             };
             this.Close();
             this.closeType = 1;

@@ -312,6 +312,7 @@ namespace EvreLor.UserWindow
         {
             try
             {
+                DataType.SelectedIndex = image.dataType;
                 this.advancedProperty = image.advancedProperty;
                 this.DataShow.Text = image.inText;
                 this.CanvaLeft.Text = ((double)rectangle.GetValue(Canvas.LeftProperty) * MainWindow.lengthScale).ToString();
@@ -321,6 +322,7 @@ namespace EvreLor.UserWindow
                 this.codeSystem.SelectedIndex = (int)image.codeSystem;
                 this.IsLock.IsChecked = image.isLock;
                 this.IsPrint.IsChecked = image.isPrint;
+                this.IsShowString.IsChecked = image.isShowString;
                 // Bound columns are restored only for bound data (dataType 1).
                 if (image.dataType == 1)
                 {

@@ -373,9 +373,9 @@ namespace EvreLor.UserWindow
                                 // handlers. The label boxes, set after the page boxes, recompute
                                 // PageWidth and PageHeight from label size and margins.
                                 PageWidth.Text = labelProperty.PageWidth.ToString();
-                                LabelWidth.Text = labelProperty.LabelWidth.ToString();
+                                LabelWidth.Text = labelProperty.Width.ToString();
                                 PageHeight.Text = labelProperty.PageHeight.ToString();
-                                LabelHeight.Text = labelProperty.LabelHeight.ToString();
+                                LabelHeight.Text = labelProperty.Height.ToString();
                             }
                         }
                     }

@@ -6,6 +6,7 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace EvreLor.UserWindow
 {
@@ -48,7 +49,9 @@ namespace EvreLor.UserWindow
             LineWidth.Text = (p.lineWidth * MainWindow.lengthScale).ToString();
             CharSpace.Text = (p.charSpace * MainWindow.lengthScale).ToString();
             AlignType.SelectedIndex = p.alignType;
-            RotateAngle.SelectedIndex = ((p.rotateTangle % 360 + 360) % 360) / 90;
+            // 文本实际的角度（旋转按钮与 JSON 导入只改变变换），调用者按它与所选角度之差旋转
+            int angle = (itb.RenderTransform as TransformGroup)?.Children[0] is RotateTransform rotate ? (int)rotate.Angle : 0;
+            RotateAngle.SelectedIndex = ((angle % 360 + 360) % 360) / 90;
             IsBold.IsChecked = p.fontWeight == "粗体";
             IsWrap.IsChecked = p.isWrap;
             IsVertical.IsChecked = p.isVertical;
@@ -64,13 +67,8 @@ namespace EvreLor.UserWindow
 
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
-            double fontSize, lineWidth, charSpace, left, top;
-            if (!double.TryParse(TextSize.Text, out fontSize) || fontSize <= 0 || !double.TryParse(LineWidth.Text, out lineWidth)
-                || !double.TryParse(CharSpace.Text, out charSpace) || !double.TryParse(CanvaLeft.Text, out left) || !double.TryParse(CanvaTop.Text, out top))
-            {
-                MessageBox.Show("请输入数字！");
-                return;
-            }
+            double fontSize = double.Parse(TextSize.Text), lineWidth = double.Parse(LineWidth.Text), charSpace = double.Parse(CharSpace.Text);
+            double left = double.Parse(CanvaLeft.Text), top = double.Parse(CanvaTop.Text);
             CTBProperty p = itb.ctbp;
             p.dataType = Data.DataType.SelectedIndex;
             p.inText = Data.Text;

@@ -24,6 +24,8 @@ namespace EvreLor.utils
             {
                 IWorkbook workbook = WorkbookFactory.Create(fs);
                 DataFormatter formatter = new DataFormatter();
+                // 公式单元格取计算出的值
+                IFormulaEvaluator evaluator = workbook.GetCreationHelper().CreateFormulaEvaluator();
                 for (int s = 0; s < workbook.NumberOfSheets; s++)
                 {
                     ISheet sheet = workbook.GetSheetAt(s);
@@ -41,7 +43,7 @@ namespace EvreLor.utils
                     IRow header = firstRowIsHeader ? sheet.GetRow(first) : null;
                     for (int c = 0; c < columns; c++)
                     {
-                        string name = header == null ? "" : formatter.FormatCellValue(header.GetCell(c)).Trim();
+                        string name = header == null ? "" : formatter.FormatCellValue(header.GetCell(c), evaluator).Trim();
                         if (name == "" || table.Columns.Contains(name))
                         {
                             name = "列" + (c + 1);
@@ -58,7 +60,7 @@ namespace EvreLor.utils
                         DataRow dataRow = table.NewRow();
                         for (int c = 0; c < columns; c++)
                         {
-                            dataRow[c] = formatter.FormatCellValue(row.GetCell(c));
+                            dataRow[c] = formatter.FormatCellValue(row.GetCell(c), evaluator);
                         }
                         table.Rows.Add(dataRow);
                     }

@@ -20,6 +20,15 @@ namespace EvreLor.Tests
         }
 
         [Fact]
+        public void DialogsQrEntryDrawsTheDefaultTextAsAQrCode()
+        {
+            // the barcode dialog's 码制 二维码 (1) with a new barcode's text
+            Assert.Equal(BarcodeFormat.QR_CODE, BarcodeSymbology.ToFormat(1));
+            BitMatrix qr = Encode(1, "123456");
+            Assert.Equal(qr.Width, qr.Height);
+        }
+
+        [Fact]
         public void SystemsWithoutAZxingWriterFallBackToCode128AndTakeAnyText()
         {
             // Code 11 (27), 2 of 5 (10, 12) and the dialog's first entry (0)

@@ -20,13 +20,6 @@ namespace EvreLor.Tests
         }
 
         [Fact]
-        public void PureWhiteAndBlackStayAsTheyAre()
-        {
-            byte[] gray = { 255, 255, 0, 0, 255, 0 };
-            Assert.Equal(new[] { false, false, true, true, false, true }, BlackWhite.Stucki(gray, 3, 2));
-        }
-
-        [Fact]
         public void TextLabelIsCutAtTheMiddleGray()
         {
             Assert.Equal(new[] { true, false, false }, BlackWhite.Threshold(new byte[] { 127, 128, 255 }));

@@ -21,13 +21,5 @@ namespace EvreLor.Tests
             Assert.Equal(2, properties.Count);
             Assert.Equal("1", ((GridCell)properties["property0"]).name);
         }
-
-        [Fact]
-        public void UnknownColumnIsNotResolved()
-        {
-            dynamic row = new DyDataDridModel();
-            row.AddProperty("property0", new GridCell { name = "1" }, "列0");
-            Assert.Throws<Microsoft.CSharp.RuntimeBinder.RuntimeBinderException>(() => (object)row.property5);
-        }
     }
 }

@@ -14,11 +14,11 @@ namespace EvreLor.Tests
 
         public void Dispose() => Directory.Delete(dir, true);
 
-        // a workbook with a sheet of products (header row, then two rows) and an empty sheet
+        // a workbook with a sheet of products (header row, then two rows; 全称 is a formula) and an empty sheet
         private string Workbook(IWorkbook workbook, string name)
         {
             ISheet sheet = workbook.CreateSheet("产品");
-            string[][] rows = { new[] { "名称", "编号" }, new[] { "苹果", "1001" }, new[] { "梨", "1002" } };
+            string[][] rows = { new[] { "名称", "编号", "全称" }, new[] { "苹果", "1001" }, new[] { "梨", "1002" } };
             for (int r = 0; r < rows.Length; r++)
             {
                 IRow row = sheet.CreateRow(r);
@@ -28,6 +28,7 @@ namespace EvreLor.Tests
                 }
             }
             sheet.GetRow(2).GetCell(1).SetCellValue(1002d);
+            sheet.GetRow(1).CreateCell(2).SetCellFormula("A2&B2");
             workbook.CreateSheet("空");
             string path = Path.Combine(dir, name);
             using (FileStream fs = File.Create(path))
@@ -48,6 +49,8 @@ namespace EvreLor.Tests
             Assert.Equal("1001", tables[0].Rows[0]["编号"]);
             // a numeric cell reads as it is shown
             Assert.Equal("1002", tables[0].Rows[1]["编号"]);
+            // a formula cell reads as its value
+            Assert.Equal("苹果1001", tables[0].Rows[0]["全称"]);
             Assert.Empty(tables[1].Columns);
         }
 
