@@ -658,7 +658,7 @@ namespace EvreLor
                                             RefreshLabelDisplay(printRecords[j] - 1);
                                             Dispatcher.Invoke(delegate ()
                                             {
-                                                PrintCenterUtil.UPrintImage(ms, PrinterList.Text, ConvertToDouble(templateWidth.Text) / lengthScale, double.Parse(templateHeight.Text) / lengthScale, 1, isRFID);
+                                                PrintCenterUtil.UPrintImage(ms, PrinterList.Text, main_canvas.Width, main_canvas.Height, 1, isRFID);
                                             });
 
                                         }
@@ -708,7 +708,7 @@ namespace EvreLor
                                         RefreshLabelDisplay();
                                         Dispatcher.Invoke(delegate ()
                                         {
-                                            PrintCenterUtil.UPrintImage(ms, PrinterList.Text, double.Parse(templateWidth.Text) / lengthScale, double.Parse(templateHeight.Text) / lengthScale, 1, isRFID);
+                                            PrintCenterUtil.UPrintImage(ms, PrinterList.Text, main_canvas.Width, main_canvas.Height, 1, isRFID);
                                         });
                                     }
                                     Dispatcher.Invoke(delegate ()

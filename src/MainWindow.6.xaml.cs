@@ -625,6 +625,14 @@ namespace EvreLor
         /// <param name="e"></param>
         private void OpenFile_Click(object sender, RoutedEventArgs e)
         {
+            AskSaveThen(() => OpenFile());
+        }
+
+        /// <summary>
+        /// 画布上有内容时先问是否保存该模板；不保存，或保存成功后，做 next（打开、新建）
+        /// </summary>
+        private void AskSaveThen(Action next)
+        {
             // More than one child means the canvas holds more than its base content, so the user
             // is offered a save first.
             if (main_canvas.Children.Count > 1)
@@ -641,11 +649,11 @@ namespace EvreLor
                         {
                             if (SaveFile(saveFileDialog1.FileName))
                             {
-                                // The file is opened only after a successful save. If the dialog
-                                // is cancelled or the save fails, nothing is opened.
+                                // next runs only after a successful save. If the dialog is
+                                // cancelled or the save fails, nothing is done.
                                 if (System.Windows.MessageBox.Show("保存成功！", "提示", MessageBoxButton.OK) == MessageBoxResult.OK)
                                 {
-                                    OpenFile();
+                                    next();
                                 }
                             }
                         }
@@ -653,12 +661,12 @@ namespace EvreLor
                 }
                 else
                 {
-                    OpenFile();
+                    next();
                 }
             }
             else
             {
-                OpenFile();
+                next();
             }
         }
         /// <summary>

@@ -652,28 +652,7 @@ namespace EvreLor
 
                     }
                     // Rulers are rebuilt for every chooser outcome, including a cancelled one.
-                    // Ticks are one length unit apart in screen units. For example, with
-                    // lengthScale 0.25 and zoom_scale 2, a tick falls every 4 units.
-                    double tickFreq = (1 / lengthScale) * zoom_scale / 2;
-                    XTickBar xTickBar = new XTickBar();
-                    xTickBar.TickFrequency = tickFreq;
-                    xTickBar.canvasWidth = main_canvas.Width * zoom_scale / 2;
-                    // The rulers take the axis panels' ActualWidth and ActualHeight, which are 0
-                    // until the panels have been laid out.
-                    xTickBar.Height = x_axis.ActualHeight;
-                    xTickBar.Width = x_axis.ActualWidth;
-                    x_axis.Children.Clear();
-                    x_axis.Children.Add(xTickBar);
-                    xTickBar.InvalidateVisual();
-
-                    YTickBar yTickBar = new YTickBar();
-                    yTickBar.TickFrequency = tickFreq;
-                    yTickBar.canvasHight = main_canvas.Height * zoom_scale / 2;
-                    yTickBar.Height = y_axis.ActualHeight;
-                    yTickBar.Width = y_axis.ActualWidth;
-                    y_axis.Children.Clear();
-                    y_axis.Children.Add(yTickBar);
-                    yTickBar.InvalidateVisual();
+                    ResetRulers();
                 }
             }
             catch (Exception ex)
@@ -686,5 +665,33 @@ namespace EvreLor
             return true;
         }
 
+        /// <summary>
+        /// 按画布大小与 zoom_scale 重画标尺
+        /// </summary>
+        private void ResetRulers()
+        {
+            // Ticks are one length unit apart in screen units. For example, with
+            // lengthScale 0.25 and zoom_scale 2, a tick falls every 4 units.
+            double tickFreq = (1 / lengthScale) * zoom_scale / 2;
+            XTickBar xTickBar = new XTickBar();
+            xTickBar.TickFrequency = tickFreq;
+            xTickBar.canvasWidth = main_canvas.Width * zoom_scale / 2;
+            // The rulers take the axis panels' ActualWidth and ActualHeight, which are 0
+            // until the panels have been laid out.
+            xTickBar.Height = x_axis.ActualHeight;
+            xTickBar.Width = x_axis.ActualWidth;
+            x_axis.Children.Clear();
+            x_axis.Children.Add(xTickBar);
+            xTickBar.InvalidateVisual();
+
+            YTickBar yTickBar = new YTickBar();
+            yTickBar.TickFrequency = tickFreq;
+            yTickBar.canvasHight = main_canvas.Height * zoom_scale / 2;
+            yTickBar.Height = y_axis.ActualHeight;
+            yTickBar.Width = y_axis.ActualWidth;
+            y_axis.Children.Clear();
+            y_axis.Children.Add(yTickBar);
+            yTickBar.InvalidateVisual();
+        }
     }
 }

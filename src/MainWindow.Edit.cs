@@ -54,12 +54,17 @@ namespace EvreLor
         }
 
         /// <summary>
-        /// 新建标签：清空画布后设置新标签
+        /// 新建标签：像打开一样先问是否保存，然后清空画布，像文件选择窗口的新建一样设置新标签（不带数据文件）并重画标尺
         /// </summary>
         private void NewFile_Click(object sender, RoutedEventArgs e)
         {
-            ResetMainWindow();
-            LabelSet_Click(sender, e);
+            AskSaveThen(delegate ()
+            {
+                ResetMainWindow();
+                dpuCurrentFilePath = "";
+                LabelSet_Click(sender, e);
+                ResetRulers();
+            });
         }
 
         #region 放置与选择
@@ -521,11 +526,6 @@ namespace EvreLor
         #endregion
 
         #region 打印
-        public double ConvertToDouble(string text)
-        {
-            return Convert.ToDouble(text);
-        }
-
         /// <summary>
         /// 显示第 index 条记录（从 0 开始），然后写 RFID 并渲染标签（打印线程调用）
         /// </summary>

@@ -366,8 +366,8 @@ namespace EvreLor
             defaultHeight = MC_Scroll.ActualHeight;
             // This background loop polls initScreen every 500 ms and runs AllScreen on the UI
             // thread. Because Invoke is synchronous, the flag is cleared only after AllScreen
-            // returns, so a request set while AllScreen is running is lost. The thread is not a
-            // background thread, so it can keep the process alive after the window closes.
+            // returns, so a request set while AllScreen is running is lost. It is a background
+            // thread, so it ends with the process.
             Thread obd = new Thread(() =>
             {
                 while (true)
@@ -386,6 +386,7 @@ namespace EvreLor
             // STA is set before Start because the apartment state can only be changed before the
             // thread runs.
             obd.SetApartmentState(ApartmentState.STA);
+            obd.IsBackground = true;
             obd.Start();
         }
 

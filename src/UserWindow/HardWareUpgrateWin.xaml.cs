@@ -82,6 +82,7 @@ namespace EvreLor.UserWindow
                     Thread.Sleep(3000);
                 }
             });
+            get_DFU.IsBackground = true;
             get_DFU.Start();
 
             // Polls the running operation every 500 ms. It acts only while OperationCode is
@@ -153,6 +154,7 @@ namespace EvreLor.UserWindow
                     Thread.Sleep(500);
                 }
             });
+            take_DFU.IsBackground = true;
             take_DFU.Start();
 
 

@@ -108,7 +108,8 @@ namespace EvreLor.UserWindow
             if (cdr.ShowDialog() == false && cdr.closeType == 1)
             {
                 recordSet = cdr.recordSet;
-                printRecords = cdr.printRecords;
+                // 第一行为列名时 ChoseDBRecord 把列名编为 1、数据行从 2 编起，记录号从 1 数数据行
+                printRecords = dpuIsChecked == true ? cdr.printRecords.Where(r => r > 1).Select(r => r - 1).ToList() : cdr.printRecords;
                 Records.Text = recordSet;
                 IsDB.IsChecked = true;
             }
