@@ -22,7 +22,7 @@ namespace EvreLor.utils
             copy.Width = from.Width;
             copy.Height = from.Height;
             copy.Cursor = from.Cursor;
-            // 选择框与未选中的元素的一样，开始时隐藏
+            // 粘贴的元素未被选中，它的选择框开始时隐藏
             copy.Visibility = from is UserControl ? Visibility.Hidden : from.Visibility;
             Canvas.SetLeft(copy, Canvas.GetLeft(from));
             Canvas.SetTop(copy, Canvas.GetTop(from));
