@@ -483,79 +483,10 @@ namespace EvreLor
             //如果选择多个直接终止...等待重新选择
             if (chosedElments.Count != 1)
             {
-                //初始化设置
-                /**
-                 * 优先找z坐标高的，但是相同的时候会选择master的数据
-                 */
-                bool flag = false;
                 // The topmost hit wins. Among equal z-indices, the first hit in Children order is
-                // kept, because only a strictly greater z replaces it.
-                int pointZ = 0;
-                UIElement tempUiElement = null;
-                //获取选中的元素
-                foreach (UIElement item in main_canvas.Children)
-                {
-                    dashRectangles.TryGetValue(item.GetHashCode(), out System.Windows.Controls.UserControl dashControl);
-                    // Children without a registered frame, including the frames themselves, are
-                    // skipped.
-                    if (dashControl == null) continue;
-                    double x = (double)dashControl.GetValue(Canvas.LeftProperty);
-                    double y = (double)dashControl.GetValue((Canvas.TopProperty));
-                    double w = (double)dashControl.Width;
-                    double h = (double)dashControl.Height;
-                    //线和矩形区分开
-                    if (dashControl is DashRectangle)
-                    {
-                        //判断是否被点中
-                        if (tempPoint.X > x && tempPoint.X < (x + w) && tempPoint.Y > y && tempPoint.Y < (y + h))
-                        {
-                            //被点中了
-                            flag = true;
-                            if (tempUiElement == null)
-                            {
-                                tempUiElement = item;
-                                pointZ = Panel.GetZIndex(item);
-                            }
-                            else
-                            {
-                                int tempZ = Panel.GetZIndex(item);
-                                if (tempZ > pointZ)
-                                {
-                                    pointZ = tempZ;
-                                    tempUiElement = item;
-                                }
-                            }
-                        }
-                    }
-                    else if (dashControl is DashLine)
-                    {
-                        DashLine t = (DashLine)dashControl;
-                        // Lines are too thin to box-test, so WPF's own mouse-over state is used
-                        // instead.
-                        if (item.IsMouseOver)
-                        {
-                            flag = true;
-                            if (tempUiElement == null)
-                            {
-                                tempUiElement = item;
-                                pointZ = Panel.GetZIndex(item);
-                            }
-                            else
-                            {
-                                int tempZ = Panel.GetZIndex(item);
-                                if (tempZ > pointZ)
-                                {
-                                    pointZ = tempZ;
-                                    tempUiElement = item;
-                                }
-                            }
-                        }
-                    }
-                    // This is assigned on every pass. When nothing is under the click it ends as
-                    // null, which disables delete and copy of a clicked element.
-                    rightClickObject = tempUiElement;
-
-                }
+                // kept. When nothing is under the click it is null, which disables delete and copy
+                // of a clicked element.
+                rightClickObject = ElementAt(tempPoint);
             }
             else
             {

@@ -267,7 +267,7 @@ namespace EvreLor
         }
 
         /// <summary>
-        /// 鼠标下的元素，与右键相同的规则：选择框包含该点的元素、鼠标所在的线，层次最高的优先
+        /// 鼠标下的元素（左键与右键共用）：选择框包含该点的元素、鼠标所在的线，层次最高的优先，层次相同时取先加入画布的
         /// </summary>
         private UIElement ElementAt(Point p)
         {
