@@ -600,10 +600,11 @@ namespace EvreLor
                                         information.ShowDialog();
                                     });
 
-                                    // Closing the window ends cw.ShowDialog below with closeType
-                                    // left at its default, so the thread is not aborted.
+                                    // closeType 0 tells cw.ShowDialog below that printing ended by
+                                    // itself, so the thread is not aborted.
                                     cw.Dispatcher.Invoke(delegate ()
                                     {
+                                        cw.closeType = 0;
                                         cw.Close();
                                     });
 
@@ -618,8 +619,8 @@ namespace EvreLor
                                 {
                                     if (cw.closeType == 1)
                                     {
-                                        // This only runs when the user pressed cancel. Abort stops
-                                        // the loop between or during labels.
+                                        // This only runs when the user pressed cancel or closed the
+                                        // window. Abort stops the loop between or during labels.
                                         thread.Abort();
                                     }
                                 }
@@ -649,6 +650,7 @@ namespace EvreLor
                                     });
                                     cw.Dispatcher.Invoke(delegate ()
                                     {
+                                        cw.closeType = 0;
                                         cw.Close();
                                     });
 

@@ -129,6 +129,7 @@ namespace EvreLor
                             dpuCurrentFilePath = dataPopUp.currentFilePath;
                             dpuSelectIndex = dataPopUp.currentIndex;
                             dpuSS = dataPopUp.currentSS;
+                            dataPopUp.Close();
                         }
 
                     }

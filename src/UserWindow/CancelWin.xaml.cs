@@ -9,8 +9,8 @@ namespace EvreLor.UserWindow
     /// </summary>
     public partial class CancelWin : Window
     {
-        /// <summary>1 用户取消了打印</summary>
-        public int closeType = 0;
+        /// <summary>1 用户取消了打印（取消按钮或关闭窗口）；打印线程打印完时置 0 再关闭窗口</summary>
+        public int closeType = 1;
         public int index;
         public int total;
         private readonly DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(200) };
@@ -33,7 +33,6 @@ namespace EvreLor.UserWindow
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
-            this.closeType = 1;
             this.Close();
         }
     }

@@ -122,10 +122,10 @@ namespace EvreLor.UserWindow
                                     break;
                             }
 
-                            // At 100 % a finished load-device step is stopped and its image
-                            // destroyed. A download is then relaunched with the buffered image,
-                            // which updates OperationCode. Any other finished operation only has
-                            // its image destroyed.
+                            // At 100 % a finished operation is stopped and its image destroyed.
+                            // After the load-device step a download is launched with the buffered
+                            // image, which updates OperationCode; any other finished operation
+                            // clears OperationCode, and the download its destroyed buffered image.
                             if (DFUThreadContext.Percent == 100)
                             {
                                 if ((DFUAPI.STATUS)DFUThreadContext.Operation == DFUAPI.STATUS.OPERATION_LOAD_DEVICE)
@@ -145,6 +145,12 @@ namespace EvreLor.UserWindow
                                         Debug.WriteLine("update success");
                                     }
                                     
+                                    HardWareUpdate.STDFUPRT_StopOperation(HardWareUpdate.OperationCode, ref DFUThreadContext);
+                                    HardWareUpdate.OperationCode = 0;
+                                    if (DFUThreadContext.hImage == HardWareUpdate.m_BufferedImage)
+                                    {
+                                        HardWareUpdate.m_BufferedImage = IntPtr.Zero;
+                                    }
                                     HardWareUpdate.STDFUFILES_DestroyImage(ref DFUThreadContext.hImage);
                                 }
                             }
