@@ -389,8 +389,7 @@ namespace EvreLor
                     System.Windows.Shapes.Line line = new System.Windows.Shapes.Line();
                     line.Stroke = System.Windows.Media.Brushes.Black;
                     // The line is horizontal and runs along the bottom edge of its stored box, at
-                    // y = height * 8. Its frame runs from the box's top-left corner to its
-                    // bottom-right corner.
+                    // y = height * 8, and so does its frame.
                     line.X1 = 0;
                     line.X2 = Double.Parse(items[i]["width"].ToString()) * 8;
                     line.Y1 = Double.Parse(items[i]["height"].ToString()) * 8;
@@ -407,7 +406,7 @@ namespace EvreLor
                     dashRectangle.SetValue(Canvas.TopProperty, Double.Parse(items[i]["y"].ToString()) * 8);
                     dashRectangle.X1 = 0;
                     dashRectangle.X2 = Double.Parse(items[i]["width"].ToString()) * 8;
-                    dashRectangle.Y1 = 0;
+                    dashRectangle.Y1 = Double.Parse(items[i]["height"].ToString()) * 8;
                     dashRectangle.Y2 = Double.Parse(items[i]["height"].ToString()) * 8;
                     dashRectangle.Visibility = Visibility.Hidden;
                     main_canvas.Children.Add(dashRectangle);

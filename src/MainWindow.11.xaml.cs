@@ -145,8 +145,8 @@ namespace EvreLor
             XmlNode root = doc.SelectSingleNode("Root");
             XmlNodeList nodeList = root.ChildNodes;
             // The list holds at most ten entries. When it is full, the last (oldest) entry is
-            // dropped before the newest is put first. The check only fires at exactly ten, and the
-            // same path is not de-duplicated, so opening a file twice lists it twice.
+            // dropped before the newest is put first. The check only fires at exactly ten; the
+            // caller skips a path the menu already lists and rebuilds the menu afterwards.
             if (nodeList.Count == 10)
             {
                 root.RemoveChild(nodeList[9]);

@@ -353,7 +353,7 @@ namespace EvreLor
         {
             // dataFlag is set when any field is filled from the data table (dataType 1). listFlag
             // is set when any field is serial-numbered (dataType 2) with more than one record.
-            bool dataFlag = false;
+            dataFlag = false;
             bool listFlag = false;
             foreach (UIElement element in main_canvas.Children)
             {
@@ -461,10 +461,10 @@ namespace EvreLor
                 }
                 ListIndex.Visibility = Visibility.Visible;
                 // At the first record, first and previous are disabled and shown gray, while next
-                // and last are enabled and shown green. When the table has one row, this branch
-                // wins and next stays enabled.
+                // and last are enabled and shown green unless the table has one row.
                 if (dataIndex == 1)
                 {
+                    bool severalRows = dpucurrentDT.Rows.Count > 1;
                     DT_First.IsEnabled = false;
                     // Each button's Content must be an Image. Its picture is swapped between the
                     // gray and the "_green" file to match IsEnabled.
@@ -483,19 +483,19 @@ namespace EvreLor
                     bmi2.EndInit();
                     dt2.Source = bmi2;
 
-                    DT_Next.IsEnabled = true;
+                    DT_Next.IsEnabled = severalRows;
                     Image dt3 = (Image)DT_Next.Content;
                     BitmapImage bmi3 = new BitmapImage();
                     bmi3.BeginInit();
-                    bmi3.UriSource = new Uri(@"image/next_green.png", UriKind.Relative);
+                    bmi3.UriSource = new Uri(severalRows ? @"image/next_green.png" : @"image/next.png", UriKind.Relative);
                     bmi3.EndInit();
                     dt3.Source = bmi3;
 
-                    DT_Last.IsEnabled = true;
+                    DT_Last.IsEnabled = severalRows;
                     Image dt4 = (Image)DT_Last.Content;
                     BitmapImage bmi4 = new BitmapImage();
                     bmi4.BeginInit();
-                    bmi4.UriSource = new Uri(@"image/last_green.png", UriKind.Relative);
+                    bmi4.UriSource = new Uri(severalRows ? @"image/last_green.png" : @"image/last.png", UriKind.Relative);
                     bmi4.EndInit();
                     dt4.Source = bmi4;
                 }

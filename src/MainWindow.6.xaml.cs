@@ -62,27 +62,25 @@ namespace EvreLor
                         dashRectangles.TryGetValue(label.GetHashCode(), out uc);
                         ResetILabelDash(label, uc);
                     }
-                    // Counter labels move by one step on every call, whatever direction the user
-                    // navigates. Pressing Previous still adds stepSize. The counter value is kept
-                    // in valueStart itself, so repeated calls accumulate.
+                    // Counter labels show the value of record dataIndex: valueStart ± stepSize ×
+                    // (dataIndex - 1). valueStart itself is not changed, so going back a record
+                    // shows the previous value.
                     if (label.ctbp.dataType == 2)
                     {
-                        // Only scaleType 0 advances the counter. For other scale types the text is
-                        // left as it was, and the label is still re-rendered below.
+                        // Only scaleType 0 is counted. For other scale types the text is left as
+                        // it was, and the label is still re-rendered below.
                         if (label.ctbp.advancedProperty.scaleType == 0)
                         {
                             if (label.ctbp.advancedProperty.increaseModel == 0)
                             {
                                 // increaseModel 0 counts up and any other value counts down. With
-                                // valueStart 10, stepSize 2 and prefix "A", the text becomes "A12"
-                                // after one call and "A14" after the next.
-                                label.ctbp.advancedProperty.valueStart = label.ctbp.advancedProperty.valueStart + label.ctbp.advancedProperty.stepSize;
-                                label.ctbp.inText = label.ctbp.advancedProperty.prefix + label.ctbp.advancedProperty.valueStart.ToString();
+                                // valueStart 10, stepSize 2 and prefix "A", record 1 shows "A10"
+                                // and record 2 "A12".
+                                label.ctbp.inText = label.ctbp.advancedProperty.prefix + (label.ctbp.advancedProperty.valueStart + label.ctbp.advancedProperty.stepSize * (dataIndex - 1)).ToString();
                             }
                             else
                             {
-                                label.ctbp.advancedProperty.valueStart = label.ctbp.advancedProperty.valueStart - label.ctbp.advancedProperty.stepSize;
-                                label.ctbp.inText = label.ctbp.advancedProperty.prefix + label.ctbp.advancedProperty.valueStart.ToString();
+                                label.ctbp.inText = label.ctbp.advancedProperty.prefix + (label.ctbp.advancedProperty.valueStart - label.ctbp.advancedProperty.stepSize * (dataIndex - 1)).ToString();
                             }
                         }
 
@@ -97,7 +95,7 @@ namespace EvreLor
                 {
                     IUserControl.CodeBarImage codeBarImage = (IUserControl.CodeBarImage)item;
                     // Barcodes repeat the label logic: bound columns are joined with no separator,
-                    // and the counter advances on every call. CreateCodeBar must run after inText
+                    // and the counter follows the record. CreateCodeBar must run after inText
                     // is set so the image matches the new text.
                     if (codeBarImage.dataType == 1)
                     {
@@ -118,13 +116,11 @@ namespace EvreLor
                         {
                             if (codeBarImage.advancedProperty.increaseModel == 0)
                             {
-                                codeBarImage.advancedProperty.valueStart = codeBarImage.advancedProperty.valueStart + codeBarImage.advancedProperty.stepSize;
-                                codeBarImage.inText = codeBarImage.advancedProperty.prefix + codeBarImage.advancedProperty.valueStart.ToString();
+                                codeBarImage.inText = codeBarImage.advancedProperty.prefix + (codeBarImage.advancedProperty.valueStart + codeBarImage.advancedProperty.stepSize * (dataIndex - 1)).ToString();
                             }
                             else
                             {
-                                codeBarImage.advancedProperty.valueStart = codeBarImage.advancedProperty.valueStart - codeBarImage.advancedProperty.stepSize;
-                                codeBarImage.inText = codeBarImage.advancedProperty.prefix + codeBarImage.advancedProperty.valueStart.ToString();
+                                codeBarImage.inText = codeBarImage.advancedProperty.prefix + (codeBarImage.advancedProperty.valueStart - codeBarImage.advancedProperty.stepSize * (dataIndex - 1)).ToString();
                             }
                         }
 
@@ -155,13 +151,11 @@ namespace EvreLor
                         {
                             if (qrCodeImage.advancedProperty.increaseModel == 0)
                             {
-                                qrCodeImage.advancedProperty.valueStart = qrCodeImage.advancedProperty.valueStart + qrCodeImage.advancedProperty.stepSize;
-                                qrCodeImage.inText = qrCodeImage.advancedProperty.prefix + qrCodeImage.advancedProperty.valueStart.ToString();
+                                qrCodeImage.inText = qrCodeImage.advancedProperty.prefix + (qrCodeImage.advancedProperty.valueStart + qrCodeImage.advancedProperty.stepSize * (dataIndex - 1)).ToString();
                             }
                             else
                             {
-                                qrCodeImage.advancedProperty.valueStart = qrCodeImage.advancedProperty.valueStart - qrCodeImage.advancedProperty.stepSize;
-                                qrCodeImage.inText = qrCodeImage.advancedProperty.prefix + qrCodeImage.advancedProperty.valueStart.ToString();
+                                qrCodeImage.inText = qrCodeImage.advancedProperty.prefix + (qrCodeImage.advancedProperty.valueStart - qrCodeImage.advancedProperty.stepSize * (dataIndex - 1)).ToString();
                             }
                         }
 
@@ -202,9 +196,8 @@ namespace EvreLor
                     // inText keeps its previous value.
                     if (dataIndex<=rfidProperty.advancedProperty.recordeNumber)
                     {
-                        // scaleType 0 counts up here, while for labels and codes the direction
-                        // comes from increaseModel.
-                        if (rfidProperty.advancedProperty.scaleType == 0)
+                        // increaseModel 0 counts up, as for labels and codes.
+                        if (rfidProperty.advancedProperty.increaseModel == 0)
                         {
                             rfidProperty.inText = (rfidProperty.advancedProperty.valueStart + rfidProperty.advancedProperty.stepSize * (dataIndex - 1)).ToString() ?? "";
                         }
@@ -261,9 +254,9 @@ namespace EvreLor
         {
             if (dpucurrentDT != null)
             {
-                // Jumps to the last row, but never below listMin. With 3 rows and listMin 5,
-                // dataIndex becomes 5.
-                this.dataIndex = dpucurrentDT.Rows.Count > listMin ? dpucurrentDT.Rows.Count : listMin;
+                // Jumps to the last row; without bound fields never below listMin. With 3 rows
+                // and listMin 5, dataIndex becomes 5 in serial mode and 3 in data mode.
+                this.dataIndex = dataFlag || dpucurrentDT.Rows.Count > listMin ? dpucurrentDT.Rows.Count : listMin;
             }
             else
             {
@@ -704,20 +697,20 @@ namespace EvreLor
                 Data_Click(null, null);
             }
             // Ctrl+Up goes to the first record, Ctrl+Left and Ctrl+Right step one record, and
-            // Ctrl+Down goes to the last record.
-            if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Up)
+            // Ctrl+Down goes to the last record, each only while its button is enabled.
+            if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Up && DT_First.IsEnabled)
             {
                 DT_First_Click(null, null);
             }
-            if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Left)
+            if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Left && DT_Pre.IsEnabled)
             {
                 DT_Pre_Click(null, null);
             }
-            if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Right)
+            if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Right && DT_Next.IsEnabled)
             {
                 DT_Next_Click(null, null);
             }
-            if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Down)
+            if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Down && DT_Last.IsEnabled)
             {
                 DT_Last_Click(null, null);
             }

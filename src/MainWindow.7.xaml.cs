@@ -497,6 +497,7 @@ namespace EvreLor
                             if (!removeWhere)
                             {
                                 InsertRecentFile(newFile.ChosedFilePath);
+                                ShowRecentFile();
                             }
                             //改变图标为小箭头
                             BitmapImage AddSubrule = new BitmapImage();

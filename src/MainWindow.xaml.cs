@@ -115,6 +115,8 @@ namespace EvreLor
 		public int dpuSelectIndex = 0;
 		public int dataIndex = 1;
         public int listMin = 0;
+        /// <summary>有字段绑定数据表（ShowDBButton 判断）</summary>
+        public bool dataFlag = false;
         public int serialNo = 1;
         #endregion
         #region rfid属性

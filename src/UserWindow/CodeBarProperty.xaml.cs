@@ -323,6 +323,8 @@ namespace EvreLor.UserWindow
                 this.IsLock.IsChecked = image.isLock;
                 this.IsPrint.IsChecked = image.isPrint;
                 this.IsShowString.IsChecked = image.isShowString;
+                this.Transparent.SelectedIndex = image.isTransparency ? 0 : 1;
+                this.instruction.Text = image.instruction;
                 // Bound columns are restored only for bound data (dataType 1).
                 if (image.dataType == 1)
                 {

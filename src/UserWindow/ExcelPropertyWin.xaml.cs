@@ -29,6 +29,12 @@ namespace EvreLor.UserWindow
         public int closeType = 0;
         public DataTable currentDT = null;
         public List<string> currentCL = null;
+        /// <summary>
+        /// The table's rows, cols and cell lists as the window found them: +/− and the count boxes
+        /// change the table at once, so closing without Confirm puts these back.
+        /// </summary>
+        private int oldRows, oldCols;
+        private List<List<IDataGrid.CellProperty>> oldCells;
         public List<IDataGrid.ColProperty> GetColWidths
         {
             get
@@ -101,8 +107,19 @@ namespace EvreLor.UserWindow
             }
             dataGrid.colWidths = colWidths;
             dataGrid.rowHeights = rowHeights;
-            Close();
             closeType = 1;
+            Close();
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            if (closeType != 1)
+            {
+                dataGrid.rows = oldRows;
+                dataGrid.cols = oldCols;
+                dataGrid.cellProperties = oldCells;
+            }
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
@@ -126,6 +143,9 @@ namespace EvreLor.UserWindow
             IsWrap.IsChecked = dataGrid.isWrap;
             IsLock.IsChecked = dataGrid.isLock;
             IsPrint.IsChecked = dataGrid.isPrint;
+            oldRows = dataGrid.rows;
+            oldCols = dataGrid.cols;
+            oldCells = dataGrid.cellProperties.ConvertAll(row => new List<IDataGrid.CellProperty>(row));
             // Copies each entry with the value scaled for display, so editing the list boxes does
             // not touch dataGrid's own lists until Confirm.
             foreach (IDataGrid.RowProperty rp in dataGrid.rowHeights)
@@ -144,6 +164,8 @@ namespace EvreLor.UserWindow
                     value = cp.value * MainWindow.lengthScale
                 });
             }
+            ListBoxRow.Items.Refresh();
+            ListBoxCol.Items.Refresh();
             initCellProperties(dataGrid);
             initBindDataView(dataGrid);
         }

@@ -36,8 +36,7 @@ namespace EvreLor.UserWindow
         {
             //将图片ui的位置大小信息提交至缓存区
             image.instruction = instruction.Text;
-            // Transparent starts at index 0 from the XAML and is not loaded from the image. If
-            // left unchanged, confirming stores true.
+            // Transparent is loaded from the image in Window_Loaded: index 0 is transparent.
             if (Transparent.SelectedIndex == 0)
             {
                 image.isTransparency = true;
@@ -172,8 +171,8 @@ namespace EvreLor.UserWindow
             ControlHeight.Text = ((double)rectangle.Height * MainWindow.lengthScale).ToString();
             IsLock.IsChecked = image.isLock;
             IsPrint.IsChecked = image.isPrint;
-
-
+            Transparent.SelectedIndex = image.isTransparency ? 0 : 1;
+            instruction.Text = image.instruction;
         }
 
         /// <summary>

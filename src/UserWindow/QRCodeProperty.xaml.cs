@@ -391,6 +391,8 @@ namespace EvreLor.UserWindow
             this.ControlHeight.Text = (rectangle.Width * MainWindow.lengthScale).ToString();
             this.IsLock.IsChecked = image.isLock;
             this.IsPrint.IsChecked = image.isPrint;
+            this.Transparent.SelectedIndex = image.isTransparency ? 0 : 1;
+            this.instruction.Text = image.instruction;
             // Restores bound columns only for the data-source type.
             if (image.dataType == 1)
             {

@@ -43,6 +43,7 @@ namespace EvreLor.UserWindow
             this.IsPrint.IsChecked = dashRectangle.isPrint;
             this.IsFill.IsChecked = dashRectangle.isFull;
             this.IsDash.IsChecked = dashRectangle.isDash;
+            this.instruction.Text = dashRectangle.instruction;
         }
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
