@@ -43,8 +43,6 @@ namespace EvreLor
             JObject tmpobj = (JObject)JsonConvert.DeserializeObject(JsonContent);
           
             ResetMainWindow();
-            this.MC_Border.Width = Double.Parse(tmpobj["width"].ToString()) * 8;
-            this.MC_Border.Height = Double.Parse(tmpobj["height"].ToString()) * 8;
             this.main_canvas.Width = Double.Parse(tmpobj["width"].ToString()) * 8;
             this.main_canvas.Height = Double.Parse(tmpobj["height"].ToString()) * 8;
             // This relies on the canvas already having a TransformGroup with the rotation at index
@@ -65,6 +63,7 @@ namespace EvreLor
             // The zoom shown is twice the scale factor, so a scale of 1 reads as "200%".
             zoom_scale = labelcapScaleTransform.ScaleX * 2;
             this.wz_scale.Text = ((int)(zoom_scale * 100)).ToString() + "%";
+            ChangeBoder();
             labelProperty = new LabelProperty();
             // The stored label size is scaled by 8 and by lengthScale, then truncated to int. With
             // width 50 and lengthScale 0.5, this gives (int)(50 * 8 * 0.5) = 200.
@@ -238,9 +237,6 @@ namespace EvreLor
                     Panel.SetZIndex(iLabel, i);
                     Panel.SetZIndex(dashRectangle, i);
                     createdElments.Add(iLabel);
-                    // Text items also go into the selection list. A later grid item hides their
-                    // frames and clears that list.
-                    chosedElments.Add(iLabel);
                     // Frames are looked up by the element's hash code. Dictionary.Add throws
                     // ArgumentException if two elements report the same code.
                     dashRectangles.Add(iLabel.GetHashCode(), dashRectangle);

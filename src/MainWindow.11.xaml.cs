@@ -84,6 +84,7 @@ namespace EvreLor
             rt.CenterY = main_canvas.RenderSize.Height / 2;
             // zoom_scale 2 is what the "200%" shown below stands for. Keep the two in step.
             zoom_scale = 2;
+            ChangeBoder();
             //重置标签打开路径
             fileNowPath = null;
             wz_scale.Text = 200.ToString() + "%";
@@ -227,6 +228,7 @@ namespace EvreLor
                 ShowOpenFile((string)item.Header);
                 fileNowPath = (string)item.Header;
             }
+            ResetRulers();
         }
 
 
@@ -366,10 +368,9 @@ namespace EvreLor
                             labelProperty = setWin.labelProperty;
                             main_canvas.Width = labelProperty.LabelWidth / lengthScale;
                             main_canvas.Height = labelProperty.LabelHeight / lengthScale;
-                            // The border grows with zoom. At zoom_scale 2 it equals the canvas
-                            // size; at 4 it is twice the canvas size.
-                            MC_Border.Width = labelProperty.LabelWidth * zoom_scale / lengthScale / 2;
-                            MC_Border.Height = labelProperty.LabelHeight * zoom_scale / lengthScale / 2;
+                            // The border grows with zoom (ChangeBoder, through CreateLabelModel).
+                            // At zoom_scale 2 it equals the canvas size; at 4 it is twice the
+                            // canvas size.
                             CreateLabelModel(main_canvas, labelProperty);
                             // Shapes 0 to 2 map to the built-in images and 3 to the user's own
                             // image. Any other value keeps the previous path.
@@ -483,6 +484,7 @@ namespace EvreLor
                                     }
                                 }
                                 RotateBtn.Tag = "left";
+                                ResetRulers();
                             }
                         }
                     }

@@ -282,8 +282,9 @@ namespace EvreLor
         private void MC_Scroll_Grid_KeyDown(object sender, KeyEventArgs e)
         {
             Debug.WriteLine("down"+e.Key);
-            // Left Ctrl sets a sticky flag, shared with the scroll control. Shortcuts fire only
-            // while it is set, and arrow nudges only while it is clear.
+            // Left Ctrl sets a flag, shared with the scroll control, until its release or until the
+            // window is active again (OnActivated). Shortcuts fire only while it is set, and arrow
+            // nudges only while it is clear.
             if (e.Key == Key.LeftCtrl)
             {
                 MC_Scroll.isCtrPress = true;
@@ -356,8 +357,9 @@ namespace EvreLor
                     dashRectangle.SetValue(Canvas.TopProperty, (double)dashRectangle.GetValue(Canvas.TopProperty) + 1);
                 }
             }
-            // The key is left unhandled so it keeps routing to other handlers.
-            e.Handled = false;
+            // An arrow used for a nudge is handled, so WPF does not move the focus out of the design
+            // area with it; any other key keeps routing to other handlers.
+            e.Handled = !isCtrPress && (e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Up || e.Key == Key.Down);
         }
 
         private void Dg_CurrentCellChanged(object sender, EventArgs e)

@@ -319,8 +319,13 @@ namespace EvreLor
             // computed from the new main_canvas.Width.
             main_canvas.Width = main_canvas.Height;
             main_canvas.Height = mwidth;
-            this.MC_Border.Width = this.main_canvas.Width;
-            this.MC_Border.Height = this.main_canvas.Height;
+            // The canvas is scaled and turned about its centre, so both follow the new size;
+            // ChangeBoder below sizes MC_Border.
+            TransformGroup canvasTransform = (TransformGroup)main_canvas.RenderTransform;
+            RotateTransform canvasRotate = (RotateTransform)canvasTransform.Children[0];
+            ScaleTransform canvasScale = (ScaleTransform)canvasTransform.Children[1];
+            canvasRotate.CenterX = canvasScale.CenterX = main_canvas.Width / 2;
+            canvasRotate.CenterY = canvasScale.CenterY = main_canvas.Height / 2;
             foreach (FrameworkElement item in main_canvas.Children)
             {
                 UserControl uc;
@@ -476,7 +481,8 @@ namespace EvreLor
                 uc = null;
             }
 
-            // Runs after the canvas swap so the scroll area is sized from the new dimensions.
+            // Runs after the canvas swap so the shown label and the scroll area are sized from the
+            // new dimensions.
             ChangeBoder();
         }
         private async void foo()
@@ -496,6 +502,9 @@ namespace EvreLor
             // Width and Height are therefore compared the other way round in the else branch.
             if (rotateTransform.Angle == 0 || rotateTransform.Angle == 180)
             {
+                // MC_Border is the label as shown: the canvas at half of zoom_scale.
+                this.MC_Border.Width = main_canvas.Width * zoom_scale / 2;
+                this.MC_Border.Height = main_canvas.Height * zoom_scale / 2;
                 // Half the zoomed size is used. Below pMaxWidth or pMaxHeight, the border falls
                 // back to the default size minus a 20-pixel margin.
                 if (main_canvas.Width * zoom_scale / 2 > this.pMaxWidth)
@@ -517,6 +526,8 @@ namespace EvreLor
             }
             else
             {
+                this.MC_Border.Width = main_canvas.Height * zoom_scale / 2;
+                this.MC_Border.Height = main_canvas.Width * zoom_scale / 2;
                 if (main_canvas.Height * zoom_scale / 2 > this.pMaxWidth)
                 {
                     this.MCS_Border.Width = main_canvas.Height * zoom_scale / 2;
@@ -583,6 +594,16 @@ namespace EvreLor
                 this.MC_Scroll.isCtrPress = false;
                 isCtrPress = false;
             }
+        }
+
+        /// <summary>
+        /// A Ctrl release while a dialog was open went to the dialog, so on coming back the flags
+        /// follow the left Ctrl key as it is now.
+        /// </summary>
+        protected override void OnActivated(EventArgs e)
+        {
+            base.OnActivated(e);
+            this.MC_Scroll.isCtrPress = isCtrPress = Keyboard.IsKeyDown(Key.LeftCtrl);
         }
         /// <summary>
         /// 保存按键

@@ -563,13 +563,12 @@ namespace EvreLor
                                 }
                                 this.labelProperty = labelSetWin.labelProperty;
                                 // The label size is divided by lengthScale to get canvas units.
-                                // The visible border is then scaled by zoom_scale / 2. For
-                                // example, with LabelWidth 90, lengthScale 0.25 and zoom_scale 2,
-                                // the canvas is 360 wide and the border is 360.
+                                // The visible border (ChangeBoder, through CreateLabelModel) is
+                                // then scaled by zoom_scale / 2. For example, with LabelWidth 90,
+                                // lengthScale 0.25 and zoom_scale 2, the canvas is 360 wide and
+                                // the border is 360.
                                 main_canvas.Width = labelProperty.LabelWidth / lengthScale;
                                 main_canvas.Height = labelProperty.LabelHeight / lengthScale;
-                                MC_Border.Width = labelProperty.LabelWidth * zoom_scale / lengthScale / 2;
-                                MC_Border.Height = labelProperty.LabelHeight * zoom_scale / lengthScale / 2;
                                 CreateLabelModel(main_canvas, labelProperty);
 
                                 // Shapes 0 to 2 map to built-in images under DefaultPath. Shape 3

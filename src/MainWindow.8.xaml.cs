@@ -66,8 +66,6 @@ namespace EvreLor
                     {
                         XmlNodeList rootItemProperties = rootItem.ChildNodes;
                         #region main_canvas
-                        MC_Border.Width = double.Parse(rootItemProperties[0].InnerText);
-                        MC_Border.Height = double.Parse(rootItemProperties[1].InnerText);
                         main_canvas.Width = double.Parse(rootItemProperties[2].InnerText);
                         main_canvas.Height = double.Parse(rootItemProperties[3].InnerText);
                         // The canvas transform group is expected to hold the rotation at index 0
@@ -88,6 +86,7 @@ namespace EvreLor
                         // of 0.5 gives zoom_scale 1.0 and shows "100%".
                         zoom_scale = sc.ScaleX * 2;
                         wz_scale.Text = ((int)(zoom_scale * 100)).ToString() + "%";
+                        ChangeBoder();
                         labelProperty = new LabelProperty();
                         // Label width and height are canvas units multiplied by lengthScale and
                         // truncated to int. Page size and margins (children 4–9) are stored as
@@ -225,8 +224,6 @@ namespace EvreLor
                         Panel.SetZIndex(label, int.Parse(rootItemProperties[16].InnerText));
                         Panel.SetZIndex(dash, int.Parse(rootItemProperties[16].InnerText));
                         createdElments.Add(label);
-                        // Only text elements are also added to chosedElments when loaded.
-                        chosedElments.Add(label);
                         // Dictionary.Add throws if two elements share a hash code, which would
                         // abort the whole open.
                         dashRectangles.Add(label.GetHashCode(), dash);

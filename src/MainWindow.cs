@@ -431,8 +431,8 @@ namespace EvreLor
                                     // are stretched by their ScaleTransform further down.
                                     if (obj is System.Windows.Shapes.Rectangle)
                                     {
-                                        obj.SetValue(Canvas.LeftProperty, (double)rec.GetValue(Canvas.LeftProperty) + (mouse_x_mainzoom - leftClickPoint.X));
-                                        obj.SetValue(FrameworkElement.WidthProperty, (double)rec.GetValue(FrameworkElement.WidthProperty) * scale);
+                                        obj.SetValue(Canvas.LeftProperty, rec.GetValue(Canvas.LeftProperty));
+                                        obj.SetValue(FrameworkElement.WidthProperty, rec.GetValue(FrameworkElement.WidthProperty));
 
                                         DashRectangle r = (DashRectangle)(rec);
                                         if (r.isEllipse)
@@ -470,7 +470,7 @@ namespace EvreLor
                                     }
                                     if (obj is System.Windows.Shapes.Rectangle)
                                     {
-                                        obj.SetValue(FrameworkElement.WidthProperty, (double)rec.GetValue(FrameworkElement.WidthProperty) * scale);
+                                        obj.SetValue(FrameworkElement.WidthProperty, rec.GetValue(FrameworkElement.WidthProperty));
                                         DashRectangle r = (DashRectangle)(rec);
                                         if (r.isEllipse)
                                         {
@@ -635,8 +635,8 @@ namespace EvreLor
                                     }
                                     if (obj is System.Windows.Shapes.Rectangle)
                                     {
-                                        obj.SetValue(Canvas.TopProperty, (double)rec.GetValue(Canvas.TopProperty) + (mouse_y_mainzoom - leftClickPoint.Y));
-                                        obj.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scale);
+                                        obj.SetValue(Canvas.TopProperty, rec.GetValue(Canvas.TopProperty));
+                                        obj.SetValue(FrameworkElement.HeightProperty, rec.GetValue(FrameworkElement.HeightProperty));
                                         DashRectangle r = (DashRectangle)(rec);
                                         if (r.isEllipse)
                                         {
@@ -669,7 +669,7 @@ namespace EvreLor
                                     if (!_goingLineWidth) rec.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scale);
                                     if (obj is System.Windows.Shapes.Rectangle)
                                     {
-                                        obj.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scale);
+                                        obj.SetValue(FrameworkElement.HeightProperty, rec.GetValue(FrameworkElement.HeightProperty));
                                         DashRectangle r = (DashRectangle)(rec);
                                         if (r.isEllipse)
                                         {
@@ -799,9 +799,9 @@ namespace EvreLor
                                     rec.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scaleY);
                                     if (obj is System.Windows.Shapes.Rectangle)
                                     {
-                                        obj.SetValue(Canvas.LeftProperty, (double)rec.GetValue(Canvas.LeftProperty) + (mouse_x_mainzoom - leftClickPoint.X));
-                                        obj.SetValue(FrameworkElement.WidthProperty, (double)rec.GetValue(FrameworkElement.WidthProperty) * scaleX);
-                                        obj.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scaleY);
+                                        obj.SetValue(Canvas.LeftProperty, rec.GetValue(Canvas.LeftProperty));
+                                        obj.SetValue(FrameworkElement.WidthProperty, rec.GetValue(FrameworkElement.WidthProperty));
+                                        obj.SetValue(FrameworkElement.HeightProperty, rec.GetValue(FrameworkElement.HeightProperty));
                                         DashRectangle r = (DashRectangle)(rec);
                                         if (r.isEllipse)
                                         {
@@ -867,9 +867,9 @@ namespace EvreLor
                                     rec.SetValue(Canvas.TopProperty, (double)rec.GetValue(Canvas.TopProperty) + (mouse_y_mainzoom - leftClickPoint.Y));
                                     if (obj is System.Windows.Shapes.Rectangle)
                                     {
-                                        obj.SetValue(FrameworkElement.WidthProperty, (double)rec.GetValue(FrameworkElement.WidthProperty) * scaleX);
-                                        obj.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scaleY);
-                                        obj.SetValue(Canvas.TopProperty, (double)rec.GetValue(Canvas.TopProperty) + (mouse_y_mainzoom - leftClickPoint.Y));
+                                        obj.SetValue(FrameworkElement.WidthProperty, rec.GetValue(FrameworkElement.WidthProperty));
+                                        obj.SetValue(FrameworkElement.HeightProperty, rec.GetValue(FrameworkElement.HeightProperty));
+                                        obj.SetValue(Canvas.TopProperty, rec.GetValue(Canvas.TopProperty));
                                         DashRectangle r = (DashRectangle)(rec);
                                         if (r.isEllipse)
                                         {
@@ -894,9 +894,9 @@ namespace EvreLor
                                         {
                                             if (row.value + new_Y_2 > 0) row.value = row.value + new_Y_2;
                                         }
-                                        // The table's Top is taken from the outline, which already
-                                        // moved on this event.
-                                        obj.SetValue(Canvas.TopProperty, (double)rec.GetValue(Canvas.TopProperty) + (mouse_y_mainzoom - leftClickPoint.Y));
+                                        // The table's Top is the outline's, which already moved on
+                                        // this event.
+                                        obj.SetValue(Canvas.TopProperty, rec.GetValue(Canvas.TopProperty));
                                         initDataGrid(dataGrid);
 
                                     }
@@ -1001,10 +1001,10 @@ namespace EvreLor
                                         rec.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scaleY);
                                         if (obj is System.Windows.Shapes.Rectangle)
                                         {
-                                            obj.SetValue(Canvas.LeftProperty, (double)rec.GetValue(Canvas.LeftProperty) + (mouse_x_mainzoom - leftClickPoint.X));
-                                            obj.SetValue(FrameworkElement.WidthProperty, (double)rec.GetValue(FrameworkElement.WidthProperty) * scaleX);
-                                            obj.SetValue(Canvas.TopProperty, (double)rec.GetValue(Canvas.TopProperty) + (mouse_y_mainzoom - leftClickPoint.Y));
-                                            obj.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scaleY);
+                                            obj.SetValue(Canvas.LeftProperty, rec.GetValue(Canvas.LeftProperty));
+                                            obj.SetValue(FrameworkElement.WidthProperty, rec.GetValue(FrameworkElement.WidthProperty));
+                                            obj.SetValue(Canvas.TopProperty, rec.GetValue(Canvas.TopProperty));
+                                            obj.SetValue(FrameworkElement.HeightProperty, rec.GetValue(FrameworkElement.HeightProperty));
                                             DashRectangle re = (DashRectangle)(rec);
                                             if (re.isEllipse)
                                             {
@@ -1039,8 +1039,8 @@ namespace EvreLor
                                         rec.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scaleY);
                                         if (obj is System.Windows.Shapes.Rectangle)
                                         {
-                                            obj.SetValue(FrameworkElement.WidthProperty, (double)rec.GetValue(FrameworkElement.WidthProperty) * scaleX);
-                                            obj.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scaleY);
+                                            obj.SetValue(FrameworkElement.WidthProperty, rec.GetValue(FrameworkElement.WidthProperty));
+                                            obj.SetValue(FrameworkElement.HeightProperty, rec.GetValue(FrameworkElement.HeightProperty));
                                             DashRectangle re = (DashRectangle)(rec);
                                             if (re.isEllipse)
                                             {
