@@ -41,8 +41,26 @@ namespace EvreLor
             // is null and matches none of the type checks, so the item is rotated as the whole
             // paper in the last branch.
             dashRectangles.TryGetValue(item.GetHashCode(),out dashRectangle);
+            //矩形、椭圆旋转
+            if (item is Rectangle rectangle && dashRectangle is DashRectangle)
+            {
+                // A rectangle turned by a quarter is the same rectangle with Width and Height
+                // exchanged about its centre. Shape and frame are turned so, and keep the same axes
+                // for every resize handle.
+                foreach (FrameworkElement turned in new FrameworkElement[] { rectangle, dashRectangle })
+                {
+                    turned.SetValue(Canvas.LeftProperty, (double)turned.GetValue(Canvas.LeftProperty) + (turned.Width - turned.Height) / 2);
+                    turned.SetValue(Canvas.TopProperty, (double)turned.GetValue(Canvas.TopProperty) + (turned.Height - turned.Width) / 2);
+                    double width = turned.Width;
+                    turned.Width = turned.Height;
+                    turned.Height = width;
+                }
+                double radiusX = rectangle.RadiusX;
+                rectangle.RadiusX = rectangle.RadiusY;
+                rectangle.RadiusY = radiusX;
+            }
             //裁剪框旋转
-            if ((dashRectangle is DashRectangle))
+            else if ((dashRectangle is DashRectangle))
             {
                 RotateCondition rotateCondition;
                 rotateConditions.TryGetValue(item.GetHashCode(), out rotateCondition);
@@ -357,9 +375,10 @@ namespace EvreLor
                     dashRectangle.SetValue(Canvas.TopProperty, (double)dashRectangle.GetValue(Canvas.TopProperty) + 1);
                 }
             }
-            // An arrow used for a nudge is handled, so WPF does not move the focus out of the design
-            // area with it; any other key keeps routing to other handlers.
-            e.Handled = !isCtrPress && (e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Up || e.Key == Key.Down);
+            // An arrow has done its work here, as a nudge or with Ctrl as a record step, so it is
+            // handled and WPF does not move the focus out of the design area with it; any other key
+            // keeps routing to other handlers.
+            e.Handled = e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Up || e.Key == Key.Down;
         }
 
         private void Dg_CurrentCellChanged(object sender, EventArgs e)

@@ -439,6 +439,8 @@ namespace EvreLor
                     //保存到历史记录当中
                     saveHistory();
                 }
+                // The cut element was the only one selected; like 删除, it leaves the selection.
+                chosedElments.Clear();
             }
             else if (rightClickObject != null)
             {
@@ -467,6 +469,8 @@ namespace EvreLor
                 main_canvas.Children.Remove(dashControl);
                 //保存到历史记录当中
                 saveHistory();
+                //如果在被选择的元素中也删除
+                chosedElments.Remove(uiElement);
             }
         }
 

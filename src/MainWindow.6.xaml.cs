@@ -484,6 +484,7 @@ namespace EvreLor
             // Runs after the canvas swap so the shown label and the scroll area are sized from the
             // new dimensions.
             ChangeBoder();
+            ResetRulers();
         }
         private async void foo()
         {
@@ -692,7 +693,8 @@ namespace EvreLor
             base.OnPreviewKeyDown(e);
             // Each shortcut requires Ctrl alone, so Ctrl+Shift combinations do nothing. The
             // handlers get null sender and args, so they must not use them. The ifs are
-            // independent and e.Handled is not set, so the key still reaches other handlers.
+            // independent and e.Handled is set only by a Ctrl+D that deleted, so any other key
+            // still reaches other handlers.
             if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.P)
             {
                 printset_Click(null, null);
@@ -715,7 +717,17 @@ namespace EvreLor
             }
             if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.D)
             {
+                // The design area binds Ctrl+D to 删除 as well, but its KeyDown comes only after
+                // 数据源 has closed and OnActivated has taken isCtrPress from the released Ctrl. So
+                // whether the key deletes is decided before the dialog opens, the delete is done
+                // once it is closed, and the key is then handled so it does not delete twice.
+                bool delete = isCtrPress && MC_Scroll_Grid.IsKeyboardFocusWithin;
                 Data_Click(null, null);
+                if (delete)
+                {
+                    Mi4_Click(null, null);
+                }
+                e.Handled = delete;
             }
             // Ctrl+Up goes to the first record, Ctrl+Left and Ctrl+Right step one record, and
             // Ctrl+Down goes to the last record, each only while its button is enabled.

@@ -80,7 +80,10 @@ namespace EvreLor.UserWindow
             DrawingVisual visual = new DrawingVisual();
             using (DrawingContext dc = visual.RenderOpen())
             {
-                VisualBrush canvas = new VisualBrush(main_canvas) { ViewboxUnits = BrushMappingMode.Absolute, Viewbox = new Rect(0, 0, main_canvas.Width, main_canvas.Height) };
+                // The brush draws main_canvas with its RenderTransform (the design zoom about its
+                // centre), so the Viewbox is the label's bounds through that transform.
+                Rect label = main_canvas.RenderTransform.TransformBounds(new Rect(0, 0, main_canvas.Width, main_canvas.Height));
+                VisualBrush canvas = new VisualBrush(main_canvas) { ViewboxUnits = BrushMappingMode.Absolute, Viewbox = label };
                 dc.DrawRectangle(canvas, null, new Rect(0, 0, width, height));
             }
             RenderTargetBitmap bitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
