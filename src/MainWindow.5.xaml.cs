@@ -319,6 +319,20 @@ namespace EvreLor
                     dpuCurrentFilePath = dataPP.currentFilePath;
                     dpuSelectIndex = dataPP.currentIndex;
                     dpuSS = dataPP.currentSS;
+                    // 换了数据源，原来选的记录不再适用
+                    printRecords = null;
+                    recordSet = null;
+                    // A table taken here starts again at record 1, as 第一条 does. ShowData reads
+                    // that row, so it runs only when the table has one.
+                    if (dpucurrentDT != null)
+                    {
+                        dataIndex = 1;
+                        if (dpucurrentDT.Rows.Count > 0)
+                        {
+                            ShowData();
+                        }
+                        ShowDBButton();
+                    }
                 }
             }
         }
@@ -434,8 +448,9 @@ namespace EvreLor
                 }
             }
 
-            // Data-table mode takes precedence over serial mode. dpucurrentDT must be non-null
-            // whenever a dataType 1 field exists.
+            // A bound field counts only when a table is loaded, a serial field always. Data-table
+            // mode takes precedence over serial mode.
+            dataFlag = dataFlag && dpucurrentDT != null;
             if (dataFlag)
             {
                 // The displayed index is clamped to the row count, so moving past the last row

@@ -106,8 +106,11 @@ namespace EvreLor.UserWindow
         private void DeleteC_Click(object sender, RoutedEventArgs e)
         {
             int index = bindColumn.SelectedIndex;
-            bindColumn.Items.RemoveAt(index);
-            BindColumnToShow();
+            if (index != -1)
+            {
+                bindColumn.Items.RemoveAt(index);
+                BindColumnToShow();
+            }
         }
 
         private void BindColumnToShow()
@@ -118,6 +121,11 @@ namespace EvreLor.UserWindow
                 foreach (object cs in bindColumn.Items)
                 {
                     bindList.Add(cs.ToString());
+                }
+                if (bindList.Count == 0)
+                {
+                    DataShow.Text = "";
+                    return;
                 }
                 string text = "";
                 // Every bound column except the last is followed by '+', and the last has none.
