@@ -214,8 +214,8 @@ namespace EvreLor
                     // At a quarter turn, the frame swaps width and height and moves so that it
                     // shares the rotated text's centre. With a 10 x 4 box, the text is 80 x 32 and
                     // the frame is 32 x 80 at Left = x*8 + 24 and Top = y*8 - 24. C# % keeps the
-                    // sign, so -90 gives -90 and takes the unswapped path, while 270 gives 90.
-                    if (Double.Parse(items[i]["angle"].ToString()) % 180 == 90)
+                    // sign, so the remainder's magnitude is compared: -90 and 270 both swap.
+                    if (Math.Abs(Double.Parse(items[i]["angle"].ToString()) % 180) == 90)
                     {
                         dashRectangle.Width = Double.Parse(items[i]["height"].ToString()) * 8;
                         dashRectangle.Height = Double.Parse(items[i]["width"].ToString()) * 8;
@@ -417,7 +417,7 @@ namespace EvreLor
                     //获取到ExcelGrid对应JSON对象的信息
                     double x = Double.Parse(items[i]["x"].ToString()) * 8;
                     double y = Double.Parse(items[i]["y"].ToString()) * 8;
-                    double angle = Double.Parse(items[i]["angle"].ToString()) * 8;
+                    double angle = Double.Parse(items[i]["angle"].ToString());
                     // colWidth and rowHeight become 1-based column and row properties, each value
                     // scaled by 8.
                     JArray colWidths = (JArray)items[i]["colWidth"];

@@ -107,8 +107,8 @@ namespace EvreLor
             }
             else//否则打开保存界面
             {
-                // There is no current path yet, so the user picks one. The chosen name is saved to
-                // but not kept as the current path.
+                // There is no current path yet, so the user picks one. Once saved, the chosen name
+                // is kept as the current path.
                 using (System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog())
                 {
                     dialog.InitialDirectory = "c:\\";
@@ -119,6 +119,7 @@ namespace EvreLor
                     {
                         if (SaveFile(dialog.FileName))
                         {
+                            fileNowPath = dialog.FileName;
                             MessageBox.Show("保存成功！", "提示", MessageBoxButton.OK);
                         }
                     }
@@ -458,9 +459,9 @@ namespace EvreLor
                                     if (RotateBtn.Tag == "up" || RotateBtn.Tag == "down")
                                     {
                                         // This centres the background on the resized canvas, using
-                                        // the size from the last layout pass.
-                                        item.SetValue(Canvas.LeftProperty, (main_canvas.Width - item.RenderSize.Width) / 2);
-                                        item.SetValue(Canvas.TopProperty, (main_canvas.Height - item.RenderSize.Height) / 2);
+                                        // the size just set above.
+                                        item.SetValue(Canvas.LeftProperty, (main_canvas.Width - item.Width) / 2);
+                                        item.SetValue(Canvas.TopProperty, (main_canvas.Height - item.Height) / 2);
                                     }
 
                                     if (tg != null)

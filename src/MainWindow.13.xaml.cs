@@ -173,7 +173,7 @@ namespace EvreLor {
                             text = new FormattedText(temp, CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface("Verdana"), 10, fill);
                             dc.DrawText(text, new Point(0, TickFrequency * (i - pos0)));
                             dc.DrawLine(pen, new Point(10, TickFrequency * (i - pos0)), new Point(20, TickFrequency * (i - pos0)));
-                        } else if (i % 5 == 0) {
+                        } else if (i % 10 == 0) {
                             dc.DrawLine(pen, new Point(15, TickFrequency * (i - pos0)), new Point(20, TickFrequency * (i - pos0)));
                         }
                     }

@@ -299,6 +299,7 @@ namespace EvreLor
                 saveHistory();
                 //如果在被选择的元素中也删除
                 chosedElments.Remove(uiElement);
+                rightClickObject = null;
             }
         }
 
@@ -439,8 +440,10 @@ namespace EvreLor
                     //保存到历史记录当中
                     saveHistory();
                 }
-                // The cut element was the only one selected; like 删除, it leaves the selection.
+                // The cut element was the only one selected; like 删除, it leaves the selection,
+                // and a later shortcut does not find it as the right-clicked element.
                 chosedElments.Clear();
+                rightClickObject = null;
             }
             else if (rightClickObject != null)
             {
@@ -471,6 +474,7 @@ namespace EvreLor
                 saveHistory();
                 //如果在被选择的元素中也删除
                 chosedElments.Remove(uiElement);
+                rightClickObject = null;
             }
         }
 

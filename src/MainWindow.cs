@@ -58,13 +58,14 @@ namespace EvreLor
                             rect.Width += mouse_x_mainzoom - leftClickPoint.X;
                             rect.Height += mouse_y_mainzoom - leftClickPoint.Y;
                         }
-                        // leftClickPoint is moved to the current position on every event, so each
-                        // MouseMove applies only the distance moved since the previous event, not
-                        // since the press. Example: press at 100, events at 103 and 108 → deltas 3
-                        // then 5. Removing a reset makes the element run away, because the same
-                        // offset is added again on every event.
-                        leftClickPoint = e.GetPosition((IInputElement)main_canvas);
                     }
+                    // leftClickPoint is moved to the current position on every event, after the
+                    // loop so every selected element gets the same delta, so each MouseMove
+                    // applies only the distance moved since the previous event, not since the
+                    // press. Example: press at 100, events at 103 and 108 → deltas 3 then 5.
+                    // Removing a reset makes the element run away, because the same offset is
+                    // added again on every event.
+                    leftClickPoint = e.GetPosition((IInputElement)main_canvas);
                 }
                 else if(current_cursor == MouseIcon.QR_Code)
                 {
@@ -604,7 +605,9 @@ namespace EvreLor
                                 }
                                 else
                                 {
-                                    _goingLineWidth = true;
+                                    // No group means angle 0: the lines run across, so the
+                                    // height changes.
+                                    _goingLineWidth = false;
                                 }
                             }
                             // 以上边缩小

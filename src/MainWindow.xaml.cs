@@ -195,17 +195,13 @@ namespace EvreLor
             cursors[(int)MouseIcon.Default_Mouse] = Cursors.Arrow;
             cursors[(int)MouseIcon.Size_All] = Cursors.SizeAll;
             string localPath = AppDomain.CurrentDomain.BaseDirectory;
-            // IndexOf finds the first "bin" anywhere in the path, including one inside a folder
-            // name that comes before the real output folder, so DefaultPath can end up at the
-            // wrong level.
-            int nx = localPath.IndexOf("bin");
-            string path = localPath.Substring(0, nx);
+            // DefaultPath is the folder that holds the last "bin" folder of the base directory,
+            // or the base directory itself when the program runs from a folder with no "bin".
+            int nx = localPath.LastIndexOf("\\bin\\");
+            string path = nx < 0 ? localPath : localPath.Substring(0, nx + 1);
             DefaultPath = path;
-            // Each cursor image is read from an "image" folder under the path cut off just before
-            // the first "bin" in the base directory. If the base path has no "bin", IndexOf
-            // returns -1 and Substring throws, so the constructor reports the error and the window
-            // is left only partly set up. The FileStreams are never closed, so the cursor files
-            // stay open while the process runs.
+            // Each cursor image is read from an "image" folder under DefaultPath. The
+            // FileStreams are never closed, so the cursor files stay open while the process runs.
             cursors[(int)MouseIcon.Font_Mouse] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/font_mouse.png", FileMode.Open)));
             cursors[(int)MouseIcon.QR_Code] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/QR_Code_cursor.png", FileMode.Open)));
             cursors[(int)MouseIcon.Codabar] = BitmapCursor.CreateBmpCursor(new System.Drawing.Bitmap(new FileStream(path + "image/Codabar_cursor.png", FileMode.Open)));
@@ -309,9 +305,12 @@ namespace EvreLor
                 PrinterList.Items.Add(PrinterSettings.InstalledPrinters[i].ToString());
             }
             // This takes the first installed printer as the default. With no printers installed,
-            // index 0 throws, and the selection below is never reached.
-            this.printerName = PrinterSettings.InstalledPrinters[0].ToString();
-            PrinterList.SelectedIndex = 0;
+            // there is none to take, and the rest of the set-up still runs.
+            if (PrinterSettings.InstalledPrinters.Count > 0)
+            {
+                this.printerName = PrinterSettings.InstalledPrinters[0].ToString();
+                PrinterList.SelectedIndex = 0;
+            }
             this.rfidProperty.inText = "12345678";
             // These checks run in a fixed order. The first of these printer names that is present
             // replaces the default, so when several are installed, the earlier name in the chain
@@ -395,10 +394,10 @@ namespace EvreLor
         public void OpenExe(string exePath)
         {
             ProcessStartInfo psi = new ProcessStartInfo();
-            // Output is redirected but never read. A child process that writes a lot can block
-            // once the pipe buffer fills.
-            psi.RedirectStandardOutput = true;
-            psi.RedirectStandardError = true;
+            // Output is not redirected: nothing reads it, and an unread pipe would block a child
+            // process that writes a lot once its buffer fills.
+            psi.RedirectStandardOutput = false;
+            psi.RedirectStandardError = false;
             psi.WindowStyle = ProcessWindowStyle.Hidden;
             psi.UseShellExecute = false;
             psi.FileName = exePath;
