@@ -31,6 +31,10 @@ namespace EvreLor
         //获取printPageEvent事件
         private void image_PrintPage(object sender, PrintPageEventArgs ev)
         {
+            TransformGroup tg = main_canvas.RenderTransform as TransformGroup;
+            double oldScaleX = 1;
+            double oldScaleY = 1;
+            double oldAngle = 0;
             try
             {
                 foreach (UIElement myctrl in main_canvas.Children)
@@ -113,10 +117,6 @@ namespace EvreLor
                     }
                 }
 
-                TransformGroup tg = main_canvas.RenderTransform as TransformGroup;
-                double oldScaleX = 1;
-                double oldScaleY = 1;
-                double oldAngle = 0;
                 if (tg != null)
                 {
                     // Transform group layout relied on here: child 0 is the RotateTransform and
@@ -155,6 +155,7 @@ namespace EvreLor
 
                     tg.Children.Add(newRotate);
                     tg.Children.Add(newScale);
+                    main_canvas.RenderTransform = tg;
                 }
 
                 System.Drawing.Image img;
@@ -166,9 +167,14 @@ namespace EvreLor
                     RenderTargetBitmap bmp = new RenderTargetBitmap((int)(main_canvas.Width * scaleRate), (int)(main_canvas.Height * scaleRate), 96, 96, PixelFormats.Pbgra32);
                     bmp.Render(main_canvas);
                     GenerateImage(bmp, ImageFormat.PNG, ms);
-                    // Decodes the PNG bytes back into a System.Drawing image so the GDI+ printing
-                    // code can draw it.
-                    img = System.Drawing.Image.FromStream(ms, false);
+                    // Decodes the PNG bytes, from the start of the stream, back into a System.Drawing
+                    // image so the GDI+ printing code can draw it. The copy no longer needs the
+                    // stream once it is closed.
+                    ms.Position = 0;
+                    using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(ms, false))
+                    {
+                        img = new Bitmap(decoded);
+                    }
                 }
 
                 if (isContainImage)
@@ -186,11 +192,13 @@ namespace EvreLor
                         g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                         g.DrawImage(img, 0, 0);
                     }
+                    img.Dispose();
                     img = bit;
                     // Templates with a printable picture go through Stucki. Templates without one
                     // go through ImageAnalysis in the other branch. Which path runs depends on
                     // isContainImage, which getScaleCondition sets.
                     img = Stucki((Bitmap)img);
+                    bit.Dispose();
                 }
                 else
                 {
@@ -207,8 +215,10 @@ namespace EvreLor
 
                         g.DrawImage(img, 0, 0, img.Width, img.Height);
                     }
+                    img.Dispose();
                     img = bit;
                     img = ImageAnalysis((Bitmap)img);
+                    bit.Dispose();
                 }
 
 
@@ -260,7 +270,16 @@ namespace EvreLor
                             , (int)Math.Round(utils.Dpi.MToDY_Float(
                             (float)(main_canvas.Height * lengthScale)), MidpointRounding.AwayFromZero));
                 }
-                // Restores the canvas after rendering. Every UserControl is hidden again
+                img.Dispose();
+            }
+            catch (Exception error)
+            {
+                System.Windows.MessageBox.Show(error.Message);
+                DealWithExceptionAsync(error);
+            }
+            finally
+            {
+                // Restores the canvas after rendering, also when it failed. Every UserControl is hidden again
                 // (selection frames, and anything else derived from UserControl). ExcelRectangle
                 // is the exception: it is made visible and then asked to hide its own parts. All
                 // other elements become visible again.
@@ -300,11 +319,6 @@ namespace EvreLor
                     oldRotate.Angle = oldAngle;
 
                 }
-            }
-            catch (Exception error)
-            {
-                System.Windows.MessageBox.Show(error.Message);
-                DealWithExceptionAsync(error);
             }
         }
         #endregion
@@ -442,6 +456,8 @@ namespace EvreLor
                 // still null and is skipped.
                 if (ms != null)
                     ms.Close();
+                printPreviewDialog.Document?.Dispose();
+                printPreviewDialog.Dispose();
             }
         }
         #endregion
@@ -651,7 +667,7 @@ namespace EvreLor
                 using (StreamWriter wr = File.AppendText(path))
                 {
                     wr.WriteLine("****************************异常文本****************************");
-                    wr.WriteLine("【出现时间】：" + DateTime.Now.ToString("yyyy/MM/dd") + DateTime.Now.DayOfWeek.ToString() + " " + DateTime.Now.ToString("hh:mm:ss"));
+                    wr.WriteLine("【出现时间】：" + DateTime.Now.ToString("yyyy/MM/dd") + DateTime.Now.DayOfWeek.ToString() + " " + DateTime.Now.ToString("HH:mm:ss"));
                     wr.WriteLine("【异常类型】：" + e.Source);
                     wr.WriteLine("【异常信息】：" + e.Message);
                     wr.WriteLine("【堆栈调用】：" + e.StackTrace);
@@ -694,7 +710,7 @@ namespace EvreLor
                 using (StreamWriter wr = File.AppendText(path))
                 {
                     wr.WriteLine("****************************打印异常文本****************************");
-                    wr.WriteLine("【出现时间】：" + DateTime.Now.ToString("yyyy/MM/dd") + DateTime.Now.DayOfWeek.ToString() + " " + DateTime.Now.ToString("hh:mm:ss"));
+                    wr.WriteLine("【出现时间】：" + DateTime.Now.ToString("yyyy/MM/dd") + DateTime.Now.DayOfWeek.ToString() + " " + DateTime.Now.ToString("HH:mm:ss"));
                     wr.WriteLine("【异常信息】：" + erro);
                     wr.WriteLine("***************************************************************");
                 }
