@@ -167,9 +167,9 @@ namespace EvreLor
                     RenderTargetBitmap bmp = new RenderTargetBitmap((int)(main_canvas.Width * scaleRate), (int)(main_canvas.Height * scaleRate), 96, 96, PixelFormats.Pbgra32);
                     bmp.Render(main_canvas);
                     GenerateImage(bmp, ImageFormat.PNG, ms);
-                    // Decodes the PNG bytes, from the start of the stream, back into a System.Drawing
-                    // image so the GDI+ printing code can draw it. The copy no longer needs the
-                    // stream once it is closed.
+                    // Decodes the PNG bytes, from the start of the stream, back into a
+                    // System.Drawing image so the GDI+ printing code can draw it. The copy no
+                    // longer needs the stream once it is closed.
                     ms.Position = 0;
                     using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(ms, false))
                     {
@@ -279,10 +279,10 @@ namespace EvreLor
             }
             finally
             {
-                // Restores the canvas after rendering, also when it failed. Every UserControl is hidden again
-                // (selection frames, and anything else derived from UserControl). ExcelRectangle
-                // is the exception: it is made visible and then asked to hide its own parts. All
-                // other elements become visible again.
+                // Restores the canvas after rendering, also when it failed. Every UserControl is
+                // hidden again (selection frames, and anything else derived from UserControl).
+                // ExcelRectangle is the exception: it is made visible and then asked to hide its
+                // own parts. All other elements become visible again.
                 foreach (UIElement myctrl in main_canvas.Children)
                 {
                     if (myctrl is UserControl)

@@ -33,6 +33,14 @@ namespace EvreLor.UserWindow
 
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
+            // Empty or malformed numbers keep the dialog open, before anything is changed.
+            if (!long.TryParse(ValueStart.Text, out _) ||
+                !long.TryParse(StepSize.Text, out _) ||
+                !int.TryParse(RecordeNumber.Text, out _))
+            {
+                MessageBox.Show("输入的数值格式有误！");
+                return;
+            }
             IAP = new AdvancedProperty
             {
                 prefix = Prefix.Text,

@@ -82,7 +82,7 @@ namespace EvreLor.UserWindow
         {
             ListBox c = sender as ListBox;
             // A column already bound is not added a second time.
-            if (!bindColumn.Items.Contains(c.SelectedItem))
+            if (c.SelectedItem != null && !bindColumn.Items.Contains(c.SelectedItem))
             {
                 bindColumn.Items.Add(c.SelectedItem);
                 BindColumnToShow();
@@ -177,6 +177,15 @@ namespace EvreLor.UserWindow
         {
             try
             {
+                // Empty or malformed numbers keep the dialog open, before anything is changed.
+                if (!double.TryParse(CanvaLeft.Text, out _) ||
+                    !double.TryParse(CanvaTop.Text, out _) ||
+                    !double.TryParse(ControlWidth.Text, out _) ||
+                    !double.TryParse(ControlHeight.Text, out _))
+                {
+                    MessageBox.Show("输入的数值格式有误！");
+                    return;
+                }
                 int imageSelectIndex = DataType.SelectedIndex;
                 if (imageSelectIndex == 0)
                 {

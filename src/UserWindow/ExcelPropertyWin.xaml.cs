@@ -83,6 +83,16 @@ namespace EvreLor.UserWindow
 
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
+            // Empty or malformed numbers keep the dialog open, before anything is changed.
+            if (!double.TryParse(CanvaLeft.Text, out _) ||
+                !double.TryParse(CanvaTop.Text, out _) ||
+                !int.TryParse(ColCount.Text, out _) ||
+                !int.TryParse(RowCount.Text, out _) ||
+                !double.TryParse(LineWidth.Text, out _))
+            {
+                MessageBox.Show("输入的数值格式有误！");
+                return;
+            }
             double x = double.Parse(CanvaLeft.Text) / MainWindow.lengthScale;
             double y = double.Parse(CanvaTop.Text) / MainWindow.lengthScale;
 
@@ -329,6 +339,7 @@ namespace EvreLor.UserWindow
         {
             // The preview is rebuilt from scratch each time, using fixed 100 by 50 cells rather
             // than the edited sizes.
+            BindDataView.Children.Clear();
             BindDataView.ColumnDefinitions.Clear();
             BindDataView.RowDefinitions.Clear();
             for (int i = 0; i < dg.cols; i++)
@@ -385,12 +396,12 @@ namespace EvreLor.UserWindow
 
         private void Tb_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            PropertyWin.Visibility = Visibility.Visible;
             ExcelTextBlock tb = (ExcelTextBlock)sender;
-            // The property panel opens for any mouse button, but the cell is selected only on a
-            // left press.
+            // A left press selects the cell and opens the property panel for it; other buttons
+            // do nothing, so the panel never opens without a selected cell.
             if (e.LeftButton == MouseButtonState.Pressed)
             {
+                PropertyWin.Visibility = Visibility.Visible;
                 Ictbp = dataGrid.cellProperties[tb.rowIndex][tb.colIndex];
                 chosedTb = tb;
                 DataShow.Text = Ictbp.inText;
@@ -586,8 +597,8 @@ namespace EvreLor.UserWindow
         {
             try
             {
-            // int.Parse runs before anything changes, so empty or non-numeric text is swallowed
-            // below and leaves the lists and the grid as they were.
+            // int.Parse runs before anything changes, so empty or non-numeric text leaves the
+            // lists and the grid as they were; the box then shows the grid's count again.
             int rowscount = int.Parse(RowCount.Text);
             int length = rowHeights.Count;
             if (length > rowscount)
@@ -613,6 +624,7 @@ namespace EvreLor.UserWindow
             }
             catch (Exception)
             {
+                RowCount.Text = dataGrid.rows.ToString();
             }
         }
 
@@ -646,6 +658,7 @@ namespace EvreLor.UserWindow
             }
             catch (Exception)
             {
+                ColCount.Text = dataGrid.cols.ToString();
             }
 
         }

@@ -12,10 +12,19 @@ namespace EvreLor.UserWindow
     /// </summary>
     public partial class HardWareUpgrateWin : Window
     {
+        // Set when the window closes; both polling threads end with it.
+        private volatile bool closed;
+
         public HardWareUpgrateWin()
         {
             InitializeComponent();
           
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            closed = true;
         }
 
         private void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -45,11 +54,11 @@ namespace EvreLor.UserWindow
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
 
-            // Polls for devices every 3 s. The list is filled only while it is empty, so the
-            // upgrade below is launched once per filled list.
+            // Polls for devices every 3 s until the window closes. The list is filled only while
+            // it is empty, so the upgrade below is launched once per filled list.
             Thread get_DFU = new Thread(delegate ()
             {
-                while (true)
+                while (!closed)
                 {
                     string[] new_DFU = HardWareUpdate.EnumDevice();
                     foreach (var device in new_DFU)
@@ -57,7 +66,7 @@ namespace EvreLor.UserWindow
                         Debug.WriteLine("count:"+ new_DFU.Length.ToString() + "device:"+device);
                     }
                     //如果检测到了USB设备即设备链式表中有了新的设备
-                    if (new_DFU.Length != 0 && this.DeviceList.Items.Count == 0)
+                    if (new_DFU.Length != 0 && this.DeviceList.Dispatcher.Invoke(() => this.DeviceList.Items.Count) == 0)
                     {
 
                         // WPF controls belong to the UI thread, so the list is filled through its
@@ -85,11 +94,11 @@ namespace EvreLor.UserWindow
             get_DFU.IsBackground = true;
             get_DFU.Start();
 
-            // Polls the running operation every 500 ms. It acts only while OperationCode is
-            // positive.
+            // Polls the running operation every 500 ms until the window closes. It acts only while
+            // OperationCode is positive.
             Thread take_DFU = new Thread(delegate ()
             {
-                while (true)
+                while (!closed)
                 {
                     // A fresh context is allocated on each pass and filled by GetOperationStatus.
                     HardWareUpdate.DFUThreadContext DFUThreadContext = (HardWareUpdate.DFUThreadContext)HardWareUpdate.Alloc(typeof(HardWareUpdate.DFUThreadContext));

@@ -30,10 +30,20 @@ namespace EvreLor.UserWindow
 
         /// <summary>
         /// The text boxes hold display units, and dividing by MainWindow.lengthScale gives canvas
-        /// units. With a scale of 2, "40" becomes 20. double.Parse throws on an empty box.
+        /// units. With a scale of 2, "40" becomes 20. A box that does not parse keeps the
+        /// dialog open.
         /// </summary>
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
+            // Empty or malformed numbers keep the dialog open, before anything is changed.
+            if (!double.TryParse(CanvaLeft.Text, out _) ||
+                !double.TryParse(CanvaTop.Text, out _) ||
+                !double.TryParse(ControlWidth.Text, out _) ||
+                !double.TryParse(ControlHeight.Text, out _))
+            {
+                MessageBox.Show("输入的数值格式有误！");
+                return;
+            }
             //将图片ui的位置大小信息提交至缓存区
             image.instruction = instruction.Text;
             // Transparent is loaded from the image in Window_Loaded: index 0 is transparent.

@@ -209,8 +209,9 @@ namespace EvreLor.UserWindow
 
         /// <summary>
         /// Shift is blocked outright so the top-row digit keys can't type symbols. Allowed keys are
-        /// digits, numpad digits, Delete, Back, Tab, Enter, the numpad point and the numpad minus.
-        /// The main-keyboard period and the arrow keys are rejected.
+        /// digits, numpad digits, Delete, Back, Tab, Enter and, in the four margin boxes, the
+        /// numpad point and the numpad minus; sizes and the gap are whole numbers. The
+        /// main-keyboard period and the arrow keys are rejected.
         /// </summary>
         void Num_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -218,7 +219,8 @@ namespace EvreLor.UserWindow
             if (isShift) e.Handled = true;
             else if ((e.Key >= Key.D0 && e.Key <= Key.D9) ||
                 (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9) ||
-                e.Key == Key.Delete || e.Key == Key.Back || e.Key == Key.Tab || e.Key == Key.Enter || e.Key == Key.Decimal || e.Key == Key.Subtract) { }
+                e.Key == Key.Delete || e.Key == Key.Back || e.Key == Key.Tab || e.Key == Key.Enter ||
+                ((e.Key == Key.Decimal || e.Key == Key.Subtract) && (sender == LeftSpace || sender == RightSpace || sender == TopSpace || sender == BottomSpace))) { }
             else e.Handled = true;
         }
 
@@ -259,8 +261,8 @@ namespace EvreLor.UserWindow
                         LabelWidth.Text = "1";
                     }
                     // Page width is label width plus both margins, rounded down: 40 + 1.2 + 1.2 =
-                    // 42.4 gives 42. The label width must parse as Int16, so a decimal point here
-                    // throws.
+                    // 42.4 gives 42. The label width parses as Int16: its box takes no decimal
+                    // point or minus.
                     if (LeftSpace.Text != "" && RightSpace.Text != "")
                         PageWidth.Text = (Math.Floor(Convert.ToInt16(LabelWidth.Text) + Convert.ToDouble(LeftSpace.Text) + Convert.ToDouble(RightSpace.Text))).ToString();
                     else
@@ -275,11 +277,12 @@ namespace EvreLor.UserWindow
             {
                 System.Windows.Controls.TextBox tb = (System.Windows.Controls.TextBox)sender;
                 LabelHeight.Text = tb.Text;
-                // Empty text becomes "1", and the reassignment re-enters this handler to
-                // recompute. Otherwise page height is label height plus top and bottom margins,
-                // rounded down: 30 + 0.5 + 0 gives 30. Unlike the width, no allowance is added
+                // Like the width, the box is capped at three characters. Empty text becomes "1",
+                // and the reassignment re-enters this handler to recompute. Otherwise page
+                // height is label height plus top and bottom margins, rounded down: 30 + 0.5 + 0
+                // gives 30. Unlike the width, no allowance is added
                 // when a margin is blank.
-                if (LabelHeight.Text.Length > 5)
+                if (LabelHeight.Text.Length > 3)
                 {
                     MessageBox.Show("超过最大允许长度！");
                     LabelHeight.Text = LabelHeight.Text.Substring(0,3);
@@ -441,7 +444,7 @@ namespace EvreLor.UserWindow
             {
                 System.Windows.Controls.TextBox tb = (System.Windows.Controls.TextBox)sender;
                 RightSpace.Text = tb.Text;
-                if (LeftSpace.Text != "" && RightSpace.Text != "")
+                if (LeftSpace.Text != "" && RightSpace.Text != "" && RightSpace.Text != "-")
                     PageWidth.Text = (Math.Floor(Convert.ToInt32(LabelWidth.Text) + Convert.ToDouble(LeftSpace.Text) + Convert.ToDouble(RightSpace.Text))).ToString();
             }
         }
@@ -456,7 +459,7 @@ namespace EvreLor.UserWindow
             {
                 System.Windows.Controls.TextBox tb = (System.Windows.Controls.TextBox)sender;
                 TopSpace.Text = tb.Text;
-                if (TopSpace.Text != "" && BottomSpace.Text != "")
+                if (TopSpace.Text != "" && BottomSpace.Text != "" && TopSpace.Text != "-")
                     PageHeight.Text = (Math.Floor(Convert.ToInt32(LabelHeight.Text) + Convert.ToDouble(TopSpace.Text) + Convert.ToDouble(BottomSpace.Text))).ToString();
             }
         }
@@ -471,7 +474,7 @@ namespace EvreLor.UserWindow
             {
                 System.Windows.Controls.TextBox tb = (System.Windows.Controls.TextBox)sender;
                 BottomSpace.Text = tb.Text;
-                if (TopSpace.Text != "" && BottomSpace.Text != "")
+                if (TopSpace.Text != "" && BottomSpace.Text != "" && BottomSpace.Text != "-")
                     PageHeight.Text = (Math.Floor(Convert.ToInt32(LabelHeight.Text) + Convert.ToDouble(TopSpace.Text) + Convert.ToDouble(BottomSpace.Text))).ToString();
             }
         }

@@ -95,7 +95,7 @@ namespace EvreLor.UserWindow
             
             // A column can be bound only once; double-clicking one that is already bound does
             // nothing.
-            if (!this.bindColumn.Items.Contains(DTlb.SelectedItem))
+            if (DTlb.SelectedItem != null && !this.bindColumn.Items.Contains(DTlb.SelectedItem))
             {
                 this.bindColumn.Items.Add(DTlb.SelectedItem);
                 BindColumnToShow();
@@ -181,6 +181,14 @@ namespace EvreLor.UserWindow
         /// </summary>
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
+            // Empty or malformed numbers keep the dialog open, before anything is changed.
+            if (!double.TryParse(CanvaLeft.Text, out _) ||
+                !double.TryParse(CanvaTop.Text, out _) ||
+                !double.TryParse(ControlWidth.Text, out _))
+            {
+                MessageBox.Show("输入的数值格式有误！");
+                return;
+            }
             int currentSource = DataType.SelectedIndex;
             if (currentSource == 0)
             {
@@ -233,8 +241,9 @@ namespace EvreLor.UserWindow
             double left; double top;
             double width; double height;
             // Converts display units to canvas units, e.g. 40 with lengthScale 2 becomes 20.
-            // double.Parse throws on empty text or on text such as "1..2", which the key filter
-            // still lets through.
+            // Empty text or text such as "1..2", which the key filter still lets through, was
+            // turned away by the guard at the top. A QR code is square, so the height is the
+            // width.
             left = double.Parse(this.CanvaLeft.Text) / MainWindow.lengthScale;
             top = double.Parse(this.CanvaTop.Text) / MainWindow.lengthScale;
             width = double.Parse(this.ControlWidth.Text) / MainWindow.lengthScale;

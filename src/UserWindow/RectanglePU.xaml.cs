@@ -47,6 +47,18 @@ namespace EvreLor.UserWindow
         }
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
+            // Empty or malformed numbers keep the dialog open, before anything is changed.
+            if (!double.TryParse(CanvaLeft.Text, out _) ||
+                !double.TryParse(CanvaTop.Text, out _) ||
+                !double.TryParse(ControlWidth.Text, out _) ||
+                !double.TryParse(ControlHeight.Text, out _) ||
+                !double.TryParse(RadiusX.Text, out _) ||
+                !double.TryParse(RadiusY.Text, out _) ||
+                !double.TryParse(LineWidth.Text, out _))
+            {
+                MessageBox.Show("输入的数值格式有误！");
+                return;
+            }
             DashRectangle dashRectangle = (DashRectangle)rectangle;
             dashRectangle.instruction = instruction.Text;
             dashRectangle.isLock = IsLock.IsChecked.Value;
@@ -57,8 +69,8 @@ namespace EvreLor.UserWindow
             double left, top, width, height;
             double radiusX; double radiusY;
             double lineWidth;
-            // double.Parse throws on empty text or on text the key filter still lets through, such
-            // as "1..2".
+            // Empty text or text the key filter still lets through, such as "1..2", was turned
+            // away by the guard at the top.
             left = double.Parse(this.CanvaLeft.Text) / MainWindow.lengthScale;
             top = double.Parse(this.CanvaTop.Text) / MainWindow.lengthScale;
             width = double.Parse(this.ControlWidth.Text) / MainWindow.lengthScale;

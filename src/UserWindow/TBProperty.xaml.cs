@@ -67,6 +67,16 @@ namespace EvreLor.UserWindow
 
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
+            // Empty or malformed numbers keep the dialog open, before anything is changed.
+            if (!double.TryParse(TextSize.Text, out _) ||
+                !double.TryParse(LineWidth.Text, out _) ||
+                !double.TryParse(CharSpace.Text, out _) ||
+                !double.TryParse(CanvaLeft.Text, out _) ||
+                !double.TryParse(CanvaTop.Text, out _))
+            {
+                MessageBox.Show("输入的数值格式有误！");
+                return;
+            }
             double fontSize = double.Parse(TextSize.Text), lineWidth = double.Parse(LineWidth.Text), charSpace = double.Parse(CharSpace.Text);
             double left = double.Parse(CanvaLeft.Text), top = double.Parse(CanvaTop.Text);
             CTBProperty p = itb.ctbp;
