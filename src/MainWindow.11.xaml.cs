@@ -132,13 +132,10 @@ namespace EvreLor
         /// <param name="fileName"></param>
         private void InsertRecentFile(string fileName)
         {
-            string nowPath = AppDomain.CurrentDomain.BaseDirectory;
-            // The resource folder is taken as everything before the first "bin" in the base
-            // directory. For example, C:\app\bin\Debug\ gives C:\app\ and the list file
-            // C:\app\FileResource/MyRecentFile.xml. If the directory contains no "bin", IndexOf
-            // returns -1 and Substring throws.
-            int temp = nowPath.IndexOf("bin");
-            string fileResourcePath = nowPath.Substring(0, temp);
+            // The resource folder is DefaultPath, the folder above the program's "bin". For
+            // example, C:\app\bin\Debug\ gives C:\app\ and the list file
+            // C:\app\FileResource/MyRecentFile.xml.
+            string fileResourcePath = DefaultPath;
             //生成文件集合
             XmlDocument doc = new XmlDocument();
             // With no resolver, external DTDs and entities are not fetched while loading.
@@ -164,9 +161,7 @@ namespace EvreLor
         public void ShowRecentFile()
         {
             //拿到文件路径
-            string nowPath = AppDomain.CurrentDomain.BaseDirectory;
-            int temp = nowPath.IndexOf("bin");
-            string fileResourcePath = nowPath.Substring(0, temp);
+            string fileResourcePath = DefaultPath;
             //生成文件集合
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
