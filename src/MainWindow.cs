@@ -59,12 +59,12 @@ namespace EvreLor
                             rect.Height += mouse_y_mainzoom - leftClickPoint.Y;
                         }
                     }
-                    // leftClickPoint is moved to the current position on every event, after the
-                    // loop so every selected element gets the same delta, so each MouseMove
-                    // applies only the distance moved since the previous event, not since the
-                    // press. Example: press at 100, events at 103 and 108 → deltas 3 then 5.
-                    // Removing a reset makes the element run away, because the same offset is
-                    // added again on every event.
+                    // leftClickPoint is moved to the current position on every event, so each
+                    // MouseMove applies only the distance moved since the previous event, not
+                    // since the press. Example: press at 100, events at 103 and 108 → deltas 3
+                    // then 5. Removing a reset makes the element run away, because the same
+                    // offset is added again on every event. It is reset after the loop, so every
+                    // selected element gets the same delta.
                     leftClickPoint = e.GetPosition((IInputElement)main_canvas);
                 }
                 else if(current_cursor == MouseIcon.QR_Code)
@@ -592,7 +592,8 @@ namespace EvreLor
                             ILabel label = obj as ILabel;
                             // For Size_NS the line-width case is the opposite: a wrapping label
                             // turned 90° or 270° has its lines running up and down, so a vertical
-                            // drag changes lineWidth.
+                            // drag changes lineWidth. A label with no group is unturned: its lines
+                            // run across, so the height changes.
                             if (label != null && label.ctbp.isWrap)
                             {
                                 if (transformGroup_Left != null)
@@ -602,12 +603,6 @@ namespace EvreLor
                                     {
                                         _goingLineWidth = true;
                                     }
-                                }
-                                else
-                                {
-                                    // No group means angle 0: the lines run across, so the
-                                    // height changes.
-                                    _goingLineWidth = false;
                                 }
                             }
                             // 以上边缩小

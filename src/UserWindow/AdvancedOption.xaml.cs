@@ -34,11 +34,8 @@ namespace EvreLor.UserWindow
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
             // Empty or malformed numbers keep the dialog open, before anything is changed.
-            if (!long.TryParse(ValueStart.Text, out _) ||
-                !long.TryParse(StepSize.Text, out _) ||
-                !int.TryParse(RecordeNumber.Text, out _))
+            if (!(NumberBoxes.Parse<long>(long.TryParse, ValueStart, StepSize) && NumberBoxes.Parse<int>(int.TryParse, RecordeNumber)))
             {
-                MessageBox.Show("输入的数值格式有误！");
                 return;
             }
             IAP = new AdvancedProperty

@@ -178,12 +178,8 @@ namespace EvreLor.UserWindow
             try
             {
                 // Empty or malformed numbers keep the dialog open, before anything is changed.
-                if (!double.TryParse(CanvaLeft.Text, out _) ||
-                    !double.TryParse(CanvaTop.Text, out _) ||
-                    !double.TryParse(ControlWidth.Text, out _) ||
-                    !double.TryParse(ControlHeight.Text, out _))
+                if (!NumberBoxes.Parse(CanvaLeft, CanvaTop, ControlWidth, ControlHeight))
                 {
-                    MessageBox.Show("输入的数值格式有误！");
                     return;
                 }
                 int imageSelectIndex = DataType.SelectedIndex;

@@ -84,13 +84,8 @@ namespace EvreLor.UserWindow
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
             // Empty or malformed numbers keep the dialog open, before anything is changed.
-            if (!double.TryParse(CanvaLeft.Text, out _) ||
-                !double.TryParse(CanvaTop.Text, out _) ||
-                !int.TryParse(ColCount.Text, out _) ||
-                !int.TryParse(RowCount.Text, out _) ||
-                !double.TryParse(LineWidth.Text, out _))
+            if (!(NumberBoxes.Parse(CanvaLeft, CanvaTop, LineWidth) && NumberBoxes.Parse<int>(int.TryParse, ColCount, RowCount)))
             {
-                MessageBox.Show("输入的数值格式有误！");
                 return;
             }
             double x = double.Parse(CanvaLeft.Text) / MainWindow.lengthScale;

@@ -280,8 +280,7 @@ namespace EvreLor.UserWindow
                 // Like the width, the box is capped at three characters. Empty text becomes "1",
                 // and the reassignment re-enters this handler to recompute. Otherwise page
                 // height is label height plus top and bottom margins, rounded down: 30 + 0.5 + 0
-                // gives 30. Unlike the width, no allowance is added
-                // when a margin is blank.
+                // gives 30. Unlike the width, no allowance is added when a margin is blank.
                 if (LabelHeight.Text.Length > 3)
                 {
                     MessageBox.Show("超过最大允许长度！");

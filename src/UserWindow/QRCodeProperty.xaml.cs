@@ -182,11 +182,8 @@ namespace EvreLor.UserWindow
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
             // Empty or malformed numbers keep the dialog open, before anything is changed.
-            if (!double.TryParse(CanvaLeft.Text, out _) ||
-                !double.TryParse(CanvaTop.Text, out _) ||
-                !double.TryParse(ControlWidth.Text, out _))
+            if (!NumberBoxes.Parse(CanvaLeft, CanvaTop, ControlWidth))
             {
-                MessageBox.Show("输入的数值格式有误！");
                 return;
             }
             int currentSource = DataType.SelectedIndex;

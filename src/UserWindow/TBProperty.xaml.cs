@@ -68,13 +68,8 @@ namespace EvreLor.UserWindow
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
             // Empty or malformed numbers keep the dialog open, before anything is changed.
-            if (!double.TryParse(TextSize.Text, out _) ||
-                !double.TryParse(LineWidth.Text, out _) ||
-                !double.TryParse(CharSpace.Text, out _) ||
-                !double.TryParse(CanvaLeft.Text, out _) ||
-                !double.TryParse(CanvaTop.Text, out _))
+            if (!NumberBoxes.Parse(TextSize, LineWidth, CharSpace, CanvaLeft, CanvaTop))
             {
-                MessageBox.Show("输入的数值格式有误！");
                 return;
             }
             double fontSize = double.Parse(TextSize.Text), lineWidth = double.Parse(LineWidth.Text), charSpace = double.Parse(CharSpace.Text);
