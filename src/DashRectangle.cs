@@ -71,10 +71,7 @@ namespace EvreLor
             FrameHandles.Resize(grid, border, HandleSize, zoom);
         }
     }
-}
 
-namespace EvreLor
-{
     /// <summary>
     /// 选择框的边框与控制点：画布的缩放为 zoom / 2，按它的倒数设置线宽与控制点大小
     /// </summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
@@ -22,8 +23,8 @@ namespace EvreLor.utils
             using (Image img = Image.FromStream(ms))
             using (PrintDocument pd = new PrintDocument())
             {
-                int w = (int)System.Math.Round(Dpi.MToDX_Float((float)(width / CanvasUnitsPerMillimetre)), System.MidpointRounding.AwayFromZero);
-                int h = (int)System.Math.Round(Dpi.MToDY_Float((float)(height / CanvasUnitsPerMillimetre)), System.MidpointRounding.AwayFromZero);
+                int w = (int)Math.Round(Dpi.MToDX_Float((float)(width / CanvasUnitsPerMillimetre)), MidpointRounding.AwayFromZero);
+                int h = (int)Math.Round(Dpi.MToDY_Float((float)(height / CanvasUnitsPerMillimetre)), MidpointRounding.AwayFromZero);
                 pd.PrinterSettings.PrinterName = printerName;
                 pd.PrinterSettings.Copies = (short)copies;
                 pd.DefaultPageSettings.PaperSize = new PaperSize("MyPage", w, h);
