@@ -617,7 +617,7 @@ namespace EvreLor
                         UserControl rectangle;
                         dashRectangles.TryGetValue(element.GetHashCode(), out rectangle);
                         RectanglePU rp = new RectanglePU();
-                        rp.line = (Rectangle)element;
+                        rp.shape = (Rectangle)element;
                         rp.Owner = this;
                         rp.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                         rp.ResizeMode = ResizeMode.NoResize;

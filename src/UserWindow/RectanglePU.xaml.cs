@@ -18,7 +18,7 @@ namespace EvreLor.UserWindow
         /// The Rectangle shape that is drawn. rectangle must be a DashRectangle, because both
         /// Loaded and Confirm cast it.
         /// </summary>
-        public Rectangle line = null;
+        public Rectangle shape = null;
         public UserControl rectangle = null;
         public int closeType;
         public RectanglePU()
@@ -31,9 +31,9 @@ namespace EvreLor.UserWindow
             DashRectangle dashRectangle = this.rectangle as DashRectangle;
             // Display values are canvas units multiplied by MainWindow.lengthScale; Confirm
             // divides by it again.
-            this.LineWidth.Text = (line.StrokeThickness * MainWindow.lengthScale) + "";
-            this.RadiusX.Text = (line.RadiusX * MainWindow.lengthScale) + "";
-            this.RadiusY.Text = (line.RadiusY * MainWindow.lengthScale) + "";
+            this.LineWidth.Text = (shape.StrokeThickness * MainWindow.lengthScale) + "";
+            this.RadiusX.Text = (shape.RadiusX * MainWindow.lengthScale) + "";
+            this.RadiusY.Text = (shape.RadiusY * MainWindow.lengthScale) + "";
             this.ControlWidth.Text = (dashRectangle.Width * MainWindow.lengthScale) + "";
             this.ControlHeight.Text = (dashRectangle.Height * MainWindow.lengthScale) + "";
             this.IsFill.IsChecked = dashRectangle.isFull;
@@ -41,7 +41,6 @@ namespace EvreLor.UserWindow
             this.CanvaTop.Text = ((double)dashRectangle.GetValue(Canvas.TopProperty) * MainWindow.lengthScale) + "";
             this.IsLock.IsChecked = dashRectangle.isLock;
             this.IsPrint.IsChecked = dashRectangle.isPrint;
-            this.IsFill.IsChecked = dashRectangle.isFull;
             this.IsDash.IsChecked = dashRectangle.isDash;
             this.instruction.Text = dashRectangle.instruction;
         }
@@ -76,35 +75,35 @@ namespace EvreLor.UserWindow
             double oldRectangleTop = (double)dashRectangle.GetValue(Canvas.TopProperty);
 
 
-            double offsetX = (width - this.line.Width) / 2;
-            double offsetY = (height - this.line.Height) / 2;
+            double offsetX = (width - this.shape.Width) / 2;
+            double offsetY = (height - this.shape.Height) / 2;
 
-            // 获取line的变换组
-            TransformGroup group = this.line.RenderTransform as TransformGroup;
+            // 获取shape的变换组
+            TransformGroup group = this.shape.RenderTransform as TransformGroup;
 
             // 改变线宽度
-            line.StrokeThickness = lineWidth;
+            shape.StrokeThickness = lineWidth;
             // 改变角度
-            line.RadiusX = radiusX;
-            line.RadiusY = radiusY;
-            Debug.WriteLine(line.StrokeDashArray);
+            shape.RadiusX = radiusX;
+            shape.RadiusY = radiusY;
+            Debug.WriteLine(shape.StrokeDashArray);
             // 改变线虚实
             if (this.IsFill.IsChecked == true)
             {
                 dashRectangle.isFull = true;
                 // A Transparent fill, unlike a null one, keeps the interior hit-testable.
-                line.Fill = Brushes.Black;
+                shape.Fill = Brushes.Black;
             }
             else
             {
                 dashRectangle.isFull = false;
-                line.Fill = Brushes.Transparent;
+                shape.Fill = Brushes.Transparent;
             }
             if (this.IsDash.IsChecked == true)
             {
                 // WPF measures dash lengths in multiples of StrokeThickness: 5 on, 2 off, 1 on, 2
                 // off. At thickness 2 that is 10, 4, 2 and 4.
-                line.StrokeDashArray = new DoubleCollection
+                shape.StrokeDashArray = new DoubleCollection
                 {
                     5.0,
                     2.0,
@@ -114,7 +113,7 @@ namespace EvreLor.UserWindow
             }
             else
             {
-                line.StrokeDashArray = null;
+                shape.StrokeDashArray = null;
             }
             this.Close();
             // Set after Close; the rest of this handler still runs before ShowDialog returns.
@@ -125,17 +124,17 @@ namespace EvreLor.UserWindow
                 // 使变换组居中
                 ScaleTransform scaleTransfrom = group.Children[1] as ScaleTransform;
                 RotateTransform rotaTransform = group.Children[0] as RotateTransform;
-                rotaTransform.CenterX = (double)this.line.RenderSize.Width / 2;
-                rotaTransform.CenterY = (double)this.line.RenderSize.Height / 2;
-                scaleTransfrom.CenterX = (double)this.line.RenderSize.Width / 2;
-                scaleTransfrom.CenterY = (double)this.line.RenderSize.Height / 2;
+                rotaTransform.CenterX = this.shape.RenderSize.Width / 2;
+                rotaTransform.CenterY = this.shape.RenderSize.Height / 2;
+                scaleTransfrom.CenterX = this.shape.RenderSize.Width / 2;
+                scaleTransfrom.CenterY = this.shape.RenderSize.Height / 2;
 
                 rotaTransform.SetValue(RotateTransform.AngleProperty, (double)rotaTransform.GetValue(RotateTransform.AngleProperty));
                 scaleTransfrom.SetValue(ScaleTransform.ScaleXProperty, (double)scaleTransfrom.GetValue(ScaleTransform.ScaleXProperty));
                 scaleTransfrom.SetValue(ScaleTransform.ScaleYProperty, (double)scaleTransfrom.GetValue(ScaleTransform.ScaleYProperty));
 
             }
-            line.RenderTransform = group;
+            shape.RenderTransform = group;
             // 如果线存在变换效果
             if (group != null)
             {
@@ -149,16 +148,16 @@ namespace EvreLor.UserWindow
                 // 90 matches no branch and leaves the position and size unchanged.
                 if ((int)rotaTransform.Angle % 360 == -90 || (int)rotaTransform.Angle % 360 == 270)
                 {
-                    line.SetValue(Canvas.LeftProperty, left);
-                    line.SetValue(Canvas.TopProperty, top);
+                    shape.SetValue(Canvas.LeftProperty, left);
+                    shape.SetValue(Canvas.TopProperty, top);
 
                     dashRectangle.Width = height;
                     dashRectangle.Height = width;
                     dashRectangle.SetValue(Canvas.LeftProperty, left);
                     dashRectangle.SetValue(Canvas.TopProperty, top);
 
-                    line.Width = height;
-                    line.Height = width;
+                    shape.Width = height;
+                    shape.Height = width;
                     rotaTransform.Angle = 0;
                     scaleTransfrom.ScaleX = 1;
                     scaleTransfrom.ScaleY = 1;
@@ -166,48 +165,48 @@ namespace EvreLor.UserWindow
                 }
                 else if ((int)rotaTransform.Angle % 360 == -180 || (int)rotaTransform.Angle % 360 == 180)
                 {
-                    line.SetValue(Canvas.LeftProperty, left);
-                    line.SetValue(Canvas.TopProperty, top);
+                    shape.SetValue(Canvas.LeftProperty, left);
+                    shape.SetValue(Canvas.TopProperty, top);
 
                     dashRectangle.Width = width;
                     dashRectangle.Height = height;
                     dashRectangle.SetValue(Canvas.LeftProperty, left);
                     dashRectangle.SetValue(Canvas.TopProperty, top);
 
-                    line.Width = width;
-                    line.Height = height;
+                    shape.Width = width;
+                    shape.Height = height;
                     rotaTransform.Angle = 0;
                     scaleTransfrom.ScaleX = 1;
                     scaleTransfrom.ScaleY = 1;
                 }
                 else if ((int)rotaTransform.Angle % 360 == -270 || (int)rotaTransform.Angle % 360 == 90)
                 {
-                    line.SetValue(Canvas.LeftProperty, left);
-                    line.SetValue(Canvas.TopProperty, top);
+                    shape.SetValue(Canvas.LeftProperty, left);
+                    shape.SetValue(Canvas.TopProperty, top);
 
                     dashRectangle.Width = height;
                     dashRectangle.Height = width;
                     dashRectangle.SetValue(Canvas.LeftProperty, left);
                     dashRectangle.SetValue(Canvas.TopProperty, top);
 
-                    line.Width = height;
-                    line.Height = width;
+                    shape.Width = height;
+                    shape.Height = width;
                     rotaTransform.Angle = 0;
                     scaleTransfrom.ScaleX = 1;
                     scaleTransfrom.ScaleY = 1;
                 }
                 else if ((int)rotaTransform.Angle % 360 == 0)
                 {
-                    line.SetValue(Canvas.LeftProperty, left);
-                    line.SetValue(Canvas.TopProperty, top);
+                    shape.SetValue(Canvas.LeftProperty, left);
+                    shape.SetValue(Canvas.TopProperty, top);
 
                     dashRectangle.Width = width;
                     dashRectangle.Height = height;
                     dashRectangle.SetValue(Canvas.LeftProperty, left);
                     dashRectangle.SetValue(Canvas.TopProperty, top);
 
-                    line.Width = width;
-                    line.Height = height;
+                    shape.Width = width;
+                    shape.Height = height;
                     rotaTransform.Angle = 0;
                     scaleTransfrom.ScaleX = 1;
                     scaleTransfrom.ScaleY = 1;
@@ -216,16 +215,16 @@ namespace EvreLor.UserWindow
             else
             {
                 // With no transform group, the entered position and size are applied directly.
-                line.SetValue(Canvas.LeftProperty, left);
-                line.SetValue(Canvas.TopProperty, top);
+                shape.SetValue(Canvas.LeftProperty, left);
+                shape.SetValue(Canvas.TopProperty, top);
 
                 dashRectangle.Width = width;
                 dashRectangle.Height = height;
                 dashRectangle.SetValue(Canvas.LeftProperty, left);
                 dashRectangle.SetValue(Canvas.TopProperty, top);
 
-                line.Width = width;
-                line.Height = height;
+                shape.Width = width;
+                shape.Height = height;
             }
         }
         /// <summary>
