@@ -50,13 +50,13 @@ namespace EvreLor.UserWindow
                         {
                             DTlb.Items.Add(cs);
                         }
-                        DataShow.Text = image.inText.ToString();
+                        DataShow.Text = image.inText;
                     }
                     //绑定序列
                     else if (c.SelectedIndex == 2)
                     {
                         DSao.Visibility = Visibility.Visible;
-                        DataShow.Text = image.inText.ToString();
+                        DataShow.Text = image.inText;
                         bindColumn.Items.Clear();
                         DTlb.Items.Clear();
                     }
@@ -65,7 +65,7 @@ namespace EvreLor.UserWindow
                     {
                         if (image != null)
                         {
-                            this.DataShow.Text = image.inText.ToString();
+                            this.DataShow.Text = image.inText;
                         }
                         bindColumn.Items.Clear();
                         DTlb.Items.Clear();
@@ -241,64 +241,64 @@ namespace EvreLor.UserWindow
                 // These deltas read the rectangle's old position and size, so the rectangle itself
                 // is only moved at the end.
                 double dx = x - rx, dy = y - ry;
-                TransformGroup m = image.RenderTransform as TransformGroup;
-                if (m != null)
+                TransformGroup group = image.RenderTransform as TransformGroup;
+                if (group != null)
                 {
                     // The group must hold the rotation at index 0 and the scale at index 1, the
                     // order built below when no group exists.
-                    ScaleTransform myScaleTransform1 = m.Children[1] as ScaleTransform;
-                    RotateTransform myRotateTransform1 = m.Children[0] as RotateTransform;
+                    ScaleTransform scaleTransform = group.Children[1] as ScaleTransform;
+                    RotateTransform rotateTransform = group.Children[0] as RotateTransform;
                     image.SetValue(Canvas.LeftProperty, ((double)image.GetValue(Canvas.LeftProperty)) + dw + dx);
                     image.SetValue(Canvas.TopProperty, ((double)image.GetValue(Canvas.TopProperty)) + dh + dy);
                     // The existing scale is multiplied by the size ratio. Scale 1 with rw 100 and
                     // w 150 becomes 1.5.
-                    myScaleTransform1.ScaleX = myScaleTransform1.ScaleX * w / rw;
-                    myScaleTransform1.ScaleY = myScaleTransform1.ScaleY * h / rh;
+                    scaleTransform.ScaleX = scaleTransform.ScaleX * w / rw;
+                    scaleTransform.ScaleY = scaleTransform.ScaleY * h / rh;
 
-                    myScaleTransform1.CenterX = image.RenderSize.Width / 2;
-                    myScaleTransform1.CenterX = image.RenderSize.Height / 2;
-                    myRotateTransform1.CenterX = (double)image.GetValue(Canvas.WidthProperty) / 2;
-                    myRotateTransform1.CenterY = (double)image.GetValue(Canvas.HeightProperty) / 2;
+                    scaleTransform.CenterX = image.RenderSize.Width / 2;
+                    scaleTransform.CenterY = image.RenderSize.Height / 2;
+                    rotateTransform.CenterX = (double)image.GetValue(Canvas.WidthProperty) / 2;
+                    rotateTransform.CenterY = (double)image.GetValue(Canvas.HeightProperty) / 2;
                 }
                 else
                 {
                     image.SetValue(Canvas.LeftProperty, ((double)image.GetValue(Canvas.LeftProperty)) + dw + dx);
                     image.SetValue(Canvas.TopProperty, ((double)image.GetValue(Canvas.TopProperty)) + dh + dy);
                 }
-                image.RenderTransform = m;
+                image.RenderTransform = group;
 
-                if (m != null)
+                if (group != null)
                 {
-                    ScaleTransform myScaleTransform2 = m.Children[1] as ScaleTransform;
-                    RotateTransform myRotateTransform2 = m.Children[0] as RotateTransform;
-                    myScaleTransform2.CenterX = image.RenderSize.Width / 2;
-                    myScaleTransform2.CenterY = image.RenderSize.Height / 2;
-                    myRotateTransform2.CenterX = (double)image.RenderSize.Width / 2;
-                    myRotateTransform2.CenterY = (double)image.RenderSize.Height / 2;
+                    ScaleTransform scaleTransform = group.Children[1] as ScaleTransform;
+                    RotateTransform rotateTransform = group.Children[0] as RotateTransform;
+                    scaleTransform.CenterX = image.RenderSize.Width / 2;
+                    scaleTransform.CenterY = image.RenderSize.Height / 2;
+                    rotateTransform.CenterX = image.RenderSize.Width / 2;
+                    rotateTransform.CenterY = image.RenderSize.Height / 2;
                     // Adding 360 leaves the shown angle the same. Setting ScaleX and ScaleY to
                     // their own values leaves the size the same.
-                    myRotateTransform2.SetValue(RotateTransform.AngleProperty, (double)myRotateTransform2.GetValue(RotateTransform.AngleProperty) + 360);
-                    myScaleTransform2.SetValue(ScaleTransform.ScaleXProperty, (double)myScaleTransform2.GetValue(ScaleTransform.ScaleXProperty));
-                    myScaleTransform2.SetValue(ScaleTransform.ScaleYProperty, (double)myScaleTransform2.GetValue(ScaleTransform.ScaleYProperty));
+                    rotateTransform.SetValue(RotateTransform.AngleProperty, (double)rotateTransform.GetValue(RotateTransform.AngleProperty) + 360);
+                    scaleTransform.SetValue(ScaleTransform.ScaleXProperty, (double)scaleTransform.GetValue(ScaleTransform.ScaleXProperty));
+                    scaleTransform.SetValue(ScaleTransform.ScaleYProperty, (double)scaleTransform.GetValue(ScaleTransform.ScaleYProperty));
                 }
                 else
                 {
                     // A new group is created with rotation first and scale second, so the indices
                     // read above hold on the next edit.
-                    m = new TransformGroup();
-                    ScaleTransform myScaleTransform3 = new ScaleTransform();
-                    RotateTransform myRotateTransform3 = new RotateTransform();
-                    myRotateTransform3.SetValue(RotateTransform.AngleProperty, (double)myRotateTransform3.GetValue(RotateTransform.AngleProperty) + 360);
-                    myScaleTransform3.SetValue(ScaleTransform.ScaleXProperty, (double)myScaleTransform3.GetValue(ScaleTransform.ScaleXProperty));
-                    myScaleTransform3.SetValue(ScaleTransform.ScaleYProperty, (double)myScaleTransform3.GetValue(ScaleTransform.ScaleYProperty));
-                    myRotateTransform3.CenterX = (double)image.GetValue(Canvas.WidthProperty) / 2;
-                    myRotateTransform3.CenterY = (double)image.GetValue(Canvas.HeightProperty) / 2;
-                    myScaleTransform3.CenterX = image.RenderSize.Width / 2;
-                    myScaleTransform3.CenterY = image.RenderSize.Height / 2;
-                    m.Children.Add(myRotateTransform3);
-                    m.Children.Add(myScaleTransform3);
+                    group = new TransformGroup();
+                    ScaleTransform scaleTransform = new ScaleTransform();
+                    RotateTransform rotateTransform = new RotateTransform();
+                    rotateTransform.SetValue(RotateTransform.AngleProperty, (double)rotateTransform.GetValue(RotateTransform.AngleProperty) + 360);
+                    scaleTransform.SetValue(ScaleTransform.ScaleXProperty, (double)scaleTransform.GetValue(ScaleTransform.ScaleXProperty));
+                    scaleTransform.SetValue(ScaleTransform.ScaleYProperty, (double)scaleTransform.GetValue(ScaleTransform.ScaleYProperty));
+                    rotateTransform.CenterX = (double)image.GetValue(Canvas.WidthProperty) / 2;
+                    rotateTransform.CenterY = (double)image.GetValue(Canvas.HeightProperty) / 2;
+                    scaleTransform.CenterX = image.RenderSize.Width / 2;
+                    scaleTransform.CenterY = image.RenderSize.Height / 2;
+                    group.Children.Add(rotateTransform);
+                    group.Children.Add(scaleTransform);
                 }
-                image.RenderTransform = m;
+                image.RenderTransform = group;
                 rectangle.SetValue(Canvas.LeftProperty, x);
                 rectangle.SetValue(Canvas.TopProperty, y);
                 rectangle.SetValue(Canvas.WidthProperty, w);
@@ -330,9 +330,9 @@ namespace EvreLor.UserWindow
                 this.DataShow.Text = image.inText;
                 this.CanvaLeft.Text = ((double)rectangle.GetValue(Canvas.LeftProperty) * MainWindow.lengthScale).ToString();
                 this.CanvaTop.Text = ((double)rectangle.GetValue(Canvas.TopProperty) * MainWindow.lengthScale).ToString();
-                this.ControlWidth.Text = ((double)rectangle.Width * MainWindow.lengthScale).ToString();
-                this.ControlHeight.Text = ((double)rectangle.Height * MainWindow.lengthScale).ToString();
-                this.codeSystem.SelectedIndex = (int)image.codeSystem;
+                this.ControlWidth.Text = (rectangle.Width * MainWindow.lengthScale).ToString();
+                this.ControlHeight.Text = (rectangle.Height * MainWindow.lengthScale).ToString();
+                this.codeSystem.SelectedIndex = image.codeSystem;
                 this.IsLock.IsChecked = image.isLock;
                 this.IsPrint.IsChecked = image.isPrint;
                 this.IsShowString.IsChecked = image.isShowString;

@@ -64,14 +64,14 @@ namespace EvreLor.UserWindow
                     {
                         DTlb.Items.Add(x);
                     }
-                    DataShow.Text = image.inText.ToString();
+                    DataShow.Text = image.inText;
                 }
                 else if (cmbDataSource.SelectedIndex == 2)
                 {
                     // Serial-number content does not come from columns, so both lists are cleared
                     // and only the advanced-options button is shown.
                     DSao.Visibility = Visibility.Visible;
-                    DataShow.Text = image.inText.ToString();
+                    DataShow.Text = image.inText;
                     this.bindColumn.Items.Clear();
                     this.DTlb.Items.Clear();                   
                 }
@@ -81,7 +81,7 @@ namespace EvreLor.UserWindow
                     // expect it to be set.
                     if (image != null)
                     {                      
-                        DataShow.Text = image.inText.ToString();
+                        DataShow.Text = image.inText;
                     }
                     this.bindColumn.Items.Clear();
                     this.DTlb.Items.Clear();
@@ -157,20 +157,20 @@ namespace EvreLor.UserWindow
         {
             // AdvancedOption reports OK through its closeType and not through DialogResult, so the
             // result is applied only when ShowDialog returns false and closeType is 1.
-            AdvancedOption AO = new AdvancedOption();
-            AO.Owner = this;
-            AO.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            AO.ResizeMode = ResizeMode.NoResize;
-            AO.IAP = advancedProperty;
-            bool? flag = AO.ShowDialog();
+            AdvancedOption advancedOption = new AdvancedOption();
+            advancedOption.Owner = this;
+            advancedOption.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            advancedOption.ResizeMode = ResizeMode.NoResize;
+            advancedOption.IAP = advancedProperty;
+            bool? flag = advancedOption.ShowDialog();
             if (flag == false)
             {
-                if (AO.closeType == 1)
+                if (advancedOption.closeType == 1)
                 {
                     // The preview is the prefix followed by the start value, e.g. prefix "SN" and
                     // start 100 give "SN100".
-                    this.DataShow.Text = AO.IAP.prefix + AO.IAP.valueStart.ToString();
-                    advancedProperty = AO.IAP;
+                    this.DataShow.Text = advancedOption.IAP.prefix + advancedOption.IAP.valueStart.ToString();
+                    advancedProperty = advancedOption.IAP;
                 }
             }
         }
@@ -197,9 +197,9 @@ namespace EvreLor.UserWindow
                 image.inText = "";
                 // The '+' separators are removed, so the preview "12+X" is stored as "12X". A '+'
                 // that is part of a column value is removed as well.
-                foreach (string i in this.DataShow.Text.Split('+'))
+                foreach (string part in this.DataShow.Text.Split('+'))
                 {
-                    image.inText += i;
+                    image.inText += part;
                 }
                 image.dataType = 1;
             }
@@ -279,7 +279,7 @@ namespace EvreLor.UserWindow
                 scaleTransfrom.ScaleX = scaleTransfrom.ScaleX * width / oldImageWidth;
                 scaleTransfrom.ScaleY = scaleTransfrom.ScaleY * height / oldImageHeight;
                 scaleTransfrom.CenterX = image.RenderSize.Width / 2;
-                scaleTransfrom.CenterX = image.RenderSize.Height / 2;
+                scaleTransfrom.CenterY = image.RenderSize.Height / 2;
 
                 rotaTransform.CenterX = (double)image.GetValue(Canvas.WidthProperty) / 2;
                 rotaTransform.CenterY = (double)image.GetValue(Canvas.HeightProperty) / 2;
@@ -299,7 +299,7 @@ namespace EvreLor.UserWindow
                 scaleTransfrom.ScaleX = scaleTransfrom.ScaleX * width / oldImageWidth;
                 scaleTransfrom.ScaleY = scaleTransfrom.ScaleY * height / oldImageHeight;
                 scaleTransfrom.CenterX = image.RenderSize.Width / 2;
-                scaleTransfrom.CenterX = image.RenderSize.Height / 2;
+                scaleTransfrom.CenterY = image.RenderSize.Height / 2;
 
                 rotaTransform.CenterX = (double)image.GetValue(Canvas.WidthProperty) / 2;
                 rotaTransform.CenterY = (double)image.GetValue(Canvas.HeightProperty) / 2;
@@ -402,9 +402,9 @@ namespace EvreLor.UserWindow
             // Restores bound columns only for the data-source type.
             if (image.dataType == 1)
             {
-                foreach (string i in image.columnBind)
+                foreach (string column in image.columnBind)
                 {
-                    this.bindColumn.Items.Add(i);
+                    this.bindColumn.Items.Add(column);
                 }
             }
         }
