@@ -18,7 +18,7 @@ namespace EvreLor.UserWindow
     public partial class ExcelPropertyWin : Window, INotifyPropertyChanged
     {
         public int dataIndex;
-        public IDataGrid.CellProperty Ictbp;
+        public IDataGrid.CellProperty chosedCell;
         public ExcelTextBlock chosedTb;
         public IDataGrid dataGrid;
         private List<IDataGrid.ColProperty> colWidths = new List<IDataGrid.ColProperty>();
@@ -379,7 +379,7 @@ namespace EvreLor.UserWindow
                     tb.Text = dg.cellProperties[i][j].inText;
                     // 48 fits a 50-high row after the 2-unit top border.
                     tb.Height = 48;
-                    tb.MouseEnter += Border_MouseEnter;
+                    tb.MouseEnter += Tb_MouseEnter;
                     tb.MouseLeave += Tb_MouseLeave;
                     tb.MouseDown += Tb_MouseDown;
                     sp.Children.Add(tb);
@@ -397,16 +397,16 @@ namespace EvreLor.UserWindow
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 PropertyWin.Visibility = Visibility.Visible;
-                Ictbp = dataGrid.cellProperties[tb.rowIndex][tb.colIndex];
+                chosedCell = dataGrid.cellProperties[tb.rowIndex][tb.colIndex];
                 chosedTb = tb;
-                DataShow.Text = Ictbp.inText;
+                DataShow.Text = chosedCell.inText;
                 bindColumn.Items.Clear();
                 // Setting the index raises DataSource_SelectionChanged, which clears bindColumn
                 // for types 0 and 2. The bound columns must therefore be filled after this line.
-                DataType.SelectedIndex = Ictbp.dataType;
-                if (Ictbp.dataType == 1)
+                DataType.SelectedIndex = chosedCell.dataType;
+                if (chosedCell.dataType == 1)
                 {
-                    foreach (string item in Ictbp.columnBind)
+                    foreach (string item in chosedCell.columnBind)
                     {
                         bindColumn.Items.Add(item);
                     }
@@ -421,7 +421,7 @@ namespace EvreLor.UserWindow
             b.Background = Brushes.White;
         }
 
-        private void Border_MouseEnter(object sender, MouseEventArgs e)
+        private void Tb_MouseEnter(object sender, MouseEventArgs e)
         {
             TextBlock b = sender as TextBlock;
             b.Background = Brushes.Blue;
@@ -444,23 +444,23 @@ namespace EvreLor.UserWindow
 
         private void BindColumnToShow()
         {
-            List<string> bl = new List<string>();
+            List<string> bindList = new List<string>();
             foreach (var item in bindColumn.Items)
             {
-                bl.Add(item.ToString());
+                bindList.Add(item.ToString());
             }
-            string sm = "";
-            if (bl.Count > 0)
+            string text = "";
+            if (bindList.Count > 0)
             {
                 // Joins the current data row's values for the bound columns with "+". Columns A
                 // and B holding "x" and "y" give "x+y". Needs currentDT set and dataIndex within
                 // its rows.
-                for (int i = 0; i < bl.Count - 1; i++)
+                for (int i = 0; i < bindList.Count - 1; i++)
                 {
-                    sm = sm + currentDT.Rows[dataIndex][bl[i]]?.ToString() + "+";
+                    text = text + currentDT.Rows[dataIndex][bindList[i]]?.ToString() + "+";
                 }
-                sm += currentDT.Rows[dataIndex][bl[bl.Count - 1]].ToString();
-                DataShow.Text = sm;
+                text += currentDT.Rows[dataIndex][bindList[bindList.Count - 1]].ToString();
+                DataShow.Text = text;
             }
             else
             {
@@ -493,18 +493,18 @@ namespace EvreLor.UserWindow
                     {
                         DTlb.Items.Add(column);
                     }
-                    DataShow.Text = Ictbp.inText;
+                    DataShow.Text = chosedCell.inText;
                 }
                 else if (cb.SelectedIndex == 2)
                 {
                     DSao.Visibility = Visibility.Visible;
-                    DataShow.Text = Ictbp.inText;
+                    DataShow.Text = chosedCell.inText;
                     bindColumn.Items.Clear();
                     DTlb.Items.Clear();
                 }
                 else if (cb.SelectedIndex == 0)
                 {
-                    DataShow.Text = Ictbp.inText;
+                    DataShow.Text = chosedCell.inText;
                     bindColumn.Items.Clear();
                     DTlb.Items.Clear();
                 }
@@ -527,20 +527,20 @@ namespace EvreLor.UserWindow
 
         private void DSao_Click(object sender, RoutedEventArgs e)
         {
-            AdvancedOption aw = new AdvancedOption();
-            aw.Owner = this;
-            aw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            aw.ResizeMode = ResizeMode.NoResize;
-            aw.IAP = Ictbp.advancedProperty;
-            bool? res = aw.ShowDialog();
+            AdvancedOption advancedOption = new AdvancedOption();
+            advancedOption.Owner = this;
+            advancedOption.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            advancedOption.ResizeMode = ResizeMode.NoResize;
+            advancedOption.IAP = chosedCell.advancedProperty;
+            bool? res = advancedOption.ShowDialog();
             // ShowDialog returns false when the dialog closes without a DialogResult. The result
             // is applied only when AdvancedOption marked it confirmed with closeType 1.
             if (res == false)
             {
-                if (aw.closeType == 1)
+                if (advancedOption.closeType == 1)
                 {
-                    DataShow.Text = aw.IAP.valueStart.ToString();
-                    Ictbp.advancedProperty = aw.IAP;
+                    DataShow.Text = advancedOption.IAP.valueStart.ToString();
+                    chosedCell.advancedProperty = advancedOption.IAP;
                 }
             }
         }
@@ -550,32 +550,32 @@ namespace EvreLor.UserWindow
             int index = DataType.SelectedIndex;
             if (index == 0)
             {
-                Ictbp.inText = DataShow.Text;
-                Ictbp.dataType = 0;
+                chosedCell.inText = DataShow.Text;
+                chosedCell.dataType = 0;
             }
             else if (index == 1)
             {
-                Ictbp.inText = "";
+                chosedCell.inText = "";
                 // Removes the "+" separators added by BindColumnToShow, so "x+y" is stored as
                 // "xy". chosedTb still shows the joined text with "+".
                 string[] source = DataShow.Text.Split('+');
                 foreach (string s in source)
                 {
-                    Ictbp.inText += s;
+                    chosedCell.inText += s;
                 }
-                Ictbp.dataType = 1;
+                chosedCell.dataType = 1;
             }
             else if (index == 2)
             {
                 // A serial-number cell needs advanced options. Returning here leaves the cell
                 // unchanged.
-                if (Ictbp.advancedProperty == null)
+                if (chosedCell.advancedProperty == null)
                 {
                     MessageBox.Show("请选择高级选项，输入序列号!");
                     return;
                 }
-                Ictbp.inText = DataShow.Text;
-                Ictbp.dataType = 2;
+                chosedCell.inText = DataShow.Text;
+                chosedCell.dataType = 2;
             }
             // The cell's bound columns are always replaced by the current list, whatever the data
             // type.
@@ -584,7 +584,7 @@ namespace EvreLor.UserWindow
             {
                 columnBind.Add(item.ToString());
             }
-            Ictbp.columnBind = columnBind;
+            chosedCell.columnBind = columnBind;
             chosedTb.Text = DataShow.Text;
         }
 
