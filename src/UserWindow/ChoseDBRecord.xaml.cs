@@ -56,27 +56,27 @@ namespace EvreLor.UserWindow
                 //遍历行数，添加每一行的数据。
                 for (int i = 0; i < rows; i++)
                 {
-                    dynamic item1 = new DyDataDridModel();
+                    dynamic row = new DyDataDridModel();
                     for (int j = 0; j <= columns; j++)
                     {
                         //第一列是单选框，所以该列不进行数据填充
                         if (j == 0)
                         {
-                            item1.AddProperty("property" + j.ToString(), new GridCell { name = (i + 1).ToString() }, "列" + j.ToString());
+                            row.AddProperty("property" + j.ToString(), new GridCell { name = (i + 1).ToString() }, "列" + j.ToString());
                         }
                         else
                         {
-                            item1.AddProperty("property" + j.ToString(), new GridCell { name = dt.Rows[i][j - 1].ToString() }, "列" + j.ToString());
+                            row.AddProperty("property" + j.ToString(), new GridCell { name = dt.Rows[i][j - 1].ToString() }, "列" + j.ToString());
                         }
 
                     }
 
-                    ms1.Add(item1);
+                    ms1.Add(row);
                 }
                 //产生第二个集合
                 for (int i = 0; i < rows; i++)
                 {
-                    dynamic item1 = new DyDataDridModel();
+                    dynamic row = new DyDataDridModel();
                     for (int j = 0; j <= columns; j++)
                     {
 
@@ -84,15 +84,15 @@ namespace EvreLor.UserWindow
                         if (j == 0)
                         {
                             // Row i shows i+2 here because the header row already holds number 1.
-                            item1.AddProperty("property" + j.ToString(), new GridCell { name = (i + 2).ToString()+"" }, "列" + j.ToString());
+                            row.AddProperty("property" + j.ToString(), new GridCell { name = (i + 2).ToString()+"" }, "列" + j.ToString());
                         }
                         else
                         {
-                            item1.AddProperty("property" + j.ToString(), new GridCell { name = dt.Rows[i][j - 1].ToString() }, "列" + j.ToString());
+                            row.AddProperty("property" + j.ToString(), new GridCell { name = dt.Rows[i][j - 1].ToString() }, "列" + j.ToString());
                         }
 
                     }
-                    ms2.Add(item1);
+                    ms2.Add(row);
                 }
 
             }
@@ -118,17 +118,17 @@ namespace EvreLor.UserWindow
                     var textcolumn = new DataGridTextColumn();
                     textcolumn.Header = "Column" + i.ToString();
                     textcolumn.Binding = new Binding("property" + i.ToString() + ".name");
-                    this.IDataGrid.Columns.Add(textcolumn);
+                    this.RecordGrid.Columns.Add(textcolumn);
                 }
                 if (isChecked == true)
                 {
-                    this.IDataGrid.ItemsSource = ms2;
+                    this.RecordGrid.ItemsSource = ms2;
                 }
                 else
                 {
-                    this.IDataGrid.ItemsSource = ms1;
+                    this.RecordGrid.ItemsSource = ms1;
                 }
-                this.IDataGrid.SelectedCellsChanged += IDataGrid_SelectedCellsChanged;
+                this.RecordGrid.SelectedCellsChanged += RecordGrid_SelectedCellsChanged;
             }
             catch
             {
@@ -137,10 +137,10 @@ namespace EvreLor.UserWindow
 
         }
 
-        private void IDataGrid_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
+        private void RecordGrid_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
         {
-            IList<DataGridCellInfo> selectCells = this.IDataGrid.SelectedCells;
-            List<int> iItem = new List<int>();
+            IList<DataGridCellInfo> selectCells = this.RecordGrid.SelectedCells;
+            List<int> records = new List<int>();
             if (selectCells.Count > 0)
             {
                 foreach (DataGridCellInfo x in selectCells)
@@ -148,16 +148,15 @@ namespace EvreLor.UserWindow
                     var item = x.Item as DyDataDridModel;
                     if (item != null)
                     {
-                        dynamic itemd = item;
                         // Only cells in Column0 add a record, so each selected row counts once
                         // however many of its cells are picked, and selecting cells outside
                         // Column0 alone adds nothing.
                         if (x.Column.Header.ToString().Equals("Column0"))
                         {
                             {
-                                object p1;
-                                ((Dictionary<string, object>)itemd.Properties).TryGetValue("property0", out p1);
-                                iItem.Add(int.Parse(((GridCell)p1).name));
+                                object cell;
+                                item.Properties.TryGetValue("property0", out cell);
+                                records.Add(int.Parse(((GridCell)cell).name));
 
                             }
 
@@ -165,9 +164,9 @@ namespace EvreLor.UserWindow
                     }
 
                 }
-                iItem.Sort();
+                records.Sort();
             }
-            printRecords = iItem;
+            printRecords = records;
             string record = "";
             // Counts how many consecutive numbers have been skipped since the last number written,
             // so a run is closed with "-last".
@@ -240,42 +239,42 @@ namespace EvreLor.UserWindow
         private void Confirm_Click(object sender, RoutedEventArgs e)
         {
             recordSet = this.DTrecord.Text;
-            List<int> iItem = new List<int>();
+            List<int> records = new List<int>();
             // Empty text gives one empty item, whose parse throws and is reported below, leaving
             // the dialog open.
-            var ZipCL = recordSet.Split(',');
+            var ranges = recordSet.Split(',');
             try
             {
-                foreach (var item in ZipCL)
+                foreach (var item in ranges)
                 {
                     // Tested before "..." so that "a-b" is expanded inclusively; a reversed range
                     // such as "5-3" adds nothing. int.Parse accepts surrounding spaces.
                     if (item.Contains("-"))
                     {
-                        var Zip = item.Split('-');
-                        for (int i = int.Parse(Zip[0]); i <= int.Parse(Zip[1]); i++)
+                        var bounds = item.Split('-');
+                        for (int i = int.Parse(bounds[0]); i <= int.Parse(bounds[1]); i++)
                         {
-                            iItem.Add(i);
+                            records.Add(i);
                         }
                     }
                     else if (item.Contains("..."))
                     {
                         // "n..." means from n up to the current row count.
-                        var last1 = item.Replace("...", "");
-                        for (int i = int.Parse(last1); i <= currentDT.Rows.Count; i++)
+                        var first = item.Replace("...", "");
+                        for (int i = int.Parse(first); i <= currentDT.Rows.Count; i++)
                         {
-                            iItem.Add(i);
+                            records.Add(i);
                         }
                     }
                     else
                     {
-                        iItem.Add(int.Parse(item));
+                        records.Add(int.Parse(item));
                     }
                 }
                 // Items are only sorted; overlapping entries such as "1-3,2" leave duplicates in
                 // the list.
-                iItem.Sort();
-                printRecords = iItem;
+                records.Sort();
+                printRecords = records;
                 // Set only on a successful confirm; closing by Cancel or the title bar leaves it
                 // 0, and printRecords then keeps the last selection.
                 closeType = 1;
@@ -299,13 +298,13 @@ namespace EvreLor.UserWindow
 
         private void ChoseAll_Click(object sender, RoutedEventArgs e)
         {
-            this.IDataGrid.SelectAllCells();
+            this.RecordGrid.SelectAllCells();
 
         }
 
         private void CancelChoseAll_Click(object sender, RoutedEventArgs e)
         {
-            this.IDataGrid.UnselectAllCells();
+            this.RecordGrid.UnselectAllCells();
         }
     }
 }
