@@ -58,8 +58,8 @@ namespace EvreLor.UserWindow
             double newImageWidth = double.Parse(ControlWidth.Text) / MainWindow.lengthScale;
             double newImageHeight = double.Parse(ControlHeight.Text) / MainWindow.lengthScale;
 
-            double oldImageWidth = (double)rectangle.Width;
-            double oldImageHeight = (double)rectangle.Height;
+            double oldImageWidth = rectangle.Width;
+            double oldImageHeight = rectangle.Height;
 
             // Half the change in width or height. Since scaling is centred, this shift keeps the
             // edges in line. Example: the rectangle goes from 100 wide at left 10 to 140 wide at
@@ -86,7 +86,7 @@ namespace EvreLor.UserWindow
                 oldScale.ScaleX = oldScale.ScaleX * newImageWidth / oldImageWidth;
                 oldScale.ScaleY = oldScale.ScaleY * newImageHeight / oldImageHeight;
                 oldScale.CenterX = image.RenderSize.Width / 2;
-                oldScale.CenterX = image.RenderSize.Height / 2;
+                oldScale.CenterY = image.RenderSize.Height / 2;
                 oldRotate.CenterX = (double)image.GetValue(Image.WidthProperty) / 2;
                 oldRotate.CenterY = (double)image.GetValue(Image.HeightProperty) / 2;
 
@@ -107,8 +107,8 @@ namespace EvreLor.UserWindow
                 RotateTransform newRotate = tg.Children[0] as RotateTransform;
                 newScale.CenterX = image.RenderSize.Width / 2;
                 newScale.CenterY = image.RenderSize.Height / 2;
-                newRotate.CenterX = (double)image.RenderSize.Width / 2;
-                newRotate.CenterY = (double)image.RenderSize.Height / 2;
+                newRotate.CenterX = image.RenderSize.Width / 2;
+                newRotate.CenterY = image.RenderSize.Height / 2;
                 
                 // Adding 360 leaves the drawn orientation unchanged, but the stored angle grows by
                 // 360 on each confirm.
@@ -126,7 +126,7 @@ namespace EvreLor.UserWindow
                 
                 // A new RotateTransform starts at 0, so its angle becomes 360, which is drawn the
                 // same as 0.
-                newRotate.SetValue(RotateTransform.AngleProperty, (double)newRotate.GetValue(RotateTransform.AngleProperty) + 360); ;
+                newRotate.SetValue(RotateTransform.AngleProperty, (double)newRotate.GetValue(RotateTransform.AngleProperty) + 360);
                 newScale.SetValue(ScaleTransform.ScaleXProperty, (double)newScale.GetValue(ScaleTransform.ScaleXProperty));
                 newScale.SetValue(ScaleTransform.ScaleYProperty, (double)newScale.GetValue(ScaleTransform.ScaleYProperty));
                 newRotate.CenterX = (double)image.GetValue(Image.WidthProperty) / 2;
@@ -173,8 +173,8 @@ namespace EvreLor.UserWindow
             // display.
             CanvaLeft.Text = ((double)rectangle.GetValue(Canvas.LeftProperty) * MainWindow.lengthScale).ToString();
             CanvaTop.Text = ((double)rectangle.GetValue(Canvas.TopProperty) * MainWindow.lengthScale).ToString();
-            ControlWidth.Text = ((double)rectangle.Width * MainWindow.lengthScale).ToString();
-            ControlHeight.Text = ((double)rectangle.Height * MainWindow.lengthScale).ToString();
+            ControlWidth.Text = (rectangle.Width * MainWindow.lengthScale).ToString();
+            ControlHeight.Text = (rectangle.Height * MainWindow.lengthScale).ToString();
             IsLock.IsChecked = image.isLock;
             IsPrint.IsChecked = image.isPrint;
             Transparent.SelectedIndex = image.isTransparency ? 0 : 1;
@@ -207,8 +207,7 @@ namespace EvreLor.UserWindow
 
         private void ChoseImage_Click(object sender, RoutedEventArgs e)
         {
-            string TFile = string.Empty;
-            string FileName = string.Empty;
+            string fileName = string.Empty;
             using (System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog())
             { //实例化一个文件选择对象：带提示
                 // RestoreDirectory puts the current directory back after the dialog closes.
@@ -217,17 +216,17 @@ namespace EvreLor.UserWindow
                 openFileDialog.RestoreDirectory = true;
                 if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 { //如果选择？
-                    FileName = openFileDialog.FileName;
+                    fileName = openFileDialog.FileName;
                     Stream stream = openFileDialog.OpenFile();
-                    BitmapImage newBI2 = new BitmapImage();
-                    newBI2.BeginInit();
+                    BitmapImage bitmap = new BitmapImage();
+                    bitmap.BeginInit();
                     // OnLoad decodes the whole image at EndInit, so the bitmap no longer needs the
                     // stream afterwards.
-                    newBI2.CacheOption = BitmapCacheOption.OnLoad;
-                    newBI2.StreamSource = stream;
-                    newBI2.EndInit();
-                    newBI = newBI2;
-                    this.FileName.Text = FileName;
+                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmap.StreamSource = stream;
+                    bitmap.EndInit();
+                    newBI = bitmap;
+                    this.FileName.Text = fileName;
                 }
             }
         }
