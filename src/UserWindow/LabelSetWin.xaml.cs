@@ -35,21 +35,20 @@ namespace EvreLor.UserWindow
         {
             try
             {
-                string config = printerName;
-                int j = 0;
+                int index = 0;
                 for (int i = 0; i < PrinterSettings.InstalledPrinters.Count; ++i)
                 {
                     PrintName.Items.Add(PrinterSettings.InstalledPrinters[i]);
                     //show last selected printname
-                    if (config != null && config.Equals(PrinterSettings.InstalledPrinters[i]))
+                    if (printerName != null && printerName.Equals(PrinterSettings.InstalledPrinters[i]))
                     {
-                        j = i;
+                        index = i;
                     }
                 }
 
-                // When printerName is null or not among the installed printers, j stays 0 and the
+                // When printerName is null or not among the installed printers, index stays 0 and the
                 // first printer is selected.
-                PrintName.SelectedIndex = j;
+                PrintName.SelectedIndex = index;
 
                 if (labelProperty == null)
                 {
@@ -80,7 +79,7 @@ namespace EvreLor.UserWindow
                     ControlOrder.IsChecked = true;
                 }
 
-                IsAutoSize.IsChecked = (bool)labelProperty.AutoSize;
+                IsAutoSize.IsChecked = labelProperty.AutoSize;
                 PageWidth.Text = labelProperty.PageWidth.ToString();
                 PageHeight.Text = labelProperty.PageHeight.ToString();
                 // The label boxes read Width and Height. Confirm_Click writes each box to both
@@ -95,7 +94,7 @@ namespace EvreLor.UserWindow
                 // Indexes follow the item order in the XAML: 0 gap paper, 1 continuous paper, 2
                 // black-mark paper.
                 PaperType.SelectedIndex = labelProperty.PaperType;
-                IsNoneSpace.IsChecked = (bool)labelProperty.IsNoneSpace;
+                IsNoneSpace.IsChecked = labelProperty.IsNoneSpace;
                 Space.Text = labelProperty.Space.ToString();
                 // 0 rectangle, 1 rounded rectangle, 2 circle. Confirm_Click stores 3 when a
                 // background picture is chosen.
@@ -325,7 +324,7 @@ namespace EvreLor.UserWindow
                     // Kept current so that LabelWidth_TextChanged checks the printer now selected.
                     printerName = PrintName.SelectedItem.ToString();
 
-                    string PrintDevice = null;
+                    string printerPath = null;
                     OpratePrinter.EnumPrinter();
                     foreach (object k in OpratePrinter.printer.Keys)
                     {
@@ -333,33 +332,33 @@ namespace EvreLor.UserWindow
                     }
                     // Fragments are tested in this order, so a name holding two of them takes the
                     // earlier branch. The last branch maps two fragments onto one key. A name with
-                    // none leaves PrintDevice null and skips the size read.
+                    // none leaves printerPath null and skips the size read.
                     if (PrintName.SelectedItem.ToString().Contains("2663"))
                     {
-                        PrintDevice = (String)OpratePrinter.printer["2663"];
+                        printerPath = (String)OpratePrinter.printer["2663"];
                     }
                     else if (PrintName.SelectedItem.ToString().Contains("U213"))
                     {
-                        PrintDevice = (String)OpratePrinter.printer["U213"];
+                        printerPath = (String)OpratePrinter.printer["U213"];
                     }
                     else if (PrintName.SelectedItem.ToString().Contains("N221"))
                     {
-                        PrintDevice = (String)OpratePrinter.printer["N221"];
+                        printerPath = (String)OpratePrinter.printer["N221"];
                     }
                     else if (PrintName.SelectedItem.ToString().Contains("P216"))
                     {
-                        PrintDevice = (String)OpratePrinter.printer["P216"];
+                        printerPath = (String)OpratePrinter.printer["P216"];
                     }
                     else if (PrintName.SelectedItem.ToString().Contains("U313") || PrintName.SelectedItem.ToString().Contains("3883"))
                     {
-                        PrintDevice = (String)OpratePrinter.printer["U313"];
+                        printerPath = (String)OpratePrinter.printer["U313"];
                     }
 
 
 
-                    if (!string.IsNullOrEmpty(PrintDevice))
+                    if (!string.IsNullOrEmpty(printerPath))
                     {
-                        if (OpratePrinter.ReadFile(PrintDevice))
+                        if (OpratePrinter.ReadFile(printerPath))
                         {
                             foreach (byte i in OpratePrinter.LastRead)
                                 Debug.WriteLine(string.Format("{0:X} ", i));
