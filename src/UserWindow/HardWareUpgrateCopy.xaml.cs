@@ -42,14 +42,14 @@ namespace EvreLor.UserWindow
                 // Re-enumerates printers on every selection so that the lookups below see the
                 // current connections.
                 OpratePrinter.EnumPrinter();
-                ComboBox CB = sender as ComboBox;
+                ComboBox printerBox = sender as ComboBox;
                 // Index 0 sends nothing. The user has to enter upgrade mode by hand, as the hint
                 // says.
-                if (CB.SelectedIndex == 0)
+                if (printerBox.SelectedIndex == 0)
                 {
                     this.Mention.Text = "提示：同时按住启动键和进纸键进入升级模式！";
                 }
-                else if (CB.SelectedIndex == 1)
+                else if (printerBox.SelectedIndex == 1)
                 {
                     printer = (string)OpratePrinter.printer["U213"];
                     // A null path means the model was not found. The connection hint is shown and
@@ -65,23 +65,23 @@ namespace EvreLor.UserWindow
                     }
                     
                 }
-                else if (CB.SelectedIndex == 2)
+                else if (printerBox.SelectedIndex == 2)
                 {
                     printer = (string)OpratePrinter.printer["U313"];
                     if (printer != null)
                     {
                         this.Mention.Text = "";
-                        string strPri = "0123456789abcdef";
-                        string hexstr = "";
-                        // strPri must have even length. Each two-character pair becomes one byte,
+                        string hex = "0123456789abcdef";
+                        string pair = "";
+                        // hex must have even length. Each two-character pair becomes one byte,
                         // so 16 characters give 8 bytes.
-                        byte[] bytePri = new byte[strPri.Length / 2];
-                        for (int i = 0; i < strPri.Length / 2; i++)
+                        byte[] bytes = new byte[hex.Length / 2];
+                        for (int i = 0; i < hex.Length / 2; i++)
                         {
-                            hexstr = strPri.Substring(i * 2, 2);
-                            bytePri[i] = Convert.ToByte(hexstr, 16);
+                            pair = hex.Substring(i * 2, 2);
+                            bytes[i] = Convert.ToByte(pair, 16);
                         }
-                        OpratePrinter.WriteByteFile(printer, bytePri);
+                        OpratePrinter.WriteByteFile(printer, bytes);
                     }
                     else
                     {

@@ -56,17 +56,17 @@ namespace EvreLor.UserWindow
 
             // Polls for devices every 3 s until the window closes. The list is filled only while
             // it is empty, so the upgrade below is launched once per filled list.
-            Thread get_DFU = new Thread(delegate ()
+            Thread findDevices = new Thread(delegate ()
             {
                 while (!closed)
                 {
-                    string[] new_DFU = HardWareUpdate.EnumDevice();
-                    foreach (var device in new_DFU)
+                    string[] devices = HardWareUpdate.EnumDevice();
+                    foreach (var device in devices)
                     {
-                        Debug.WriteLine("count:"+ new_DFU.Length.ToString() + "device:"+device);
+                        Debug.WriteLine("count:"+ devices.Length.ToString() + "device:"+device);
                     }
                     //如果检测到了USB设备即设备链式表中有了新的设备
-                    if (new_DFU.Length != 0 && this.DeviceList.Dispatcher.Invoke(() => this.DeviceList.Items.Count) == 0)
+                    if (devices.Length != 0 && this.DeviceList.Dispatcher.Invoke(() => this.DeviceList.Items.Count) == 0)
                     {
 
                         // WPF controls belong to the UI thread, so the list is filled through its
@@ -75,7 +75,7 @@ namespace EvreLor.UserWindow
                             () =>
                             {
                                 this.DeviceList.Items.Clear();
-                                // Enumerates again on the UI thread instead of reusing new_DFU.
+                                // Enumerates again on the UI thread instead of reusing devices.
                                 foreach (var device in HardWareUpdate.EnumDevice())
                                 {
                                     this.DeviceList.Items.Add(device);
@@ -91,43 +91,43 @@ namespace EvreLor.UserWindow
                     Thread.Sleep(3000);
                 }
             });
-            get_DFU.IsBackground = true;
-            get_DFU.Start();
+            findDevices.IsBackground = true;
+            findDevices.Start();
 
             // Polls the running operation every 500 ms until the window closes. It acts only while
             // OperationCode is positive.
-            Thread take_DFU = new Thread(delegate ()
+            Thread pollOperation = new Thread(delegate ()
             {
                 while (!closed)
                 {
                     // A fresh context is allocated on each pass and filled by GetOperationStatus.
-                    HardWareUpdate.DFUThreadContext DFUThreadContext = (HardWareUpdate.DFUThreadContext)HardWareUpdate.Alloc(typeof(HardWareUpdate.DFUThreadContext));
+                    HardWareUpdate.DFUThreadContext context = (HardWareUpdate.DFUThreadContext)HardWareUpdate.Alloc(typeof(HardWareUpdate.DFUThreadContext));
                     if (HardWareUpdate.OperationCode > 0)
                     {
-                        uint ret = HardWareUpdate.STDFUPRT_GetOperationStatus(HardWareUpdate.OperationCode, ref DFUThreadContext);
+                        uint ret = HardWareUpdate.STDFUPRT_GetOperationStatus(HardWareUpdate.OperationCode, ref context);
                         
-                        Debug.WriteLine(DFUThreadContext.ErrorCode);
+                        Debug.WriteLine(context.ErrorCode);
                         // Only a context whose ErrorCode equals 0x12340000 is handled further. Any
                         // other value is only logged.
-                        if (DFUThreadContext.ErrorCode == 0x12340000)
+                        if (context.ErrorCode == HardWareUpdate.STDFU_NOERROR)
                         { // Handle Various Results
                             // Every branch logs the percentage.
-                            switch ((DFUAPI.STATUS)DFUThreadContext.Operation)
+                            switch ((DFUAPI.STATUS)context.Operation)
                             {
-                                case (DFUAPI.STATUS)DFUAPI.STATUS.OPERATION_LOAD_FILE:
-                                    Debug.WriteLine(DFUThreadContext.Percent);
+                                case DFUAPI.STATUS.OPERATION_LOAD_FILE:
+                                    Debug.WriteLine(context.Percent);
                                     break;
-                                case (DFUAPI.STATUS)DFUAPI.STATUS.OPERATION_LOAD_DEVICE:
-                                    Debug.WriteLine(DFUThreadContext.Percent);
+                                case DFUAPI.STATUS.OPERATION_LOAD_DEVICE:
+                                    Debug.WriteLine(context.Percent);
                                     break;
-                                case (DFUAPI.STATUS)DFUAPI.STATUS.OPERATION_UPLOAD:
-                                    Debug.WriteLine(DFUThreadContext.Percent);
+                                case DFUAPI.STATUS.OPERATION_UPLOAD:
+                                    Debug.WriteLine(context.Percent);
                                     break;
-                                case (DFUAPI.STATUS)DFUAPI.STATUS.OPERATION_DOWNLOAD:
-                                    Debug.WriteLine(DFUThreadContext.Percent);
+                                case DFUAPI.STATUS.OPERATION_DOWNLOAD:
+                                    Debug.WriteLine(context.Percent);
                                     break;
                                 default:
-                                    Debug.WriteLine(DFUThreadContext.Percent);
+                                    Debug.WriteLine(context.Percent);
                                     break;
                             }
 
@@ -135,32 +135,32 @@ namespace EvreLor.UserWindow
                             // After the load-device step a download is launched with the buffered
                             // image, which updates OperationCode; any other finished operation
                             // clears OperationCode, and the download its destroyed buffered image.
-                            if (DFUThreadContext.Percent == 100)
+                            if (context.Percent == 100)
                             {
-                                if ((DFUAPI.STATUS)DFUThreadContext.Operation == DFUAPI.STATUS.OPERATION_LOAD_DEVICE)
+                                if ((DFUAPI.STATUS)context.Operation == DFUAPI.STATUS.OPERATION_LOAD_DEVICE)
                                 {
-                                    HardWareUpdate.STDFUPRT_StopOperation(HardWareUpdate.OperationCode, ref DFUThreadContext);
-                                    HardWareUpdate.STDFUFILES_DestroyImage(ref DFUThreadContext.hImage);
+                                    HardWareUpdate.STDFUPRT_StopOperation(HardWareUpdate.OperationCode, ref context);
+                                    HardWareUpdate.STDFUFILES_DestroyImage(ref context.hImage);
                                     // Operation and hImage must be set before the launch call,
                                     // which takes the context by reference.
-                                    DFUThreadContext.Operation = (int)DFUAPI.STATUS.OPERATION_DOWNLOAD;
-                                    DFUThreadContext.hImage = HardWareUpdate.m_BufferedImage;
+                                    context.Operation = (int)DFUAPI.STATUS.OPERATION_DOWNLOAD;
+                                    context.hImage = HardWareUpdate.m_BufferedImage;
                                     // launch upload operation 
-                                    ret = HardWareUpdate.STDFUPRT_LaunchOperation(ref DFUThreadContext, ref HardWareUpdate.OperationCode);
+                                    ret = HardWareUpdate.STDFUPRT_LaunchOperation(ref context, ref HardWareUpdate.OperationCode);
                                 }
                                 else
                                 {
-                                    if ((DFUAPI.STATUS)DFUThreadContext.Operation == DFUAPI.STATUS.OPERATION_DOWNLOAD) {
+                                    if ((DFUAPI.STATUS)context.Operation == DFUAPI.STATUS.OPERATION_DOWNLOAD) {
                                         Debug.WriteLine("update success");
                                     }
                                     
-                                    HardWareUpdate.STDFUPRT_StopOperation(HardWareUpdate.OperationCode, ref DFUThreadContext);
+                                    HardWareUpdate.STDFUPRT_StopOperation(HardWareUpdate.OperationCode, ref context);
                                     HardWareUpdate.OperationCode = 0;
-                                    if (DFUThreadContext.hImage == HardWareUpdate.m_BufferedImage)
+                                    if (context.hImage == HardWareUpdate.m_BufferedImage)
                                     {
                                         HardWareUpdate.m_BufferedImage = IntPtr.Zero;
                                     }
-                                    HardWareUpdate.STDFUFILES_DestroyImage(ref DFUThreadContext.hImage);
+                                    HardWareUpdate.STDFUFILES_DestroyImage(ref context.hImage);
                                 }
                             }
 
@@ -169,8 +169,8 @@ namespace EvreLor.UserWindow
                     Thread.Sleep(500);
                 }
             });
-            take_DFU.IsBackground = true;
-            take_DFU.Start();
+            pollOperation.IsBackground = true;
+            pollOperation.Start();
 
 
         }
