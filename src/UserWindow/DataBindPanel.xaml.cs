@@ -106,15 +106,15 @@ namespace EvreLor.UserWindow
 
         private void DSao_Click(object sender, RoutedEventArgs e)
         {
-            AdvancedOption AO = new AdvancedOption();
-            AO.Owner = Window.GetWindow(this);
-            AO.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            AO.ResizeMode = ResizeMode.NoResize;
-            AO.IAP = advancedProperty;
-            if (AO.ShowDialog() == false && AO.closeType == 1)
+            AdvancedOption advancedOption = new AdvancedOption();
+            advancedOption.Owner = Window.GetWindow(this);
+            advancedOption.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            advancedOption.ResizeMode = ResizeMode.NoResize;
+            advancedOption.IAP = advancedProperty;
+            if (advancedOption.ShowDialog() == false && advancedOption.closeType == 1)
             {
-                advancedProperty = AO.IAP;
-                DataShow.Text = AO.IAP.prefix + AO.IAP.valueStart.ToString();
+                advancedProperty = advancedOption.IAP;
+                DataShow.Text = advancedOption.IAP.prefix + advancedOption.IAP.valueStart.ToString();
             }
         }
     }

@@ -32,9 +32,9 @@ namespace EvreLor.UserWindow
                 DataGridTextColumn column = new DataGridTextColumn();
                 column.Header = i == 0 ? "Column0" : currentCL[i - 1];
                 column.Binding = new Binding("property" + i + ".name");
-                IDataGrid.Columns.Add(column);
+                RecordGrid.Columns.Add(column);
             }
-            IDataGrid.ItemsSource = isChecked == true ? ms2 : ms1;
+            RecordGrid.ItemsSource = isChecked == true ? ms2 : ms1;
         }
     }
 }
