@@ -311,19 +311,19 @@ namespace EvreLor
             // Ctrl+C, Ctrl+V, Ctrl+X and Ctrl+D each go to their own menu handler.
             if (isCtrPress && e.Key == Key.C)
             {
-                Mi2_Click(sender, e);
+                Copy_Click(sender, e);
             }
             else if (isCtrPress && e.Key == Key.V)
             {
-                Mi3_Click(sender, e);
+                Paste_Click(sender, e);
             }
             else if (isCtrPress && e.Key == Key.X)
             {
-                Mi1_Click(sender, e);
+                Cut_Click(sender, e);
             }
             else if (isCtrPress && e.Key == Key.D)
             {
-                Mi4_Click(sender, e);
+                Delete_Click(sender, e);
             }
             else if (!isCtrPress && e.Key == Key.Left)
             {

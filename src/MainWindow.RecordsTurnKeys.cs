@@ -725,7 +725,7 @@ namespace EvreLor
                 Data_Click(null, null);
                 if (delete)
                 {
-                    Mi4_Click(null, null);
+                    Delete_Click(null, null);
                 }
                 e.Handled = delete;
             }

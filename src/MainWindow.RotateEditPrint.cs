@@ -254,16 +254,16 @@ namespace EvreLor
             }
         }
 
-        //主window右键删除
-        private void Mi5_Click(object sender, RoutedEventArgs e)
+        //主window右键标签属性设置
+        private void LabelProperty_Click(object sender, RoutedEventArgs e)
         {
             LabelSet_Click(sender, e);
         }
 
         /**
-         * 元素下面一层的删除
+         * 右键删除
          */
-        private void Mi4_Click(object sender, RoutedEventArgs e)
+        private void Delete_Click(object sender, RoutedEventArgs e)
         {
             // rightClickObject is set by edit_zoom_MouseRightButtonDown. It stays null when the
             // right-click hit nothing.
@@ -306,33 +306,33 @@ namespace EvreLor
         /*
          * 右键粘贴
          */
-        private void Mi3_Click(object sender, RoutedEventArgs e)
+        private void Paste_Click(object sender, RoutedEventArgs e)
         {
             if (copyModel != null)
             {
                 // The stored copyModel and dashModel are cloned at paste time. Pasting several
                 // times therefore gives independent elements.
-                UIElement t = CopyUtil.MyCopyUIelement(copyModel);
-                System.Windows.Controls.UserControl line = (System.Windows.Controls.UserControl)CopyUtil.MyCopyUIelement(dashModel);
+                UIElement copy = CopyUtil.MyCopyUIelement(copyModel);
+                UserControl frame = (UserControl)CopyUtil.MyCopyUIelement(dashModel);
                 // The element and its frame share the new top level, so the paste appears above
                 // everything else.
-                Panel.SetZIndex(t, nowZindex + 1);
-                Panel.SetZIndex(line, nowZindex + 1);
+                Panel.SetZIndex(copy, nowZindex + 1);
+                Panel.SetZIndex(frame, nowZindex + 1);
                 nowZindex++;
                 // The element keeps its offset from its frame while the frame moves to the click
                 // point. For example, with the element at 12, the frame at 10 and a click at 50,
                 // the element goes to 52 and the frame to 50.
-                t.SetValue(Canvas.LeftProperty, (double)t.GetValue(Canvas.LeftProperty) + rightClickPoint.X - (double)line.GetValue(Canvas.LeftProperty));
-                t.SetValue(Canvas.TopProperty, (double)t.GetValue(Canvas.TopProperty) + rightClickPoint.Y - (double)line.GetValue(Canvas.TopProperty));
-                line.SetValue(Canvas.LeftProperty, rightClickPoint.X);
-                line.SetValue(Canvas.TopProperty, rightClickPoint.Y);
-                main_canvas.Children.Add(t);
-                main_canvas.Children.Add(line);
-                createdElments.Add(t);
+                copy.SetValue(Canvas.LeftProperty, (double)copy.GetValue(Canvas.LeftProperty) + rightClickPoint.X - (double)frame.GetValue(Canvas.LeftProperty));
+                copy.SetValue(Canvas.TopProperty, (double)copy.GetValue(Canvas.TopProperty) + rightClickPoint.Y - (double)frame.GetValue(Canvas.TopProperty));
+                frame.SetValue(Canvas.LeftProperty, rightClickPoint.X);
+                frame.SetValue(Canvas.TopProperty, rightClickPoint.Y);
+                main_canvas.Children.Add(copy);
+                main_canvas.Children.Add(frame);
+                createdElments.Add(copy);
                 // The new element is registered under its own hash code, so later rotate, hit-test
                 // and delete calls find its frame.
-                dashRectangles.Add(t.GetHashCode(), line);
-                if (t is IDataGrid grid)
+                dashRectangles.Add(copy.GetHashCode(), frame);
+                if (copy is IDataGrid grid)
                 {
                     initDataGrid(grid);
                 }
@@ -344,32 +344,32 @@ namespace EvreLor
         /// This paste places the copy 5 units right and down from the source, so it does not sit
         /// exactly on top of it.
         /// </summary>
-        private void Mi3_Click1(object sender, RoutedEventArgs e)
+        private void PasteOffset_Click(object sender, RoutedEventArgs e)
         {
             if (copyModel != null)
             {
-                UIElement t = CopyUtil.MyCopyUIelement(copyModel);
-                System.Windows.Controls.UserControl line = (System.Windows.Controls.UserControl)CopyUtil.MyCopyUIelement(dashModel);
-                Panel.SetZIndex(t, nowZindex + 1);
-                Panel.SetZIndex(line, nowZindex + 1);
+                UIElement copy = CopyUtil.MyCopyUIelement(copyModel);
+                UserControl frame = (UserControl)CopyUtil.MyCopyUIelement(dashModel);
+                Panel.SetZIndex(copy, nowZindex + 1);
+                Panel.SetZIndex(frame, nowZindex + 1);
                 nowZindex++;
-                t.SetValue(Canvas.LeftProperty, (double)t.GetValue(Canvas.LeftProperty) + 5);
-                t.SetValue(Canvas.TopProperty, (double)t.GetValue(Canvas.TopProperty) + 5);
-                line.SetValue(Canvas.LeftProperty, (double)line.GetValue(Canvas.LeftProperty) + 5);
-                line.SetValue(Canvas.TopProperty, (double)line.GetValue(Canvas.TopProperty) + 5);
-                main_canvas.Children.Add(t);
-                main_canvas.Children.Add(line);
-                createdElments.Add(t);
-                dashRectangles.Add(t.GetHashCode(), line);
+                copy.SetValue(Canvas.LeftProperty, (double)copy.GetValue(Canvas.LeftProperty) + 5);
+                copy.SetValue(Canvas.TopProperty, (double)copy.GetValue(Canvas.TopProperty) + 5);
+                frame.SetValue(Canvas.LeftProperty, (double)frame.GetValue(Canvas.LeftProperty) + 5);
+                frame.SetValue(Canvas.TopProperty, (double)frame.GetValue(Canvas.TopProperty) + 5);
+                main_canvas.Children.Add(copy);
+                main_canvas.Children.Add(frame);
+                createdElments.Add(copy);
+                dashRectangles.Add(copy.GetHashCode(), frame);
             }
 
         }
 
         /// <summary>
-        /// Copy only stores references to the element and its frame. The clone is made in Mi3_Click
-        /// or Mi3_Click1.
+        /// Copy only stores references to the element and its frame. The clone is made in Paste_Click
+        /// or PasteOffset_Click.
         /// </summary>
-        private void Mi2_Click(object sender, RoutedEventArgs e)
+        private void Copy_Click(object sender, RoutedEventArgs e)
         {
 
             // A single selected element takes priority over the element under the right-click.
@@ -377,8 +377,6 @@ namespace EvreLor
             {
                 foreach (UIElement item in chosedElments)
                 {
-                    //当前点元素的z坐标
-                    int nowIndex = Panel.GetZIndex(item);
                     dashRectangles.TryGetValue(item.GetHashCode(), out System.Windows.Controls.UserControl dashControl);
                     copyModel = item;
                     dashModel = dashControl;
@@ -391,7 +389,6 @@ namespace EvreLor
             else if (rightClickObject != null)
             {
                 UIElement uiElement = rightClickObject as UIElement;
-                int nowIndex = Panel.GetZIndex(uiElement);
                 dashRectangles.TryGetValue(uiElement.GetHashCode(), out System.Windows.Controls.UserControl dashControl);
                 copyModel = uiElement;
                 dashModel = dashControl;
@@ -401,9 +398,9 @@ namespace EvreLor
         }
 
         /*
-       * 右键删除
+       * 右键剪切
        */
-        private void Mi1_Click(object sender, RoutedEventArgs e)
+        private void Cut_Click(object sender, RoutedEventArgs e)
         {
             // This is the same selection rule as copy: a single selected element first, otherwise
             // the right-clicked one.
@@ -486,15 +483,13 @@ namespace EvreLor
             // The click point is kept in canvas coordinates, so that paste can place the copy
             // there.
             rightClickPoint = e.GetPosition(main_canvas);
-            //右键位置
-            System.Windows.Point tempPoint = rightClickPoint;
             //如果选择多个直接终止...等待重新选择
             if (chosedElments.Count != 1)
             {
                 // The topmost hit wins. Among equal z-indices, the first hit in Children order is
                 // kept. When nothing is under the click it is null, which disables delete and copy
                 // of a clicked element.
-                rightClickObject = ElementAt(tempPoint);
+                rightClickObject = ElementAt(rightClickPoint);
             }
             else
             {

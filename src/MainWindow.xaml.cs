@@ -254,33 +254,33 @@ namespace EvreLor
             edit_zoom.MouseRightButtonDown += edit_zoom_MouseRightButtonDown;
             edit_zoom.ContextMenu = new ContextMenu();
             #region 设置菜单
-            MenuItem mi1 = new MenuItem();
-            mi1.Header = "剪切";
-            mi1.Click += Mi1_Click;
-            MenuItem mi2 = new MenuItem();
-            mi2.Header = "复制";
-            mi2.Click += Mi2_Click;
-            MenuItem mi3 = new MenuItem();
-            mi3.Header = "粘贴";
-            mi3.Click += Mi3_Click;
-            Separator sp1 = new Separator();
-            sp1.Height = 1;
-            sp1.Background = Brushes.Gray;
-            MenuItem mi4 = new MenuItem();
-            mi4.Header = "删除";
-            mi4.Click += Mi4_Click;
-            MenuItem mi5 = new MenuItem();
-            mi5.Header = "标签属性设置";
-            mi5.Click += Mi5_Click;
-            MenuItem mi6 = new MenuItem();
-            mi6.Header = "元素属性";
-            mi6.Click += Mi6_Click;
-            edit_zoom.ContextMenu.Items.Add(mi1);
-            edit_zoom.ContextMenu.Items.Add(mi2);
-            edit_zoom.ContextMenu.Items.Add(mi3);
-            edit_zoom.ContextMenu.Items.Add(mi4);
-            edit_zoom.ContextMenu.Items.Add(mi5);
-            edit_zoom.ContextMenu.Items.Add(mi6);
+            MenuItem cutItem = new MenuItem();
+            cutItem.Header = "剪切";
+            cutItem.Click += Cut_Click;
+            MenuItem copyItem = new MenuItem();
+            copyItem.Header = "复制";
+            copyItem.Click += Copy_Click;
+            MenuItem pasteItem = new MenuItem();
+            pasteItem.Header = "粘贴";
+            pasteItem.Click += Paste_Click;
+            Separator separator = new Separator();
+            separator.Height = 1;
+            separator.Background = Brushes.Gray;
+            MenuItem deleteItem = new MenuItem();
+            deleteItem.Header = "删除";
+            deleteItem.Click += Delete_Click;
+            MenuItem labelItem = new MenuItem();
+            labelItem.Header = "标签属性设置";
+            labelItem.Click += LabelProperty_Click;
+            MenuItem elementItem = new MenuItem();
+            elementItem.Header = "元素属性";
+            elementItem.Click += ElementProperty_Click;
+            edit_zoom.ContextMenu.Items.Add(cutItem);
+            edit_zoom.ContextMenu.Items.Add(copyItem);
+            edit_zoom.ContextMenu.Items.Add(pasteItem);
+            edit_zoom.ContextMenu.Items.Add(deleteItem);
+            edit_zoom.ContextMenu.Items.Add(labelItem);
+            edit_zoom.ContextMenu.Items.Add(elementItem);
             #endregion
             string desktopPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
             string execDir = System.Environment.CurrentDirectory;
@@ -443,7 +443,7 @@ namespace EvreLor
         }
 
         #region 右键菜单设置
-        private void Mi6_Click(object sender, RoutedEventArgs e)
+        private void ElementProperty_Click(object sender, RoutedEventArgs e)
         {
             // rightClickObject is cast without a type check. A non-UIElement throws
             // InvalidCastException, while null is allowed and does nothing.
