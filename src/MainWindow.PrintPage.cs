@@ -231,9 +231,6 @@ namespace EvreLor
                 // passed to DrawImage must be in that unit.
                 ev.Graphics.PageUnit = GraphicsUnit.Display;
 
-                bool ipush = false;
-
-
                 // The destination size is the same in every orientation: the canvas size times
                 // lengthScale, converted by the Dpi helpers and rounded half away from zero. The
                 // large oversampled bitmap is scaled down into that box.

@@ -159,10 +159,6 @@ namespace EvreLor
             // This mirrors Element_LeftRotate, with the angle stepping by +90 instead of -90.
             if (dashControl is DashRectangle)
             {
-                RotateCondition rotateCondition = null;
-                // rotateCondition is looked up but not read again in this method.
-                rotateConditions.TryGetValue(item.GetHashCode(), out rotateCondition);
-
                 ScaleTransform trans0;
                 RotateTransform trans;
                 //如果已经用group包装了

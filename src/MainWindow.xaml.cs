@@ -71,12 +71,9 @@ namespace EvreLor
         #endregion
         #region 内容缩放,设置
         private Point leftClickPoint = new Point();
-        private Point fixedLP = new Point();
         private Point canvasLeftClickPoint = new Point();
         [DllImport("User32", EntryPoint = "SetCursorPos")] //设置鼠标相对于屏幕的坐标，非常好使 
         extern public static void SetCursorPos(int x, int y);
-        private double ntb_width = 60;
-        private double ntb_height = 16;
         private Dictionary<int, entity.RotateCondition> rotateConditions = new Dictionary<int, entity.RotateCondition>();
         private HashSet<UIElement> chosedElments = new HashSet<UIElement>();
         private HashSet<UIElement> createdElments = new HashSet<UIElement>();
@@ -98,8 +95,6 @@ namespace EvreLor
         public double defaultHeight;
         private int nowZindex = 0;
         public bool isCtrPress;
-        public TextBox hdTB;
-        public MainWindow mw;
         public double scaleRate;
         public bool isContainImage = false;
         public bool initScreen = false;
@@ -131,7 +126,6 @@ namespace EvreLor
         public int iDataType = 0;//0-未设置数据 1-Excel数据 2-数据库数据
         public string sColumnBind = "";//字段名
 
-        public bool initDGState = false;
         public MainWindow()//初始化程序
         {
             try
@@ -401,7 +395,7 @@ namespace EvreLor
             psi.WindowStyle = ProcessWindowStyle.Hidden;
             psi.UseShellExecute = false;
             psi.FileName = exePath;
-            Process p = Process.Start(psi);
+            Process.Start(psi);
         } 
 
         /// <summary>
@@ -455,13 +449,12 @@ namespace EvreLor
         /// Opens the property dialog that matches the element's type. The dc parameter is not read
         /// in this method.
         /// </summary>
-        public void ElementPropertySet(UIElement obj, Boolean dc)
+        public void ElementPropertySet(UIElement element, Boolean dc)
         {
             try
             {
-                if (obj != null)
+                if (element != null)
                 {
-                    UIElement element = obj;
                     if (element is Label)
                     {
                         UserControl rectangle;
