@@ -296,7 +296,7 @@ namespace EvreLor
             dataPP.isChecked = dpuIsChecked;
             dataPP.currentDT = dpucurrentDT;
             dataPP.DTS = dpuDTS;
-            dataPP.currentCL = dupCurrentCL;
+            dataPP.currentCL = dpuCurrentCL;
             dataPP.ms1 = dpums1;
             dataPP.ms2 = dpums2;
             dataPP.currentFilePath = dpuCurrentFilePath;
@@ -313,7 +313,7 @@ namespace EvreLor
                     dpuIsChecked = dataPP.isChecked;
                     dpucurrentDT = dataPP.currentDT;
                     dpuDTS = dataPP.DTS;
-                    dupCurrentCL = dataPP.currentCL;
+                    dpuCurrentCL = dataPP.currentCL;
                     dpums1 = dataPP.ms1;
                     dpums2 = dataPP.ms2;
                     dpuCurrentFilePath = dataPP.currentFilePath;
@@ -340,7 +340,7 @@ namespace EvreLor
         private void RFID_Click(object sender, RoutedEventArgs e)
         {
             UserWindow.RFIDPU rP = new UserWindow.RFIDPU();
-            rP.currentCL = this.dupCurrentCL;
+            rP.currentCL = this.dpuCurrentCL;
             rP.currentDT = this.dpucurrentDT;
             rP.Owner = this;
             rP.WindowStartupLocation = WindowStartupLocation.CenterOwner;

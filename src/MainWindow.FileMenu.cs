@@ -297,7 +297,7 @@ namespace EvreLor
             showDTwin.ms1 = this.dpums1;
             showDTwin.ms2 = this.dpums2;
             showDTwin.isChecked = this.dpuIsChecked;
-            showDTwin.currentCL = this.dupCurrentCL;
+            showDTwin.currentCL = this.dpuCurrentCL;
             showDTwin.Owner = this;
             showDTwin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             showDTwin.ResizeMode = ResizeMode.NoResize;

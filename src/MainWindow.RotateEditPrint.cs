@@ -514,7 +514,7 @@ namespace EvreLor
                 print_dialog.dpuIsChecked = this.dpuIsChecked;
                 print_dialog.dpucurrentDT = this.dpucurrentDT;
                 print_dialog.dpuDTS = this.dpuDTS;
-                print_dialog.dupCurrentCL = this.dupCurrentCL;
+                print_dialog.dpuCurrentCL = this.dpuCurrentCL;
                 print_dialog.dpums1 = this.dpums1;
                 print_dialog.dpums2 = this.dpums2;
                 print_dialog.dpuCurrentFilePath = this.dpuCurrentFilePath;
@@ -552,7 +552,7 @@ namespace EvreLor
                         dpuIsChecked = print_dialog.dpuIsChecked;
                         dpucurrentDT = print_dialog.dpucurrentDT;
                         dpuDTS = print_dialog.dpuDTS;
-                        dupCurrentCL = print_dialog.dupCurrentCL;
+                        dpuCurrentCL = print_dialog.dpuCurrentCL;
                         dpums1 = print_dialog.dpums1;
                         dpums2 = print_dialog.dpums2;
                         dpuCurrentFilePath = print_dialog.dpuCurrentFilePath;

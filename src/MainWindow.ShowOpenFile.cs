@@ -129,7 +129,7 @@ namespace EvreLor
                             // further effect.
                             dpucurrentDT = dataPopUp.currentDT;
                             dpuDTS = dataPopUp.DTS;
-                            dupCurrentCL = dataPopUp.currentCL;
+                            dpuCurrentCL = dataPopUp.currentCL;
                             dpums1 = dataPopUp.ms1;
                             dpums2 = dataPopUp.ms2;
                             // The path is read back from the popup after loading, so it holds

@@ -102,7 +102,7 @@ namespace EvreLor
         #region 转接数据原件属性
         public DataTable dpucurrentDT = null;
 		public List<DataTable> dpuDTS = null;
-        public List<string> dupCurrentCL = null;
+        public List<string> dpuCurrentCL = null;
         public List<object> dpums1 = null;
         public List<object> dpums2 = null;
 		public bool? dpuIsChecked = false;
@@ -463,7 +463,7 @@ namespace EvreLor
                         dashRectangles.TryGetValue(element.GetHashCode(), out rectangle);
                         TBProperty tbp = new TBProperty();
                         tbp.rectangle = rectangle;
-                        tbp.currentCL = this.dupCurrentCL;
+                        tbp.currentCL = this.dpuCurrentCL;
                         tbp.currentDT=this.dpucurrentDT;
                         tbp.itb = (ILabel)element;
                         tbp.Owner = this;
@@ -526,7 +526,7 @@ namespace EvreLor
                         UserControl rectangle;
                         dashRectangles.TryGetValue(element.GetHashCode(), out rectangle);
                         QRCodeProperty qp = new QRCodeProperty();
-                        qp.currentCL = this.dupCurrentCL;
+                        qp.currentCL = this.dpuCurrentCL;
                         qp.currentDT = this.dpucurrentDT;
                         qp.image = (QRCodeImage)element;
                         qp.Owner = this;
@@ -549,7 +549,7 @@ namespace EvreLor
                         UserControl rectangle;
                         dashRectangles.TryGetValue(element.GetHashCode(), out rectangle);
                         CodeBarProperty cbp = new CodeBarProperty();
-                        cbp.currentCL = this.dupCurrentCL;
+                        cbp.currentCL = this.dpuCurrentCL;
                         cbp.currentDT = this.dpucurrentDT;
                         cbp.image = (CodeBarImage)element;
                         cbp.Owner = this;
@@ -632,7 +632,7 @@ namespace EvreLor
                         epw.Owner = this;
                         epw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                         epw.ResizeMode = ResizeMode.NoResize;
-                        epw.currentCL = this.dupCurrentCL;
+                        epw.currentCL = this.dpuCurrentCL;
                         epw.currentDT=this.dpucurrentDT;
                         bool? ok = epw.ShowDialog();
                         if (ok == false)

@@ -27,7 +27,7 @@ namespace EvreLor.UserWindow
         public bool? dpuIsChecked;
         public DataTable dpucurrentDT;
         public List<DataTable> dpuDTS;
-        public List<string> dupCurrentCL;
+        public List<string> dpuCurrentCL;
         public List<object> dpums1;
         public List<object> dpums2;
         public string dpuCurrentFilePath;
@@ -104,7 +104,7 @@ namespace EvreLor.UserWindow
             cdr.Owner = this;
             cdr.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             cdr.currentDT = dpucurrentDT;
-            cdr.currentCL = dupCurrentCL;
+            cdr.currentCL = dpuCurrentCL;
             cdr.isChecked = dpuIsChecked;
             cdr.recordSet = recordSet;
             cdr.printRecords = printRecords;
@@ -127,7 +127,7 @@ namespace EvreLor.UserWindow
             dataPP.isChecked = dpuIsChecked;
             dataPP.currentDT = dpucurrentDT;
             dataPP.DTS = dpuDTS;
-            dataPP.currentCL = dupCurrentCL;
+            dataPP.currentCL = dpuCurrentCL;
             dataPP.ms1 = dpums1;
             dataPP.ms2 = dpums2;
             dataPP.currentFilePath = dpuCurrentFilePath;
@@ -138,7 +138,7 @@ namespace EvreLor.UserWindow
                 dpuIsChecked = dataPP.isChecked;
                 dpucurrentDT = dataPP.currentDT;
                 dpuDTS = dataPP.DTS;
-                dupCurrentCL = dataPP.currentCL;
+                dpuCurrentCL = dataPP.currentCL;
                 dpums1 = dataPP.ms1;
                 dpums2 = dataPP.ms2;
                 dpuCurrentFilePath = dataPP.currentFilePath;
