@@ -669,14 +669,13 @@ namespace EvreLor
                             // The printer list is reselected by name after printing. If no
                             // installed printer matches, index 0 is used, and if several match,
                             // the last one wins.
-                            string tempPrinter = printerName;
                             int tempIndex = 0;
                             /*
                              * 根据之前打印机的名字选切换到那台打印机
                              */
                             for (int i = 0; i < PrinterSettings.InstalledPrinters.Count; i++)
                             {
-                                if (tempPrinter != null && tempPrinter.Equals(PrinterSettings.InstalledPrinters[i]))
+                                if (printerName != null && printerName.Equals(PrinterSettings.InstalledPrinters[i]))
                                 {
                                     tempIndex = i;
                                 }

@@ -99,7 +99,6 @@ namespace EvreLor
                     // of the order children are written in.
                     writer.WriteElementString("ZIndex", Panel.GetZIndex(label).ToString());
                     UserControl len;
-                    var dashWidth = "Width";
                     // Each element's selection frame is looked up in dashRectangles by the
                     // element's hash code. If no frame is registered, len stays null and the
                     // GetValue calls below throw, which aborts the whole save with the file left
@@ -109,9 +108,8 @@ namespace EvreLor
                     // separate from the element's own Width, Height, Canvas_Left and Canvas_Top
                     // written after the type branches.
                     writer.WriteStartElement("Rectangle");
-                    var emptyNsCondType = "Height";
-                    writer.WriteElementString(dashWidth, len.GetValue(Label.WidthProperty)?.ToString());
-                    writer.WriteElementString(emptyNsCondType, len.GetValue(Label.HeightProperty)?.ToString());
+                    writer.WriteElementString("Width", len.GetValue(Label.WidthProperty)?.ToString());
+                    writer.WriteElementString("Height", len.GetValue(Label.HeightProperty)?.ToString());
                     writer.WriteElementString("Canvas_Left", len.GetValue(Canvas.LeftProperty)?.ToString());
                     writer.WriteElementString("Canvas_Top", len.GetValue(Canvas.TopProperty)?.ToString());
                     writer.WriteEndElement();
@@ -141,10 +139,8 @@ namespace EvreLor
                     UserControl len;
                     dashRectangles.TryGetValue(win.GetHashCode(), out len);
                     writer.WriteStartElement("Rectangle");
-                    var dashWidth = "Width";
-                    var dashHeight1 = "Height";
-                    writer.WriteElementString(dashWidth, len.GetValue(Label.WidthProperty)?.ToString());
-                    writer.WriteElementString(dashHeight1, len.GetValue(Label.HeightProperty)?.ToString());
+                    writer.WriteElementString("Width", len.GetValue(Label.WidthProperty)?.ToString());
+                    writer.WriteElementString("Height", len.GetValue(Label.HeightProperty)?.ToString());
                     writer.WriteElementString("Canvas_Left", len.GetValue(Canvas.LeftProperty)?.ToString());
                     writer.WriteElementString("Canvas_Top", len.GetValue(Canvas.TopProperty)?.ToString());
                     writer.WriteEndElement();
@@ -157,30 +153,28 @@ namespace EvreLor
                 else if (win is CodeBarImage)
                 {
                     //条码
-                    CodeBarImage dasWidth = (CodeBarImage)win;
+                    CodeBarImage codeBarImage = (CodeBarImage)win;
                     writer.WriteAttributeString("id", "CodeBarImage");
-                    writer.WriteElementString("inText", dasWidth.inText ?? "");
-                    writer.WriteElementString("isTransparency", dasWidth.isTransparency.ToString());
-                    writer.WriteElementString("isLock", dasWidth.isLock.ToString());
-                    writer.WriteElementString("isprint", dasWidth.isPrint.ToString());
-                    writer.WriteElementString("instruction", dasWidth.instruction ?? "");
-                    writer.WriteElementString("codeSystem", dasWidth.codeSystem.ToString());
-                    writer.WriteElementString("isShowString", dasWidth.isShowString.ToString());
-                    writer.WriteElementString("ZIndex", Panel.GetZIndex(dasWidth).ToString());
+                    writer.WriteElementString("inText", codeBarImage.inText ?? "");
+                    writer.WriteElementString("isTransparency", codeBarImage.isTransparency.ToString());
+                    writer.WriteElementString("isLock", codeBarImage.isLock.ToString());
+                    writer.WriteElementString("isprint", codeBarImage.isPrint.ToString());
+                    writer.WriteElementString("instruction", codeBarImage.instruction ?? "");
+                    writer.WriteElementString("codeSystem", codeBarImage.codeSystem.ToString());
+                    writer.WriteElementString("isShowString", codeBarImage.isShowString.ToString());
+                    writer.WriteElementString("ZIndex", Panel.GetZIndex(codeBarImage).ToString());
                     UserControl len;
                     dashRectangles.TryGetValue(win.GetHashCode(), out len);
                     writer.WriteStartElement("Rectangle");
-                    var dashWidth = "Width";
-                    var dashHeight1 = "Height";
-                    writer.WriteElementString(dashWidth, len.GetValue(Label.WidthProperty)?.ToString());
-                    writer.WriteElementString(dashHeight1, len.GetValue(Label.HeightProperty)?.ToString());
+                    writer.WriteElementString("Width", len.GetValue(Label.WidthProperty)?.ToString());
+                    writer.WriteElementString("Height", len.GetValue(Label.HeightProperty)?.ToString());
                     writer.WriteElementString("Canvas_Left", len.GetValue(Canvas.LeftProperty)?.ToString());
                     writer.WriteElementString("Canvas_Top", len.GetValue(Canvas.TopProperty)?.ToString());
                     writer.WriteEndElement();
-                    this.iDataType = dasWidth.dataType;
-                    if (dasWidth.columnBind != null)
+                    this.iDataType = codeBarImage.dataType;
+                    if (codeBarImage.columnBind != null)
                     {
-                        sColumnBind = String.Join(",", dasWidth.columnBind.ToArray());
+                        sColumnBind = String.Join(",", codeBarImage.columnBind.ToArray());
                     }
                 }
                 else if (win is InputImage)
@@ -203,10 +197,8 @@ namespace EvreLor
                         UserControl len;
                         dashRectangles.TryGetValue(win.GetHashCode(), out len);
                         writer.WriteStartElement("Rectangle");
-                        var dashWidth = "Width";
-                        var dashHeight1 = "Height";
-                        writer.WriteElementString(dashWidth, len.GetValue(Label.WidthProperty)?.ToString());
-                        writer.WriteElementString(dashHeight1, len.GetValue(Label.HeightProperty)?.ToString());
+                        writer.WriteElementString("Width", len.GetValue(Label.WidthProperty)?.ToString());
+                        writer.WriteElementString("Height", len.GetValue(Label.HeightProperty)?.ToString());
                         writer.WriteElementString("Canvas_Left", len.GetValue(Canvas.LeftProperty)?.ToString());
                         writer.WriteElementString("Canvas_Top", len.GetValue(Canvas.TopProperty)?.ToString());
                         writer.WriteEndElement();
@@ -223,16 +215,16 @@ namespace EvreLor
                             // that still holds data. When the stream is null or empty, bytes stays
                             // null and no image, ZIndex or frame element is written, yet the item
                             // is still emitted.
-                            Stream StreamObj = bitmapImage.StreamSource;
-                            if (StreamObj != null)
+                            Stream stream = bitmapImage.StreamSource;
+                            if (stream != null)
                             {
-                                if (StreamObj.Length > 0)
+                                if (stream.Length > 0)
                                 {
                                     // Rewinds first, because the stream may already have been read
                                     // to its end when the bitmap was decoded.
-                                    StreamObj.Position = 0;
-                                    BinaryReader bf = new BinaryReader(StreamObj);
-                                    bytes = bf.ReadBytes((int)StreamObj.Length);
+                                    stream.Position = 0;
+                                    BinaryReader bf = new BinaryReader(stream);
+                                    bytes = bf.ReadBytes((int)stream.Length);
                                 }
                             }
 
@@ -252,10 +244,8 @@ namespace EvreLor
                                 UserControl len;
                                 dashRectangles.TryGetValue(win.GetHashCode(), out len);
                                 writer.WriteStartElement("Rectangle");
-                                var dashWidth = "Width";
-                                var dashHeight1 = "Height";
-                                writer.WriteElementString(dashWidth, len.GetValue(Label.WidthProperty)?.ToString());
-                                writer.WriteElementString(dashHeight1, len.GetValue(Label.HeightProperty)?.ToString());
+                                writer.WriteElementString("Width", len.GetValue(Label.WidthProperty)?.ToString());
+                                writer.WriteElementString("Height", len.GetValue(Label.HeightProperty)?.ToString());
                                 writer.WriteElementString("Canvas_Left", len.GetValue(Canvas.LeftProperty)?.ToString());
                                 writer.WriteElementString("Canvas_Top", len.GetValue(Canvas.TopProperty)?.ToString());
                                 writer.WriteEndElement();
@@ -292,10 +282,8 @@ namespace EvreLor
                         // saved next to the shape's own endpoints. The two pairs of coordinates
                         // can differ.
                         writer.WriteStartElement("DashLine");
-                        var dashWidth = "X1";
-                        var dashHeight1 = "Y1";
-                        writer.WriteElementString(dashWidth, line.X1.ToString());
-                        writer.WriteElementString(dashHeight1, line.Y1.ToString());
+                        writer.WriteElementString("X1", line.X1.ToString());
+                        writer.WriteElementString("Y1", line.Y1.ToString());
                         writer.WriteElementString("X2", line.X2.ToString());
                         writer.WriteElementString("Y2", line.Y2.ToString());
                         writer.WriteElementString("isLock", line.isLock.ToString());
@@ -331,13 +319,11 @@ namespace EvreLor
                         writer.WriteElementString("RadiusY", rect.RadiusY.ToString());
                         writer.WriteElementString("ZIndex", Panel.GetZIndex(rect).ToString());
                         writer.WriteStartElement("Rectangle");
-                        var dashWidth = "Width";
-                        var dashHeight1 = "Height";
                         // For rectangles, the lock, print, fill-mode and dash flags live on the
                         // frame, so they are written inside the nested Rectangle element rather
                         // than at item level.
-                        writer.WriteElementString(dashWidth, dashRectangle.GetValue(DashRectangle.WidthProperty)?.ToString());
-                        writer.WriteElementString(dashHeight1, dashRectangle.GetValue(DashRectangle.HeightProperty)?.ToString());
+                        writer.WriteElementString("Width", dashRectangle.GetValue(DashRectangle.WidthProperty)?.ToString());
+                        writer.WriteElementString("Height", dashRectangle.GetValue(DashRectangle.HeightProperty)?.ToString());
                         writer.WriteElementString("Canvas_Left", dashRectangle.GetValue(Canvas.LeftProperty)?.ToString());
                         writer.WriteElementString("Canvas_Top", dashRectangle.GetValue(Canvas.TopProperty)?.ToString());
                         writer.WriteElementString("isLock", dashRectangle.isLock.ToString());
@@ -385,30 +371,28 @@ namespace EvreLor
                     UserControl textRectangle;
                     dashRectangles.TryGetValue(win.GetHashCode(), out textRectangle);
                     writer.WriteStartElement("Rectangle");
-                    var dashWidth = "Width";
-                    var dashHeight1 = "Height";
-                    writer.WriteElementString(dashWidth, textRectangle.GetValue(Label.WidthProperty)?.ToString());
-                    writer.WriteElementString(dashHeight1, textRectangle.GetValue(Label.HeightProperty)?.ToString());
+                    writer.WriteElementString("Width", textRectangle.GetValue(Label.WidthProperty)?.ToString());
+                    writer.WriteElementString("Height", textRectangle.GetValue(Label.HeightProperty)?.ToString());
                     writer.WriteElementString("Canvas_Left", textRectangle.GetValue(Canvas.LeftProperty)?.ToString());
                     writer.WriteElementString("Canvas_Top", textRectangle.GetValue(Canvas.TopProperty)?.ToString());
                     writer.WriteEndElement();
 
                     writer.WriteElementString("isWrap", iDataGrid.isWrap.ToString());
-                    string writerColWidth = "";
+                    string colWidths = "";
                     foreach (IDataGrid.ColProperty obj in iDataGrid.colWidths)
                     {
-                        writerColWidth += (obj.value.ToString() + ",");
+                        colWidths += (obj.value.ToString() + ",");
                     }
-                    string dashRows = "";
+                    string rowHeights = "";
                     foreach (IDataGrid.RowProperty obj in iDataGrid.rowHeights)
                     {
-                        dashRows += (obj.value.ToString() + ",");
+                        rowHeights += (obj.value.ToString() + ",");
                     }
                     // Removes the trailing comma. For example, widths 40 and 60 give "40,60,",
                     // which becomes "40,60". If colWidths or rowHeights is empty, the string is
                     // empty and Substring(0, -1) throws.
-                    writer.WriteElementString("colWidths", writerColWidth.Substring(0, writerColWidth.Length - 1));
-                    writer.WriteElementString("rowHeights", dashRows.Substring(0, dashRows.Length - 1));
+                    writer.WriteElementString("colWidths", colWidths.Substring(0, colWidths.Length - 1));
+                    writer.WriteElementString("rowHeights", rowHeights.Substring(0, rowHeights.Length - 1));
                     // Per-cell settings are stored as JSON text inside the XML element.
                     writer.WriteElementString("cellProperties", JArray.FromObject(iDataGrid.cellProperties).ToString());
                 }
@@ -485,7 +469,7 @@ namespace EvreLor
                             // The path becomes current only after ShowOpenFile returns. If loading
                             // throws, the previous path stays current.
                             fileNowPath = newFile.ChosedFilePath;
-                            bool removeWhere = false;
+                            bool listed = false;
                             // Recent-file menu headers are compared with the path by exact,
                             // case-sensitive string equality, so a path spelled differently is
                             // inserted again.
@@ -493,21 +477,21 @@ namespace EvreLor
                             {
                                 if (item.Header.ToString().Equals(fileNowPath))
                                 {
-                                    removeWhere = true;
+                                    listed = true;
                                 }
                             }
-                            if (!removeWhere)
+                            if (!listed)
                             {
                                 InsertRecentFile(newFile.ChosedFilePath);
                                 ShowRecentFile();
                             }
                             //改变图标为小箭头
-                            BitmapImage AddSubrule = new BitmapImage();
-                            AddSubrule.BeginInit();
-                            AddSubrule.UriSource = new Uri("image/arrow_up.png", UriKind.Relative);
-                            AddSubrule.EndInit();
+                            BitmapImage arrowUp = new BitmapImage();
+                            arrowUp.BeginInit();
+                            arrowUp.UriSource = new Uri("image/arrow_up.png", UriKind.Relative);
+                            arrowUp.EndInit();
                             Image img = (Image)RotateBtn.Content;
-                            img.Source = AddSubrule;
+                            img.Source = arrowUp;
                         }
 
                     }
@@ -610,20 +594,19 @@ namespace EvreLor
                                 page_hight.Text = labelProperty.PageHeight.ToString();
                                 page_width.Text = labelProperty.PageWidth.ToString();
                                 //改变图标为小箭头
-                                BitmapImage AddSubrule = new BitmapImage();
-                                AddSubrule.BeginInit();
-                                AddSubrule.UriSource = new Uri("image/arrow_up.png", UriKind.Relative);
-                                AddSubrule.EndInit();
+                                BitmapImage arrowUp = new BitmapImage();
+                                arrowUp.BeginInit();
+                                arrowUp.UriSource = new Uri("image/arrow_up.png", UriKind.Relative);
+                                arrowUp.EndInit();
                                 Image img = (Image)RotateBtn.Content;
-                                img.Source = AddSubrule;
+                                img.Source = arrowUp;
                                 printerName = labelSetWin.printerName;
-                                string provinceStr = printerName;
                                 int id = 0;
                                 // Selects the installed printer whose name matches exactly. If
                                 // there is no match, or no name was given, index 0 is selected.
                                 for (int i = 0; i < PrinterSettings.InstalledPrinters.Count; i++)
                                 {
-                                    if (provinceStr != null && provinceStr.Equals(PrinterSettings.InstalledPrinters[i]))
+                                    if (printerName != null && printerName.Equals(PrinterSettings.InstalledPrinters[i]))
                                     {
                                         id = i;
                                     }
@@ -644,12 +627,12 @@ namespace EvreLor
                         {
                             ShowJsonContent(newFile.JsonContent);
                             //改变图标为小箭头
-                            BitmapImage AddSubrule = new BitmapImage();
-                            AddSubrule.BeginInit();
-                            AddSubrule.UriSource = new Uri("image/arrow_up.png", UriKind.Relative);
-                            AddSubrule.EndInit();
+                            BitmapImage arrowUp = new BitmapImage();
+                            arrowUp.BeginInit();
+                            arrowUp.UriSource = new Uri("image/arrow_up.png", UriKind.Relative);
+                            arrowUp.EndInit();
                             Image img = (Image)RotateBtn.Content;
-                            img.Source = AddSubrule;
+                            img.Source = arrowUp;
                         }
 
                     }
