@@ -385,19 +385,18 @@ namespace EvreLor
         {
             var dg = sender as IDataGrid;
 
-            foo();
             dg.Focus();
             // Clicking into a table resets the Ctrl state, so the selection below starts fresh
             // instead of extending.
             MC_Scroll.isCtrPress = false;
             isCtrPress = false;
-            UserControl x;
-            dashRectangles.TryGetValue(dg.GetHashCode(), out x);
+            UserControl frame;
+            dashRectangles.TryGetValue(dg.GetHashCode(), out frame);
             // The table and its frame get the same new top Z value, so both rise above everything
             // placed earlier and the frame is not hidden under the grid.
             nowZindex += 1;
             Panel.SetZIndex(dg, nowZindex);
-            Panel.SetZIndex(x, nowZindex);
+            Panel.SetZIndex(frame, nowZindex);
             //隐藏其余的辅助框
             foreach (UIElement item in chosedElments)
             {
@@ -408,8 +407,8 @@ namespace EvreLor
                 // visibility switched off.
                 if (item is IDataGrid)
                 {
-                    ExcelRectangle dashRectangle_tmp = dashRectangle as ExcelRectangle;
-                    dashRectangle_tmp.hide();
+                    ExcelRectangle excelRectangle = dashRectangle as ExcelRectangle;
+                    excelRectangle.hide();
                 }
                 else
                 {
@@ -424,8 +423,6 @@ namespace EvreLor
             // measures from here and does not jump.
             leftClickPoint = Mouse.GetPosition(main_canvas);
             canvasLeftClickPoint = Mouse.GetPosition(main_canvas);
-
-            foo();
         }
 
         private void Dg_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)

@@ -39,20 +39,20 @@ namespace EvreLor
                     IUserControl.ILabel label = (IUserControl.ILabel)item;
                     if (label.ctbp.dataType == 1)
                     {
-                        string rooText = "";
+                        string rowText = "";
                         List<string> columnBind = label.ctbp.columnBind;
                         // Every bound column but the last is appended here and the last one after
                         // the loop. The values are joined with no separator, so columns "A" = "12"
                         // and "B" = "34" give "1234".
                         for (int i = 0; i < columnBind.Count - 1; i++)
                         {
-                            rooText += (dpucurrentDT.Rows[dataIndex - 1][columnBind[i]]?.ToString());
+                            rowText += (dpucurrentDT.Rows[dataIndex - 1][columnBind[i]]?.ToString());
                         }
                         // Unlike the loop above there is no ?. here, so a null cell in the last
                         // bound column throws instead of adding nothing.
-                        rooText += dpucurrentDT.Rows[dataIndex - 1][columnBind[columnBind.Count - 1]].ToString();
+                        rowText += dpucurrentDT.Rows[dataIndex - 1][columnBind[columnBind.Count - 1]].ToString();
 
-                        label.ctbp.inText = rooText;
+                        label.ctbp.inText = rowText;
                         label.ReSetProperty();
 
                         UserControl uc;
@@ -99,15 +99,15 @@ namespace EvreLor
                     // is set so the image matches the new text.
                     if (codeBarImage.dataType == 1)
                     {
-                        string roText = "";
+                        string rowText = "";
                         List<string> columnBind = codeBarImage.columnBind;
                         for (int i = 0; i < columnBind.Count - 1; i++)
                         {
-                            roText += (dpucurrentDT.Rows[dataIndex - 1][columnBind[i]]?.ToString());
+                            rowText += (dpucurrentDT.Rows[dataIndex - 1][columnBind[i]]?.ToString());
                         }
-                        roText += dpucurrentDT.Rows[dataIndex - 1][columnBind[columnBind.Count - 1]].ToString();
+                        rowText += dpucurrentDT.Rows[dataIndex - 1][columnBind[columnBind.Count - 1]].ToString();
 
-                        codeBarImage.inText = roText;
+                        codeBarImage.inText = rowText;
                         codeBarImage.CreateCodeBar();
                     }
                     if (codeBarImage.dataType == 2)
@@ -134,15 +134,15 @@ namespace EvreLor
                     // image from the new inText.
                     if (qrCodeImage.dataType == 1)
                     {
-                        string roText = "";
+                        string rowText = "";
                         List<string> columnBind = qrCodeImage.columnBind;
                         for (int i = 0; i < columnBind.Count - 1; i++)
                         {
-                            roText += (dpucurrentDT.Rows[dataIndex - 1][columnBind[i]]?.ToString());
+                            rowText += (dpucurrentDT.Rows[dataIndex - 1][columnBind[i]]?.ToString());
                         }
-                        roText += dpucurrentDT.Rows[dataIndex - 1][columnBind[columnBind.Count - 1]].ToString();
+                        rowText += dpucurrentDT.Rows[dataIndex - 1][columnBind[columnBind.Count - 1]].ToString();
 
-                        qrCodeImage.inText = roText;
+                        qrCodeImage.inText = rowText;
                         qrCodeImage.CreateQRcode();
                     }
                     if (qrCodeImage.dataType == 2)
@@ -178,15 +178,15 @@ namespace EvreLor
             {
                 if (rfidProperty.dataType==1)
                 {
-                    string roText = "";
+                    string rowText = "";
                     List<string> columnBind = rfidProperty.columnBind;
                     for (int i = 0; i < columnBind.Count - 1; i++)
                     {
-                        roText += (dpucurrentDT.Rows[dataIndex - 1][columnBind[i]]?.ToString());
+                        rowText += (dpucurrentDT.Rows[dataIndex - 1][columnBind[i]]?.ToString());
                     }
-                    roText += dpucurrentDT.Rows[dataIndex - 1][columnBind[columnBind.Count - 1]].ToString();
+                    rowText += dpucurrentDT.Rows[dataIndex - 1][columnBind[columnBind.Count - 1]].ToString();
 
-                    rfidProperty.inText = roText;
+                    rfidProperty.inText = rowText;
                 }
                 if (rfidProperty.dataType==2)
                 {
@@ -485,10 +485,6 @@ namespace EvreLor
             // new dimensions.
             ChangeBoder();
             ResetRulers();
-        }
-        private async void foo()
-        {
-            await Task.Delay(500);
         }
         /// <summary>
         /// 改变scrollviewer的大小
