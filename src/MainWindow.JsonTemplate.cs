@@ -48,20 +48,20 @@ namespace EvreLor
             // This relies on the canvas already having a TransformGroup with the rotation at index
             // 0 and the scale at index 1. The groups built below for the background and for text
             // keep the same order.
-            TransformGroup labelcapTransformGroup = this.main_canvas.RenderTransform as TransformGroup;
-            ScaleTransform labelcapScaleTransform = labelcapTransformGroup.Children[1] as ScaleTransform;
-            RotateTransform labelcapRotateTransform = labelcapTransformGroup.Children[0] as RotateTransform;
+            TransformGroup canvasTransformGroup = this.main_canvas.RenderTransform as TransformGroup;
+            ScaleTransform canvasScaleTransform = canvasTransformGroup.Children[1] as ScaleTransform;
+            RotateTransform canvasRotateTransform = canvasTransformGroup.Children[0] as RotateTransform;
 
-            labelcapScaleTransform.ScaleX = Double.Parse("1");
-            labelcapScaleTransform.ScaleY = Double.Parse("1");
-            labelcapScaleTransform.CenterX = this.main_canvas.Width / 2;
-            labelcapScaleTransform.CenterY = this.main_canvas.Height / 2;
+            canvasScaleTransform.ScaleX = 1;
+            canvasScaleTransform.ScaleY = 1;
+            canvasScaleTransform.CenterX = this.main_canvas.Width / 2;
+            canvasScaleTransform.CenterY = this.main_canvas.Height / 2;
 
-            labelcapRotateTransform.Angle = Double.Parse("0");
-            labelcapRotateTransform.CenterX = this.main_canvas.Width / 2; ;
-            labelcapRotateTransform.CenterY = this.main_canvas.Height / 2;
+            canvasRotateTransform.Angle = 0;
+            canvasRotateTransform.CenterX = this.main_canvas.Width / 2;
+            canvasRotateTransform.CenterY = this.main_canvas.Height / 2;
             // The zoom shown is twice the scale factor, so a scale of 1 reads as "200%".
-            zoom_scale = labelcapScaleTransform.ScaleX * 2;
+            zoom_scale = canvasScaleTransform.ScaleX * 2;
             this.wz_scale.Text = ((int)(zoom_scale * 100)).ToString() + "%";
             ChangeBoder();
             labelProperty = new LabelProperty();
@@ -73,10 +73,10 @@ namespace EvreLor
             labelProperty.LabelHeight = (int)(Double.Parse(tmpobj["height"].ToString()) * 8 * lengthScale);
             labelProperty.PageWidth = (int)(Double.Parse(tmpobj["width"].ToString()) * 8 * lengthScale);
             labelProperty.PageHeight = (int)(Double.Parse(tmpobj["height"].ToString()) * 8 * lengthScale);
-            labelProperty.TopSpace = Convert.ToInt32(Double.Parse("0"));
-            labelProperty.BottomSpace = Convert.ToInt32(Double.Parse("0"));
-            labelProperty.LeftSpace = Convert.ToInt32(Double.Parse("1"));
-            labelProperty.RightSpace = Convert.ToInt32(Double.Parse("1"));
+            labelProperty.TopSpace = 0;
+            labelProperty.BottomSpace = 0;
+            labelProperty.LeftSpace = 1;
+            labelProperty.RightSpace = 1;
 
             lable_width.Text = labelProperty.Width.ToString();
             lable_hight.Text = labelProperty.Height.ToString();
@@ -107,15 +107,15 @@ namespace EvreLor
             TransformGroup transformGroup = new TransformGroup();
             RotateTransform rotateTransform = new RotateTransform();
             ScaleTransform scaleTransform = new ScaleTransform();
-            scaleTransform.ScaleX = Double.Parse("1");
-            scaleTransform.ScaleY = Double.Parse("1");
+            scaleTransform.ScaleX = 1;
+            scaleTransform.ScaleY = 1;
 
             scaleTransform.CenterX = bgImage.Width / 2;
             scaleTransform.CenterY = bgImage.Height / 2;
 
 
 
-            rotateTransform.Angle = Double.Parse("0");
+            rotateTransform.Angle = 0;
             rotateTransform.CenterX = bgImage.Width / 2;
             rotateTransform.CenterY = bgImage.Height / 2;
 
@@ -180,7 +180,7 @@ namespace EvreLor
                     }
                     tmpCTBP.isDeleteLine = Boolean.Parse("False");
                     tmpCTBP.isUnderLine = Boolean.Parse("False");
-                    tmpCTBP.charSpace = Double.Parse("0");
+                    tmpCTBP.charSpace = 0;
                     tmpCTBP.inText = items[i]["contentText"].ToString();
                     tmpCTBP.rotateTangle = Int32.Parse("0");
                     tmpCTBP.isTransparency = Boolean.Parse("False");

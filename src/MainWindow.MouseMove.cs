@@ -73,26 +73,26 @@ namespace EvreLor
                     {
                         double change_x = mouse_x_mainzoom - leftClickPoint.X;
                         double change_y = mouse_y_mainzoom - leftClickPoint.Y;
-                        double standard = 0;
+                        double step = 0;
                         // Square resize: the step is used only when both axes move the same way,
                         // and the smaller magnitude is taken, so width and height change equally.
                         // Example: (3, 5) → 3; (-4, -2) → -2; (6, -1) → 0, and nothing changes.
                         if (change_x > 0 && change_y > 0 || change_x < 0 && change_y < 0)
                         {
-                            standard = Math.Abs(change_x) <= Math.Abs(change_y) ? change_x : change_y;
+                            step = Math.Abs(change_x) <= Math.Abs(change_y) ? change_x : change_y;
                         }
 
                         // Both sides get the same step, so a square stays square; the guard keeps
                         // both sizes above zero.
-                        if ((double)obj.GetValue(FrameworkElement.WidthProperty) + standard > 0 &&
-                            (double)obj.GetValue(FrameworkElement.HeightProperty) + standard > 0)
+                        if ((double)obj.GetValue(FrameworkElement.WidthProperty) + step > 0 &&
+                            (double)obj.GetValue(FrameworkElement.HeightProperty) + step > 0)
                         {
-                            obj.SetValue(FrameworkElement.WidthProperty, (double)obj.GetValue(FrameworkElement.WidthProperty) + standard);
-                            obj.SetValue(FrameworkElement.HeightProperty, (double)obj.GetValue(FrameworkElement.HeightProperty) + standard);
+                            obj.SetValue(FrameworkElement.WidthProperty, (double)obj.GetValue(FrameworkElement.WidthProperty) + step);
+                            obj.SetValue(FrameworkElement.HeightProperty, (double)obj.GetValue(FrameworkElement.HeightProperty) + step);
                             UserControl rect;
                             dashRectangles.TryGetValue(obj.GetHashCode(), out rect);
-                            rect.Width += standard;
-                            rect.Height += standard;
+                            rect.Width += step;
+                            rect.Height += step;
                         }
                     }
                     // Reset after the loop, so every selected element gets the same delta from
@@ -1093,13 +1093,13 @@ namespace EvreLor
                                 // then differ. Example: 100×50, step 10 → 1.1 and 1.2.
                                 double change_x = mouse_x_mainzoom - leftClickPoint.X;
                                 double change_y = mouse_y_mainzoom - leftClickPoint.Y;
-                                double standard = 0;
+                                double step = 0;
                                 if (change_x > 0 && change_y > 0 || change_x < 0 && change_y < 0)
                                 {
-                                    standard = Math.Abs(change_x) <= Math.Abs(change_y) ? change_x : change_y;
+                                    step = Math.Abs(change_x) <= Math.Abs(change_y) ? change_x : change_y;
                                 }
-                                scaleX = ((double)rec.GetValue(FrameworkElement.WidthProperty) + standard) / (double)rec.GetValue(FrameworkElement.WidthProperty);
-                                scaleY = ((double)rec.GetValue(FrameworkElement.HeightProperty) + standard) / (double)rec.GetValue(FrameworkElement.HeightProperty);
+                                scaleX = ((double)rec.GetValue(FrameworkElement.WidthProperty) + step) / (double)rec.GetValue(FrameworkElement.WidthProperty);
+                                scaleY = ((double)rec.GetValue(FrameworkElement.HeightProperty) + step) / (double)rec.GetValue(FrameworkElement.HeightProperty);
                                 rec.SetValue(FrameworkElement.WidthProperty, (double)rec.GetValue(FrameworkElement.WidthProperty) * scaleX);
                                 rec.SetValue(FrameworkElement.HeightProperty, (double)rec.GetValue(FrameworkElement.HeightProperty) * scaleY);
                                 if (transformGroup_Left != null)
@@ -1108,8 +1108,8 @@ namespace EvreLor
                                     rotateTransform = (transformGroup_Left.Children[0] as RotateTransform);
                                     // Half the step shifts the position to balance the centred
                                     // scale pivot.
-                                    obj.SetValue(Canvas.LeftProperty, (double)obj.GetValue(Canvas.LeftProperty) + standard / 2);
-                                    obj.SetValue(Canvas.TopProperty, (double)obj.GetValue(Canvas.TopProperty) + standard / 2);
+                                    obj.SetValue(Canvas.LeftProperty, (double)obj.GetValue(Canvas.LeftProperty) + step / 2);
+                                    obj.SetValue(Canvas.TopProperty, (double)obj.GetValue(Canvas.TopProperty) + step / 2);
                                     scaleTransform.SetValue(ScaleTransform.ScaleXProperty, (double)scaleTransform.GetValue(ScaleTransform.ScaleXProperty) * scaleX);
                                     scaleTransform.SetValue(ScaleTransform.ScaleYProperty, (double)scaleTransform.GetValue(ScaleTransform.ScaleYProperty) * scaleY);
                                     scaleTransform.CenterX = (obj.RenderSize.Width) / 2;

@@ -328,7 +328,7 @@ namespace EvreLor
         {
             // Zero marks "no font found yet", so the first printable label always sets the
             // minimum.
-            double fontSizeArr = 0;
+            double minFontSize = 0;
             //获取画布的字体大小
             foreach (UIElement myctrl in main_canvas.Children)
             {
@@ -340,27 +340,27 @@ namespace EvreLor
                     {
                         continue;
                     }
-                    if (fontSizeArr == 0)
+                    if (minFontSize == 0)
                     {
-                        fontSizeArr = lable.FontSize;
+                        minFontSize = lable.FontSize;
                     }
                     else
                     {
-                        if (lable.FontSize < fontSizeArr)
+                        if (lable.FontSize < minFontSize)
                         {
-                            fontSizeArr = lable.FontSize;
+                            minFontSize = lable.FontSize;
                         }
                     }
                 }
             }
-            if (fontSizeArr != 0)
+            if (minFontSize != 0)
             {
                 // Font sizes up to 20 get a rate of 50 / fontSize: 10 gives 5, 20 gives 2.5.
                 // Larger fonts, or no printable label at all, fall back to 2. Smaller text is
                 // therefore rendered at a higher resolution.
-                if (fontSizeArr / 10 <= 2)
+                if (minFontSize / 10 <= 2)
                 {
-                    scaleRate = ((double)5 / (fontSizeArr / 10));
+                    scaleRate = ((double)5 / (minFontSize / 10));
                 }
                 else
                 {
@@ -380,8 +380,8 @@ namespace EvreLor
                 // ImageAnalysis.
                 if (myctrl is InputImage)
                 {
-                    InputImage ifuc = (InputImage)myctrl as InputImage;
-                    if (ifuc.isPrint)
+                    InputImage inputImage = (InputImage)myctrl;
+                    if (inputImage.isPrint)
                     {
                         isContainImage = true;
                     }
