@@ -11,25 +11,20 @@ namespace EvreLor
         /// </summary>
         public void initCellProperties(IUserControl.IDataGrid dg)
         {
-            int num1 = dg.cellProperties.Count;
-            var num2 = 0;
-            if (num1 > 0)
-            {
-                num2 = dg.cellProperties[0].Count;
-            }
-            if (num1 > dg.rows)
+            int curRows = dg.cellProperties.Count;
+            if (curRows > dg.rows)
             {
                 // Removes from the end so indexes stay valid; e.g. 5 rows down to 3 drops indexes
                 // 4 then 3.
-                for (var index = num1; index > dg.rows; --index)
-                    dg.cellProperties.RemoveAt(index - 1);
+                for (var row = curRows; row > dg.rows; --row)
+                    dg.cellProperties.RemoveAt(row - 1);
             }
             else
             {
-                for (var index = num1; index < dg.rows; ++index)
+                for (var row = curRows; row < dg.rows; ++row)
                 {
                     var cellPropertyList = new List<IUserControl.IDataGrid.CellProperty>();
-                    for (var index2 = 0; index2 < dg.cols; ++index2)
+                    for (var col = 0; col < dg.cols; ++col)
                         cellPropertyList.Add(new IUserControl.IDataGrid.CellProperty());
                     dg.cellProperties.Add(cellPropertyList);
                 }
@@ -37,37 +32,37 @@ namespace EvreLor
 
             // Runs after row resizing because trimmed rows keep their old widths and must still be
             // fitted to cols.
-            for (var index1 = 0; index1 < dg.rows; ++index1)
+            for (var row = 0; row < dg.rows; ++row)
             {
-                var count = dg.cellProperties[index1].Count;
+                var count = dg.cellProperties[row].Count;
                 if (count > dg.cols)
-                    for (var index2 = count; index2 > dg.cols; --index2)
-                        dg.cellProperties[index1].RemoveAt(index2 - 1);
+                    for (var col = count; col > dg.cols; --col)
+                        dg.cellProperties[row].RemoveAt(col - 1);
                 else
-                    for (var index2 = count; index2 < dg.cols; ++index2)
-                        dg.cellProperties[index1].Add(new IUserControl.IDataGrid.CellProperty());
+                    for (var col = count; col < dg.cols; ++col)
+                        dg.cellProperties[row].Add(new IUserControl.IDataGrid.CellProperty());
             }
 
             var itemsSource = (List<dynamic>)dg.ItemsSource;
-            var num3 = itemsSource.Count;
+            var tableRows = itemsSource.Count;
             // Column count comes from the first data row only; later rows are assumed to expose
             // the same "propertyN" keys.
-            int num4 = num3 > 0 ? (int)itemsSource[0].Properties.Count : 0;
-            for (var index = 0; index < dg.rows; ++index)
+            int tableCols = tableRows > 0 ? (int)itemsSource[0].Properties.Count : 0;
+            for (var row = 0; row < dg.rows; ++row)
             {
-                if (index < num3)
+                if (row < tableRows)
                 {
-                    DyDataDridModel dyDataDridModel = itemsSource[index];
-                    for (var index2 = 0; index2 < dg.cols; ++index2)
+                    DyDataDridModel dyDataDridModel = itemsSource[row];
+                    for (var col = 0; col < dg.cols; ++col)
                     {
                         // Cells past the data's column count keep their current text.
-                        if (index2 < num4)
+                        if (col < tableCols)
                         {
-                            var properties = (GridCell)dyDataDridModel.Properties["property" + index2];
-                            var cellProperty = dg.cellProperties[index][index2];
+                            var cell = (GridCell)dyDataDridModel.Properties["property" + col];
+                            var cellProperty = dg.cellProperties[row][col];
                             if (cellProperty.dataType == 0)
                             {
-                                cellProperty.inText = properties.name;
+                                cellProperty.inText = cell.name;
                             }
                         }
                     }
