@@ -448,8 +448,6 @@ namespace EvreLor
                                 dashRectangles.TryGetValue(item.GetHashCode(), out rect);
                                 if (item is BGImage)
                                 {
-                                    RotateCondition command;
-                                    rotateConditions.TryGetValue(item.GetHashCode(), out command);
                                     TransformGroup tg = item.RenderTransform as TransformGroup;
                                     if (RotateBtn.Tag == "up" || RotateBtn.Tag == "down")
                                     {

@@ -62,8 +62,6 @@ namespace EvreLor
             //裁剪框旋转
             else if ((dashRectangle is DashRectangle))
             {
-                RotateCondition rotateCondition;
-                rotateConditions.TryGetValue(item.GetHashCode(), out rotateCondition);
                 TransformGroup transformGroup = item.RenderTransform as TransformGroup;
                 ScaleTransform scaleTransform;
                 RotateTransform rotateTransform;
@@ -145,8 +143,6 @@ namespace EvreLor
             //Excel旋转
             else if ((dashRectangle is ExcelRectangle))
             {
-                RotateCondition rotateCondition;
-                rotateConditions.TryGetValue(item.GetHashCode(), out rotateCondition);
                 TransformGroup transformGroup = item.RenderTransform as TransformGroup;
                 ScaleTransform scaleTransform;
                 RotateTransform rotateTransform;
@@ -204,8 +200,6 @@ namespace EvreLor
             //整打印纸旋转
             else
             {
-                RotateCondition rotateCondition;
-                rotateConditions.TryGetValue(item.GetHashCode(), out rotateCondition);
                 TransformGroup transformGroup = item.RenderTransform as TransformGroup;
                 if (transformGroup != null)
                 {

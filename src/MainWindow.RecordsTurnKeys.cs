@@ -334,8 +334,6 @@ namespace EvreLor
                 // 90° around their own center, and ScaleX and ScaleY are exchanged.
                 if (item is IUserControl.BGImage)
                 {
-                    entity.RotateCondition rc;
-                    rotateConditions.TryGetValue(item.GetHashCode(), out rc);
                     TransformGroup transformGroup = item.RenderTransform as TransformGroup;
                     // These use RenderSize, which reflects the last layout pass rather than the
                     // new canvas size.
@@ -374,7 +372,6 @@ namespace EvreLor
                         transformGroup.Children.Add(scaleTransform);
                         item.RenderTransform = transformGroup;
                     }
-                    rc = null;
 
 
                 }

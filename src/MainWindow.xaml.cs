@@ -74,7 +74,6 @@ namespace EvreLor
         private Point canvasLeftClickPoint = new Point();
         [DllImport("User32", EntryPoint = "SetCursorPos")] //设置鼠标相对于屏幕的坐标，非常好使 
         extern public static void SetCursorPos(int x, int y);
-        private Dictionary<int, entity.RotateCondition> rotateConditions = new Dictionary<int, entity.RotateCondition>();
         private HashSet<UIElement> chosedElments = new HashSet<UIElement>();
         private HashSet<UIElement> createdElments = new HashSet<UIElement>();
         private int historyIndex = 0;
