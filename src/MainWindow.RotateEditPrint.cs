@@ -38,53 +38,53 @@ namespace EvreLor
             // frame. Lines are rotated by moving their end points.
             if (dashControl is DashRectangle)
             {
-                ScaleTransform trans0;
-                RotateTransform trans;
+                ScaleTransform scale;
+                RotateTransform rotate;
                 //如果已经用group包装了
                 if (item.RenderTransform is TransformGroup transform)
                 {
                     //缩放和橫向位移保持不变
-                    trans0 = transform.Children[1] as ScaleTransform;
+                    scale = transform.Children[1] as ScaleTransform;
                     // The group's child order is fixed here: index 0 is the rotation and index 1
                     // is the scale. Both rotate methods and the branch below rely on that order.
-                    trans = transform.Children[0] as RotateTransform;
+                    rotate = transform.Children[0] as RotateTransform;
                     // The centres are reset from the current render size so the turn happens about
                     // the element's middle, even if it was resized since the last rotation.
-                    trans0.CenterX = (double)(item.RenderSize.Width / 2);
-                    trans0.CenterY = (double)(item.RenderSize.Height / 2);
-                    trans.CenterX = (double)(item.RenderSize.Width / 2);
-                    trans.CenterY = (double)(item.RenderSize.Height / 2);
-                    double number = (double)trans.GetValue(RotateTransform.AngleProperty);
-                    trans.SetValue(RotateTransform.AngleProperty, number - 90);
+                    scale.CenterX = item.RenderSize.Width / 2;
+                    scale.CenterY = item.RenderSize.Height / 2;
+                    rotate.CenterX = item.RenderSize.Width / 2;
+                    rotate.CenterY = item.RenderSize.Height / 2;
+                    double number = (double)rotate.GetValue(RotateTransform.AngleProperty);
+                    rotate.SetValue(RotateTransform.AngleProperty, number - 90);
                     // After a quarter turn the element's horizontal axis lies along the old
                     // vertical one. Swapping ScaleX and ScaleY keeps any stretch or flip on the
                     // same screen axis.
-                    double scaleRecord = (double)trans0.GetValue(ScaleTransform.ScaleXProperty);
-                    trans0.SetValue(ScaleTransform.ScaleXProperty, (double)trans0.GetValue(ScaleTransform.ScaleYProperty));
-                    trans0.SetValue(ScaleTransform.ScaleYProperty, scaleRecord);
+                    double scaleRecord = (double)scale.GetValue(ScaleTransform.ScaleXProperty);
+                    scale.SetValue(ScaleTransform.ScaleXProperty, (double)scale.GetValue(ScaleTransform.ScaleYProperty));
+                    scale.SetValue(ScaleTransform.ScaleYProperty, scaleRecord);
                 }
                 else
                 {
                     transform = new TransformGroup();
-                    trans0 = new ScaleTransform();
-                    trans = new RotateTransform();
+                    scale = new ScaleTransform();
+                    rotate = new RotateTransform();
                     // A fresh RotateTransform starts at angle 0, so this sets it to -90.
-                    trans.SetValue(RotateTransform.AngleProperty, (double)trans.GetValue(RotateTransform.AngleProperty) - 90.0);
+                    rotate.SetValue(RotateTransform.AngleProperty, (double)rotate.GetValue(RotateTransform.AngleProperty) - 90.0);
 
-                    double scaleRecord = (double)trans0.GetValue(ScaleTransform.ScaleXProperty);
-                    trans0.SetValue(ScaleTransform.ScaleXProperty, (double)trans0.GetValue(ScaleTransform.ScaleYProperty));
-                    trans0.SetValue(ScaleTransform.ScaleYProperty, scaleRecord);
+                    double scaleRecord = (double)scale.GetValue(ScaleTransform.ScaleXProperty);
+                    scale.SetValue(ScaleTransform.ScaleXProperty, (double)scale.GetValue(ScaleTransform.ScaleYProperty));
+                    scale.SetValue(ScaleTransform.ScaleYProperty, scaleRecord);
                     // This centre uses the Width/Height properties, while the scale centre uses
                     // RenderSize. Both give the same point only once the element has been laid out
                     // with its set size.
-                    trans.CenterX = (double)item.GetValue(FrameworkElement.WidthProperty) / 2.0;
-                    trans.CenterY = (double)item.GetValue(FrameworkElement.HeightProperty) / 2.0;
-                    trans0.CenterX = (double)(item.RenderSize.Width / 2);
-                    trans0.CenterY = (double)(item.RenderSize.Height / 2);
+                    rotate.CenterX = (double)item.GetValue(FrameworkElement.WidthProperty) / 2.0;
+                    rotate.CenterY = (double)item.GetValue(FrameworkElement.HeightProperty) / 2.0;
+                    scale.CenterX = item.RenderSize.Width / 2;
+                    scale.CenterY = item.RenderSize.Height / 2;
                     // The rotation is added first and the scale second, so they match the
                     // Children[0] and Children[1] lookups above.
-                    transform.Children.Add(trans);
-                    transform.Children.Add(trans0);
+                    transform.Children.Add(rotate);
+                    transform.Children.Add(scale);
                 }
                 item.RenderTransform = transform;
                 // The dash frame is not transformed. It is resized and moved so that it outlines
@@ -100,13 +100,13 @@ namespace EvreLor
                 // Both branches apply the same shift, so the frame keeps its centre on every
                 // quarter turn. For example, with a 100x40 frame, it becomes 40x100, Left goes up
                 // by 30 and Top goes down by 30.
-                if (Math.Abs((double)trans.GetValue(RotateTransform.AngleProperty) % 180) == 90)
+                if (Math.Abs((double)rotate.GetValue(RotateTransform.AngleProperty) % 180) == 90)
                 {
                     dashControl.SetValue(Canvas.LeftProperty, (double)dashControl.GetValue(Canvas.LeftProperty) + widthSave / 2 - heightSave / 2);
                     dashControl.SetValue(Canvas.TopProperty, (double)dashControl.GetValue(Canvas.TopProperty) - widthSave / 2 + heightSave / 2);
 
                 }
-                else if (Math.Abs((double)trans.GetValue(RotateTransform.AngleProperty) % 180) == 0)
+                else if (Math.Abs((double)rotate.GetValue(RotateTransform.AngleProperty) % 180) == 0)
                 {
                     dashControl.SetValue(Canvas.LeftProperty, (double)dashControl.GetValue(Canvas.LeftProperty) + widthSave / 2 - heightSave / 2);
                     dashControl.SetValue(Canvas.TopProperty, (double)dashControl.GetValue(Canvas.TopProperty) - widthSave / 2 + heightSave / 2);
@@ -159,41 +159,41 @@ namespace EvreLor
             // This mirrors Element_LeftRotate, with the angle stepping by +90 instead of -90.
             if (dashControl is DashRectangle)
             {
-                ScaleTransform trans0;
-                RotateTransform trans;
+                ScaleTransform scale;
+                RotateTransform rotate;
                 //如果已经用group包装了
                 if (item.RenderTransform is TransformGroup transform)
                 {
                     //缩放保持不变
-                    trans0 = transform.Children[1] as ScaleTransform;
-                    trans = transform.Children[0] as RotateTransform;
+                    scale = transform.Children[1] as ScaleTransform;
+                    rotate = transform.Children[0] as RotateTransform;
 
-                    double number = (double)trans.GetValue(RotateTransform.AngleProperty);
-                    trans.SetValue(RotateTransform.AngleProperty, number + 90);
+                    double number = (double)rotate.GetValue(RotateTransform.AngleProperty);
+                    rotate.SetValue(RotateTransform.AngleProperty, number + 90);
 
-                    double scaleRecord = (double)trans0.GetValue(ScaleTransform.ScaleXProperty);
-                    trans0.SetValue(ScaleTransform.ScaleXProperty, (double)trans0.GetValue(ScaleTransform.ScaleYProperty));
-                    trans0.SetValue(ScaleTransform.ScaleYProperty, scaleRecord);
+                    double scaleRecord = (double)scale.GetValue(ScaleTransform.ScaleXProperty);
+                    scale.SetValue(ScaleTransform.ScaleXProperty, (double)scale.GetValue(ScaleTransform.ScaleYProperty));
+                    scale.SetValue(ScaleTransform.ScaleYProperty, scaleRecord);
 
                     // Only the rotation centre is updated in this branch. The scale centre keeps
                     // whatever it was set to before.
-                    trans.CenterX = (double)item.GetValue(FrameworkElement.WidthProperty) / 2.0;
-                    trans.CenterY = (double)item.GetValue(FrameworkElement.HeightProperty) / 2.0;
+                    rotate.CenterX = (double)item.GetValue(FrameworkElement.WidthProperty) / 2.0;
+                    rotate.CenterY = (double)item.GetValue(FrameworkElement.HeightProperty) / 2.0;
                 }
                 else
                 {
                     transform = new TransformGroup();
-                    trans0 = new ScaleTransform();
-                    trans = new RotateTransform();
+                    scale = new ScaleTransform();
+                    rotate = new RotateTransform();
                     // A fresh RotateTransform starts at angle 0, so this sets it to +90.
-                    trans.SetValue(RotateTransform.AngleProperty, (double)trans.GetValue(RotateTransform.AngleProperty) + 90.0);
-                    double scaleRecord = (double)trans0.GetValue(ScaleTransform.ScaleXProperty);
-                    trans0.SetValue(ScaleTransform.ScaleXProperty, (double)trans0.GetValue(ScaleTransform.ScaleYProperty));
-                    trans0.SetValue(ScaleTransform.ScaleYProperty, scaleRecord);
-                    trans.CenterX = (double)item.GetValue(FrameworkElement.WidthProperty) / 2.0;
-                    trans.CenterY = (double)item.GetValue(FrameworkElement.HeightProperty) / 2.0;
-                    transform.Children.Add(trans);
-                    transform.Children.Add(trans0);
+                    rotate.SetValue(RotateTransform.AngleProperty, (double)rotate.GetValue(RotateTransform.AngleProperty) + 90.0);
+                    double scaleRecord = (double)scale.GetValue(ScaleTransform.ScaleXProperty);
+                    scale.SetValue(ScaleTransform.ScaleXProperty, (double)scale.GetValue(ScaleTransform.ScaleYProperty));
+                    scale.SetValue(ScaleTransform.ScaleYProperty, scaleRecord);
+                    rotate.CenterX = (double)item.GetValue(FrameworkElement.WidthProperty) / 2.0;
+                    rotate.CenterY = (double)item.GetValue(FrameworkElement.HeightProperty) / 2.0;
+                    transform.Children.Add(rotate);
+                    transform.Children.Add(scale);
                 }
                 item.RenderTransform = transform;
                 double widthSave = dashControl.Width;
@@ -205,13 +205,13 @@ namespace EvreLor
 
 
                 // The shift keeps the frame's centre fixed while its width and height are swapped.
-                if (Math.Abs((double)trans.GetValue(RotateTransform.AngleProperty) % 180) == 90)
+                if (Math.Abs((double)rotate.GetValue(RotateTransform.AngleProperty) % 180) == 90)
                 {
                     dashControl.SetValue(Canvas.LeftProperty, (double)dashControl.GetValue(Canvas.LeftProperty) + widthSave / 2 - heightSave / 2);
                     dashControl.SetValue(Canvas.TopProperty, (double)dashControl.GetValue(Canvas.TopProperty) - widthSave / 2 + heightSave / 2);
 
                 }
-                else if (Math.Abs((double)trans.GetValue(RotateTransform.AngleProperty) % 180) == 0)
+                else if (Math.Abs((double)rotate.GetValue(RotateTransform.AngleProperty) % 180) == 0)
                 {
                     dashControl.SetValue(Canvas.LeftProperty, (double)dashControl.GetValue(Canvas.LeftProperty) + widthSave / 2 - heightSave / 2);
                     dashControl.SetValue(Canvas.TopProperty, (double)dashControl.GetValue(Canvas.TopProperty) - widthSave / 2 + heightSave / 2);

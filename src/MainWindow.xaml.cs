@@ -362,7 +362,7 @@ namespace EvreLor
             // thread. Because Invoke is synchronous, the flag is cleared only after AllScreen
             // returns, so a request set while AllScreen is running is lost. It is a background
             // thread, so it ends with the process.
-            Thread obd = new Thread(() =>
+            Thread fitScreenThread = new Thread(() =>
             {
                 while (true)
                 {
@@ -379,9 +379,9 @@ namespace EvreLor
             });
             // STA is set before Start because the apartment state can only be changed before the
             // thread runs.
-            obd.SetApartmentState(ApartmentState.STA);
-            obd.IsBackground = true;
-            obd.Start();
+            fitScreenThread.SetApartmentState(ApartmentState.STA);
+            fitScreenThread.IsBackground = true;
+            fitScreenThread.Start();
         }
 
         public void OpenExe(string exePath)
