@@ -275,10 +275,10 @@ namespace EvreLor
                     if (Panel.GetZIndex(item) > nowIndex)
                     {
                         // Frames are found by the element's hash code. An element missing from
-                        // dashRectangles gives a null dashControl_1 here.
-                        dashRectangles.TryGetValue(item.GetHashCode(), out System.Windows.Controls.UserControl dashControl_1);
+                        // dashRectangles gives a null aboveFrame here.
+                        dashRectangles.TryGetValue(item.GetHashCode(), out System.Windows.Controls.UserControl aboveFrame);
                         Panel.SetZIndex(item, Panel.GetZIndex(item) - 1);
-                        Panel.SetZIndex(dashControl_1, Panel.GetZIndex(dashControl_1) - 1);
+                        Panel.SetZIndex(aboveFrame, Panel.GetZIndex(aboveFrame) - 1);
                     }
                 }
                 nowZindex--;
@@ -412,9 +412,9 @@ namespace EvreLor
                     {
                         if (Panel.GetZIndex(item1) > nowIndex)
                         {
-                            dashRectangles.TryGetValue(item1.GetHashCode(), out System.Windows.Controls.UserControl dashControl_1);
+                            dashRectangles.TryGetValue(item1.GetHashCode(), out System.Windows.Controls.UserControl aboveFrame);
                             Panel.SetZIndex(item1, Panel.GetZIndex(item1) - 1);
-                            Panel.SetZIndex(dashControl_1, Panel.GetZIndex(dashControl_1) - 1);
+                            Panel.SetZIndex(aboveFrame, Panel.GetZIndex(aboveFrame) - 1);
                         }
                     }
                     nowZindex--;
@@ -447,9 +447,9 @@ namespace EvreLor
                 {
                     if (Panel.GetZIndex(item) > nowIndex)
                     {
-                        dashRectangles.TryGetValue(item.GetHashCode(), out System.Windows.Controls.UserControl dashControl_1);
+                        dashRectangles.TryGetValue(item.GetHashCode(), out System.Windows.Controls.UserControl aboveFrame);
                         Panel.SetZIndex(item, Panel.GetZIndex(item) - 1);
-                        Panel.SetZIndex(dashControl_1, Panel.GetZIndex(dashControl_1) - 1);
+                        Panel.SetZIndex(aboveFrame, Panel.GetZIndex(aboveFrame) - 1);
                     }
                 }
                 nowZindex--;
