@@ -107,7 +107,7 @@ namespace EvreLor.UserWindow
                         uint ret = HardWareUpdate.STDFUPRT_GetOperationStatus(HardWareUpdate.OperationCode, ref context);
                         
                         Debug.WriteLine(context.ErrorCode);
-                        // Only a context whose ErrorCode equals 0x12340000 is handled further. Any
+                        // Only a context whose ErrorCode equals STDFU_NOERROR is handled further. Any
                         // other value is only logged.
                         if (context.ErrorCode == HardWareUpdate.STDFU_NOERROR)
                         { // Handle Various Results
