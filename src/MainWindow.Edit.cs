@@ -89,7 +89,7 @@ namespace EvreLor
                         label.ctbp.fontFamily = TextFontFamily;
                         label.ctbp.inText = "文本";
                         label.ReSetProperty();
-                        label.Cursor = cursors[0];
+                        label.Cursor = cursors[(int)MouseIcon.Default_Mouse];
                         label.ContextMenu = null;
                         PlaceElement(label, new DashRectangle(), p, new Size(label.Width, label.Height));
                     }

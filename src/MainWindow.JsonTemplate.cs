@@ -158,7 +158,7 @@ namespace EvreLor
                     tg.Children.Add(st);
                     iLabel.RenderTransform = tg;
 
-                    iLabel.Cursor = cursors[0];
+                    iLabel.Cursor = cursors[(int)MouseIcon.Default_Mouse];
                     iLabel.ContextMenu = null;
                     CTBProperty tmpCTBP = new CTBProperty();
                     // These Parse calls on literals always yield fixed defaults. Only the wrap

@@ -1235,27 +1235,27 @@ namespace EvreLor
                             {
                                 if (isInCircle(nowPoint, left_top, 4.0) || isInCircle(nowPoint, right_bot, 4.0))
                                 {
-                                    edit_zoom.Cursor = cursors[10];
+                                    edit_zoom.Cursor = cursors[(int)MouseIcon.Size_NWSE];
                                     current_cursor = MouseIcon.Size_NWSE;
                                 }
                                 else if (isInCircle(nowPoint, left_bot, 4.0) || isInCircle(nowPoint, right_top, 4.0))
                                 {
-                                    edit_zoom.Cursor = cursors[8];
+                                    edit_zoom.Cursor = cursors[(int)MouseIcon.Size_NESW];
                                     current_cursor = MouseIcon.Size_NESW;
                                 }
                                 else if (isInCircle(nowPoint, middle_top, 4.0) || isInCircle(nowPoint, middle_bot, 4.0))
                                 {
-                                    edit_zoom.Cursor = cursors[9];
+                                    edit_zoom.Cursor = cursors[(int)MouseIcon.Size_NS];
                                     current_cursor = MouseIcon.Size_NS;
                                 }
                                 else if (isInCircle(nowPoint, left_mid, 4.0) || isInCircle(nowPoint, right_mid, 4.0))
                                 {
-                                    edit_zoom.Cursor = cursors[11];
+                                    edit_zoom.Cursor = cursors[(int)MouseIcon.Size_WE];
                                     current_cursor = MouseIcon.Size_WE;
                                 }
                                 else
                                 {
-                                    edit_zoom.Cursor = cursors[0];
+                                    edit_zoom.Cursor = cursors[(int)MouseIcon.Default_Mouse];
                                     current_cursor = MouseIcon.Default_Mouse;
                                 }
                             }
@@ -1265,12 +1265,12 @@ namespace EvreLor
                                 // with the aspect-locked resize above.
                                 if (isInCircle(nowPoint, right_bot, 4.0))
                                 {
-                                    edit_zoom.Cursor = cursors[10];
+                                    edit_zoom.Cursor = cursors[(int)MouseIcon.Size_NWSE];
                                     current_cursor = MouseIcon.Size_NWSE;
                                 }
                                 else
                                 {
-                                    edit_zoom.Cursor = cursors[0];
+                                    edit_zoom.Cursor = cursors[(int)MouseIcon.Default_Mouse];
                                     current_cursor = MouseIcon.Default_Mouse;
                                 }
                             }
@@ -1289,17 +1289,17 @@ namespace EvreLor
                             // start handle wins.
                             if (isInCircle(nowPoint, p1, 4.0))
                             {
-                                edit_zoom.Cursor = cursors[1];
+                                edit_zoom.Cursor = cursors[(int)MouseIcon.Size_All];
                                 current_cursor = MouseIcon.LineLeft_Size_All;
                             }
                             else if (isInCircle(nowPoint, p2, 4.0))
                             {
-                                edit_zoom.Cursor = cursors[1];
+                                edit_zoom.Cursor = cursors[(int)MouseIcon.Size_All];
                                 current_cursor = MouseIcon.LineRight_Size_All;
                             }
                             else
                             {
-                                edit_zoom.Cursor = cursors[0];
+                                edit_zoom.Cursor = cursors[(int)MouseIcon.Default_Mouse];
                                 current_cursor = MouseIcon.Default_Mouse;
                             }
 
@@ -1316,12 +1316,12 @@ namespace EvreLor
                             // columns and rows.
                             if (isInCircle(nowPoint, p1, 8.0))
                             {
-                                edit_zoom.Cursor = cursors[8];
+                                edit_zoom.Cursor = cursors[(int)MouseIcon.Size_NESW];
                                 current_cursor = MouseIcon.Size_NESW;
                             }
                             else
                             {
-                                edit_zoom.Cursor = cursors[0];
+                                edit_zoom.Cursor = cursors[(int)MouseIcon.Default_Mouse];
                                 current_cursor = MouseIcon.Default_Mouse;
                             }
                         }

@@ -176,7 +176,7 @@ namespace EvreLor
                         transformGroup.Children.Add(rotateTransform);
                         transformGroup.Children.Add(scaleTransform);
                         label.RenderTransform = transformGroup;
-                        label.Cursor = cursors[0];
+                        label.Cursor = cursors[(int)MouseIcon.Default_Mouse];
                         label.ContextMenu = null;
                         CTBProperty p = new CTBProperty();
                         p.isWrap = bool.Parse(rootItemProperties[0].InnerText);             // 自动换行
