@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using EvreLor.entity;
 using EvreLor.IUserControl;
 using QRCoder;
 using System;

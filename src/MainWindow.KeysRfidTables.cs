@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using EvreLor.entity;
 using EvreLor.IUserControl;
 using EvreLor.utils;
 using QRCoder;

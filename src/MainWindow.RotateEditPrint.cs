@@ -13,7 +13,6 @@ using System.Threading;
 using EvreLor.utils;
 using System.Data.OleDb;
 using System.Windows.Controls.Primitives;
-using EvreLor.entity;
 using System.Data;
 using System.Drawing.Printing;
 using EvreLor.IUserControl;
